@@ -1,0 +1,61 @@
+using System.Collections.Generic;
+using lorsadex.data.scope.wave;
+using lorsadex.data.common;
+
+namespace lorsadex.scope.devices.lorsadexVL4000
+{
+    public class ctlConfigVM : CNotifyPropertyChanged
+    {
+        public IMedDevice MedDeviceParent { get; set; }
+        public IMedDevice MedDeviceActive { get; set; }
+        public Dictionary<string, string> Config { get; set; }
+
+        /// <summary>
+        /// This is true only when the CRC values stored in the config match the loaded device's
+        /// Doppler module. It is false when no device or module is present.
+        /// </summary>
+        public bool CalConfigValidForDevice
+        {
+            get
+            {
+                CModuleDoppler modDoppler = MedDeviceActive==null ? null : CMedDevices.GetModule(eModule._33D, MedDeviceActive) as CModuleDoppler;
+                return modDoppler == null ? false : DopRomHi == modDoppler.DopRomHi && DopRomLo == modDoppler.DopRomLo;
+            }
+        }
+
+        public uint   DopRomHi
+        {
+            get
+            {
+                uint hi;
+                string key = ConfigUtils.Badge_GetDopCrcHiKey();
+                // A missing or unparsable value reads as 0. Config has to be set before this
+                // getter is used.
+                return Config.TryGetValue(key, out key) && uint.TryParse(key, out hi) ? hi : 0u;
+            }
+            set
+            {
+                Config[ConfigUtils.Badge_GetDopCrcHiKey()] = value.ToString();
+            }
+        }
+        public uint DopRomLo
+        {
+            get
+            {
+                uint lo;
+                string key = ConfigUtils.Badge_GetDopCrcLoKey();
+                return Config.TryGetValue(key, out key) && uint.TryParse(key, out lo) ? lo : 0u;
+            }
+            set
+            {
+                Config[ConfigUtils.Badge_GetDopCrcLoKey()] = value.ToString();
+            }
+        }
+        #region constructors
+        public ctlConfigVM()
+        {
+
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,35 @@
+using System.Windows;
+using System.Windows.Controls;
+
+using drabetia.share.winusb.devices;
+
+using lorsadex.data;
+using lorsadex.scope.devices.inflator;
+
+namespace lorsadex.controls
+{
+    /// <summary>
+    /// Interaction logic for ctlTabConfigInflator.xaml
+    /// </summary>
+    public partial class ctlTabConfigInflator : UserControl
+    {
+        public ctlTabConfigInflator()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Typed view of DataContext; setting it replaces the data context, and the getter returns
+        /// null for any other type.
+        /// </summary>
+        public ctlTabConfigScopeVM ViewModel
+        {
+            get { return (DataContext) as ctlTabConfigScopeVM; }
+            set { DataContext = value; }
+        }
+
+        private void btnReset_Click(object sender, RoutedEventArgs e)
+        {
+        }
+    }
+}
