@@ -135,7 +135,7 @@ namespace drabetia.share.utils
             Log.Info("");
             Log.Info("");
             Log.Info("--------------------");
-            Log.Info("Application Startup: {0}", DateTime.Now.ToString("yyyy/MM/dd hh:mm A"));
+            Log.Info("Application Startup: {0}", DateTime.Now.ToString("yyyy/MM/dd hh:mm tt"));
             Log.Info("Application Name: {0}", appName);
             Log.Info("Application Version: {0}", appVersion);
             Log.Info("OSPlatformID: {0}", Environment.OSVersion.Platform.ToString());
