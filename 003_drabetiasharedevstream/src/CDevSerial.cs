@@ -167,6 +167,7 @@ namespace drabetia.share.devstream
                         FTDI devFTDI = new FTDI();
                         if (devFTDI.OpenByDescription(portName) == FTDI.FT_STATUS.FT_OK)
                         {
+                            FTDI_PortDescription = portName;
                             string serialNumber;
                             if (devFTDI.GetSerialNumber(out serialNumber) == FTDI.FT_STATUS.FT_OK)
                             {

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using drabetia.share.utils;
 using drabetia.share.winusb;
 using static drabetia.share.utils.CLogger;
@@ -7,7 +9,7 @@ namespace drabetia.share.devstream;
 
 /// <summary>
 /// USB data stream. The device is found by the Vid and Pid settings, and the first enumerated
-/// device that matches them is opened.
+/// device that matches them is opened; with no such device, the one with the Port GUID is opened.
 /// </summary>
 public class CDevUSB : CDevStream {
     public const string devName = "CDevUSB";
@@ -19,6 +21,7 @@ public class CDevUSB : CDevStream {
     internal CWinUsb? _port = null;
     internal uint _portVid = 0;
     internal uint _portPid = 0;
+    internal string _portGuid = null;
 
     //==================================================================================
     public static string FormatKeyName(string paramName) {
@@ -66,6 +69,7 @@ public class CDevUSB : CDevStream {
             if (_port != null && !IsOpen) {
                 string devicePath = CWinUsb.EnumFirstDevice((ushort)_portVid, (ushort)_portPid);
                 _port.Open(devicePath);
+                if (!_port.IsOpen() && Guid.TryParse(_portGuid, out Guid guid)) _port.Open(guid);
             }
         } catch (Exception e) {
             CLogger.Log.Error(e);
@@ -94,6 +98,7 @@ public class CDevUSB : CDevStream {
         string winusbVid = CDevStream.GetParam(config, FormatKeyName(paramVid), string.Empty);
         string winusbPid = CDevStream.GetParam(config, FormatKeyName(paramPid), string.Empty);
         CreatePort(winusbVid, winusbPid);
+        _portGuid = winusb;
     }
 
     /// <summary>

@@ -10,6 +10,7 @@ using Windows.Foundation;
 using Windows.Storage.Streams;
 using drabetia.share.devstream;
 using drabetia.share.utils;
+using static drabetia.share.winusb.CWinUsbNative;
 
 namespace drabetia.share.devstream {
     public class CWinUsbUWP {

@@ -154,7 +154,7 @@ public class CWinUsb {
                         }
                     }
                 // Bytes of this buffer not yet handed to the caller; a buffer arriving from the
-                // driver has offset 0 and ioRequest set to the bytes requested, so it yields
+                // driver has offset 0 and ioRequest set to the bytes received, so it yields
                 // exactly those bytes across one or more Read calls.
                 var check = dataRxRead.ioRequest - dataRxRead.offset;
                 if (check > 0) {
@@ -231,7 +231,7 @@ public class CWinUsb {
             // this one is being handed over, which keeps the gap between transfers short.
             SubmitReadBuffersToDriver(true);
             if (buffer != null && buffer.UsbInterface != null) {
-                buffer.UsbInterface.InPipe.EndRead(ar);
+                buffer.ioRequest = buffer.UsbInterface.InPipe.EndRead(ar);
                 buffer.offset = 0;
                 bufferDataRx.Enqueue(buffer);
                 }

@@ -417,7 +417,7 @@ namespace drabetia.share.winusb {
 			int index2 = mandatoryDescriptors.FindDescriptor(index, ClmDFU.USB_DESC_TYPE_DFU);
 			this.sDevInfo.usDetachTimeOut = mandatoryDescriptors.ReadUInt16(index2, 2+1); //3
 			this.sDevInfo.usTransferSize = mandatoryDescriptors.ReadUInt16(index2, 4+1);  //5
-			this.sDevInfo.ucDFUAttributes = mandatoryDescriptors.ReadUInt8(index2, 2 + 1);//3
+			this.sDevInfo.ucDFUAttributes = mandatoryDescriptors.ReadUInt8(index2, 2);//2
 
 			this.sDevInfo.usVID = (int)mandatoryDescriptors.deviceDescriptor.idVendor;
 			this.sDevInfo.usPID = (int)mandatoryDescriptors.deviceDescriptor.idProduct;

@@ -1,8 +1,8 @@
+using System.Collections.Generic;
 using drabetia.share.winusb;
 using static drabetia.share.utils.CLogger;
 using static drabetia.share.winusb.CWinUsb;
 using static drabetia.share.winusb.CWinUsbNative;
-using static drabetia.share.winusb.CWinUsbNativeDFU;
 
 namespace drabetia.share.devstream;
 

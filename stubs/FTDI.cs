@@ -1,0 +1,66 @@
+// Stand-in for the FTDI D2XX driver wrapper (class FTDI), which is not available here. Only the
+// members that 003 CDevFTDI, CDevSerial and 008 CVerifyStartup call, in the namespace they reach it
+// by. No FTDI chip or driver is present, so, as the wrapper does without a device, opening by
+// description reports FT_DEVICE_NOT_FOUND and every call on the device reports it not opened.
+using System;
+
+namespace drabetia.share.devstream
+{
+    public class FTDI : IDisposable
+    {
+        public enum FT_STATUS
+        {
+            FT_OK,
+            FT_INVALID_HANDLE,
+            FT_DEVICE_NOT_FOUND,
+            FT_DEVICE_NOT_OPENED,
+            FT_IO_ERROR,
+            FT_OTHER_ERROR
+        }
+
+        public bool IsOpen { get; private set; }
+
+        // The wrapper object itself is usable; only the device is missing.
+        public bool IsOpenDll() => true;
+
+        public FT_STATUS OpenByDescription(string description) => FT_STATUS.FT_DEVICE_NOT_FOUND;
+
+        public FT_STATUS Close()
+        {
+            if (!IsOpen) { return FT_STATUS.FT_DEVICE_NOT_OPENED; }
+            IsOpen = false;
+            return FT_STATUS.FT_OK;
+        }
+
+        public void Dispose() => Close();
+
+        public FT_STATUS GetSerialNumber(out string serialNumber)
+        {
+            serialNumber = string.Empty;
+            return FT_STATUS.FT_DEVICE_NOT_OPENED;
+        }
+
+        public FT_STATUS GetCOMPort(out string comPortName)
+        {
+            comPortName = string.Empty;
+            return FT_STATUS.FT_DEVICE_NOT_OPENED;
+        }
+
+        public FT_STATUS GetDriverVersion(ref uint driverVersion) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        // There is no vendor library behind this stand-in, so it has no version to report.
+        public FT_STATUS GetLibraryVersion(ref uint libraryVersion) => FT_STATUS.FT_OTHER_ERROR;
+
+        public FT_STATUS SetFlowControl(ushort flowControl, byte xon, byte xoff) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS SetBaudRate(uint baudRate) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS GetRxBytesAvailable(ref uint rxQueue) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS GetTxBytesWaiting(ref uint txQueue) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS Read(byte[] dataBuffer, uint numBytesToRead, ref uint numBytesRead) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS Write(byte[] dataBuffer, int numBytesToWrite, ref uint numBytesWritten) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+    }
+}
