@@ -6,6 +6,10 @@ namespace drabetia.share.dicom
 {
     public class CDataElement
     {
+        // Command Data Set Type (0000,0800) and Status (0000,0900) values.
+        public enum eDataSetType { DataSetMissing = 0x0101 }
+        public enum eStatus { Success = 0x0000, OneOrMoreFailures = 0xB000 }
+
         /// <summary>
         /// Reads one tag header starting at offset and leaves offset at the first value byte.
         /// Throws DicomException when a header field would run past size or the buffer.

@@ -343,7 +343,7 @@ namespace drabetia.share.dicom
                 Transaction.server, 
                 Transaction.ImplementationClassUID, 
                 Transaction.ImplementationVersionName,
-                CDicomHelper.CreatePresentationContextRQ(Transaction.server));
+                CDicomHelper.CreatePresentationContextRQ(Transaction.server, DicomUid.GetSOPClassUID(Transaction.dcmObj.SendType)));
         }
 
         public static void sendRelease(CTransport transport, CServerDicomMwl server)
@@ -476,18 +476,18 @@ namespace drabetia.share.dicom
             // Months or Years
             if (studyDate.Year == patientDob.Year)
                 years = 0;
-            else if (studyDate.Month >= patientDob.Month && studyDate.Day >= patientDob.Day)
+            else if (studyDate.Month > patientDob.Month || (studyDate.Month == patientDob.Month && studyDate.Day >= patientDob.Day))
                 years = studyDate.Year - patientDob.Year;
             else
                 years = (studyDate.Year - patientDob.Year) - 1;
             // Months are counted within the current year of age and then added to years times 12.
             // Up to 24 months is shown in months, and beyond that in years.
-            if (studyDate.Month == patientDob.Month)
+            if (studyDate.Month == patientDob.Month && studyDate.Day >= patientDob.Day)
                 months = 0;
-            else if (studyDate.Month >= patientDob.Month && studyDate.Day >= patientDob.Day)
-                months = studyDate.Month - patientDob.Month;
+            else if (studyDate.Month > patientDob.Month)
+                months = studyDate.Month - patientDob.Month - (studyDate.Day < patientDob.Day ? 1 : 0);
             else
-                months = 12 - (patientDob.Month - studyDate.Month);
+                months = 12 - (patientDob.Month - studyDate.Month) - (studyDate.Day < patientDob.Day ? 1 : 0);
             months += (years * 12);
             if (months <= monthsToYear)
                 return (0x3e8 + months).ToString().Substring(1, 3) + "M";
@@ -495,16 +495,12 @@ namespace drabetia.share.dicom
             return (0x3e8 + years).ToString().Substring(1, 3) + "Y";
         }
 
-        public static PresentationContextRQ CreatePresentationContextRQ(CServerDicomMwl server)
+        public static PresentationContextRQ CreatePresentationContextRQ(CServerDicomMwl server, string sopClassUID)
         {
-            // The SR flag picks between the comprehensive SR storage class and the secondary
-            // capture storage class. The same flag picks the C-STORE request builder.
-            var absSyntax = new AbstractSyntax(server.SendSR ?
-                          "1.2.840.10008.5.1.4.1.1.88.33"
-                          : "1.2.840.10008.5.1.4.1.1.6.1");
-            // A null transfer syntax list is passed on as null. Note that server is already
-            // dereferenced for SendSR above, so the null check on server comes too late to guard
-            // that access.
+            // The abstract syntax is the SOP class being sent; the C-STORE request announces the
+            // same class.
+            var absSyntax = new AbstractSyntax(sopClassUID);
+            // A null transfer syntax list is passed on as null.
             return new PresentationContextRQ(1, absSyntax, server == null || server.TransferSyntax == null ? null : server.TransferSyntax.ToArray());
         }
 
@@ -638,10 +634,7 @@ namespace drabetia.share.dicom
                 Transaction.ReportProgress();
 
                 CLogger.Log.Debug("Sending Initial CStoreReq");
-                if (Transaction.server.SendSR)
-                    transport.Write(CStore.CreateCStoreReqSR(presContex, Transaction.dcmObj.SopInstanceUID));
-                else
-                    transport.Write(CStore.CreateCStoreReq(presContex, Transaction.dcmObj.SopInstanceUID));
+                transport.Write(CStore.CreateCStoreReq(new CMyBuf(), presContex, Transaction.dcmObj.SopClassUID, Transaction.dcmObj.SopInstanceUID));
 
                 // The buffer is streamed from its start. The same buffer is then saved to disk
                 // below, so the copy on disk matches what was sent.
@@ -892,7 +885,7 @@ namespace drabetia.share.dicom
         {
             // With no report object, nothing is written for the SR content.
             if (dcm != null && dcm.SReport != null)
-                dcm.SReport.GetContainerBytes(myBuf, dcm.explicitVr);
+                dcm.SReport.GetContainerBytes(myBuf, dcm.explicitVr, dcm.UseBigEndian);
         }
 
         public static void Write08(CMyBuf myBuf, DicomObject dcm)

@@ -23,6 +23,7 @@ namespace drabetia.share.dicom
         {
             TCP,
             File,
+            IP = TCP,
         }
 
         /// <summary>

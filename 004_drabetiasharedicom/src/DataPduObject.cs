@@ -149,7 +149,7 @@ namespace drabetia.share.dicom
             {
                 ushort group, element;
                 uint groupElement, dataSize;
-                CDataElement.ReadTag(buffer, ref offset, size, implicitVr, bigEndian, out group, out element, out groupElement, out VR, out dataSize);
+                CDataElement.ReadTag(buffer, ref offset, total, implicitVr, bigEndian, out group, out element, out groupElement, out VR, out dataSize);
 
                 if (VR.Equals(VRTypes.eVRTypes.SQ))
                 {

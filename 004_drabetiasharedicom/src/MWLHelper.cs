@@ -29,7 +29,7 @@ namespace drabetia.share.dicom
 			CTransport transport;
 			if (server.CalledAE.Equals("DEBUGIN", StringComparison.OrdinalIgnoreCase))
 			{
-				string file = "c:\\tmp\\MwlCapture.bin";
+				string file = MWLCaptureFile;
 				CLogger.Log.Info(string.Format("using debugIn MWL file: {0}", file));
 				transport = new CTransportDbgMWL(file);
 			}

@@ -10,6 +10,7 @@ namespace drabetia.share.dicom
 		ASSOC_RESPONSE = 0x02,
 		ASSOC_REJ = 0x03,
 		DATA = 0x04,
+		PDATA = DATA,
 		RELEASE_REQUEST = 0x05,
 		RELEASE_RESPONSE = 0x06,
 		ABORT = 0x07

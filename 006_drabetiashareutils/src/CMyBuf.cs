@@ -584,6 +584,7 @@ namespace drabetia.share.utils
             NULL,
             GZip,
             Deflate,
+            Raw = Deflate,
         }
 
         /// <summary>

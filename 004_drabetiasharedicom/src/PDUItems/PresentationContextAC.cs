@@ -10,9 +10,10 @@ namespace drabetia.share.dicom.PDUItems
 	public class PresentationContextAC : PDUItem
 	{
 		//----------------------------
-		public enum Result_Reason
+		public enum ResultReason
 		{
 			Acceptance = 0,
+			ACCEPTANCE = Acceptance,
 			User_Rejection = 1,
 			No_Reason = 2,
 			Abstract_Syntax_Not_Supported = 3,
@@ -31,7 +32,7 @@ namespace drabetia.share.dicom.PDUItems
 		/// The raw byte is cast without a check, so values above 4 are stored as unnamed enum
 		/// values.
 		/// </summary>
-		public PresentationContextAC.Result_Reason result_reason;
+		public PresentationContextAC.ResultReason result_reason;
 		
 		//----------------------------
 		public string GetFirstAbstractSyntax()
@@ -76,7 +77,7 @@ namespace drabetia.share.dicom.PDUItems
 			offset += 2; //skip magic number and id
 
 			//result_reason nybble
-			result_reason = (PresentationContextAC.Result_Reason)data[offset];
+			result_reason = (PresentationContextAC.ResultReason)data[offset];
 
 			offset += 2; //skip magic number and reason
 

@@ -80,9 +80,9 @@ namespace drabetia.share.dicom.SR
         /// </summary>
         public void DumpAsBytes(CMyBuf myBuf, bool isExplicit)
         {
-            bool isSmall = false;
-            // Implicit encoding is passed on as the reverse flag. isSmall stays false for every
-            // element written here.
+            bool isSmall = CNode.BigEndian;
+            // Implicit encoding is passed on as the reverse flag; isSmall is the byte order of
+            // the data set being written.
             bool isReverse = (!isExplicit);
 
             // An entry built by the parameterless constructor keeps CodeSequence at Reserved, and
@@ -209,7 +209,9 @@ namespace drabetia.share.dicom.SR
             NotDefined,
 
             No,
-            Yes
+            Yes,
+            Stress,
+            Rest
         }
 
         public enum eLaterality
@@ -359,6 +361,11 @@ namespace drabetia.share.dicom.SR
                     codeValue = "R-0038D";
                     codeMeaning = "Yes";
                     break;
+                // Stress test phases are DICOM (DCM) codes, not SNOMED.
+                case eFindingsMap.Stress:
+                    return new CCodedEntry(TagId.eGroupElement.ConceptCodeSequence, "109703", DCM, "Stress Phase");
+                case eFindingsMap.Rest:
+                    return new CCodedEntry(TagId.eGroupElement.ConceptCodeSequence, "109702", DCM, "Resting Phase");
                 default:
                     return null;
             }

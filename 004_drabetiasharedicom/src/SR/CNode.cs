@@ -34,6 +34,11 @@ namespace drabetia.share.dicom.SR
         private const string RelationshipTypeHasAcquisitionContext = "HAS ACQ CONTEXT";
         private const string RelationshipTypeHasConceptModifier = "HAS CONCEPT MOD";
 
+        /// <summary>
+        /// Byte order of the data set being written, set by StructuredReporting.GetContainerBytes.
+        /// </summary>
+        [System.ThreadStatic] internal static bool BigEndian;
+
         public CNode() {
             Name = null;
             RelationshipType = eRelationshipType.None;
@@ -117,7 +122,7 @@ namespace drabetia.share.dicom.SR
         /// </summary>
         public void DumpAsBytes(CMyBuf myBuf, bool isExplicit) 
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             if(RelationshipType != eRelationshipType.None) {
@@ -146,7 +151,7 @@ namespace drabetia.share.dicom.SR
                 return;
             }
 
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             CDataElement.WriteSequenceIntroducer(myBuf, isImplicit, TagIsEnd, TagId.eGroupElement.ContentSequence);

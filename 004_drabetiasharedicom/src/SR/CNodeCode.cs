@@ -24,7 +24,7 @@ namespace drabetia.share.dicom.SR
 
         public override void DumpContentAsBytes(CMyBuf myBuf, bool isExplicit)
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             // The value type is written first, followed by the concept name from the base class,

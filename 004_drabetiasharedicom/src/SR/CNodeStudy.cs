@@ -19,7 +19,7 @@ namespace drabetia.share.dicom.SR
 
         public override void DumpContentAsBytes(CMyBuf myBuf, bool isExplicit)
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
  	        base.DumpContentAsBytes(myBuf, isExplicit);

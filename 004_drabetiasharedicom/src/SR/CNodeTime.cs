@@ -44,7 +44,7 @@ namespace drabetia.share.dicom.SR
 
         public override void DumpContentAsBytes(CMyBuf myBuf, bool isExplicit)
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             CDataElement.WriteTag(myBuf, isImplicit, TagIsEnd, TagId.eGroupElement.ValueType, "TIME");

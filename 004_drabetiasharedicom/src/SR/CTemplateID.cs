@@ -17,7 +17,7 @@ namespace drabetia.share.dicom.SR
         }
         public override void DumpContentAsBytes(CMyBuf myBuf, bool isExplicit)
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             // Both fields must be non-blank. If either one is missing, the whole template sequence

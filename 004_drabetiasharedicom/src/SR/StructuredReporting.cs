@@ -16,8 +16,9 @@ namespace drabetia.share.dicom.SR
 		public CNodeStudy container { get; set; }
 
 		//--------------------------------------------------------------------------------
-		public void GetContainerBytes(CMyBuf myBuf, bool isExplicit)
+		public void GetContainerBytes(CMyBuf myBuf, bool isExplicit, bool bigEndian = false)
 		{
+			CNode.BigEndian = bigEndian;
 			// Writes nothing when there is no buffer or no study yet, so callers get no error for
 			// an unbuilt report.
 			if (myBuf == null || container == null)

@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using drabetia.share.dicom;
+using drabetia.share.dicom.SR;
+using drabetia.share.utils;
+using Xunit;
+
+namespace LORSADEX.Tests
+{
+    /// <summary>
+    /// DICOM jobs against dcmtk peers started on 127.0.0.1 and a free port.
+    /// </summary>
+    public class DicomTests : IDisposable
+    {
+        private readonly string dir = Directory.CreateTempSubdirectory("dicomtest").FullName;
+        private readonly List<Process> peers = new List<Process>();
+
+        public void Dispose()
+        {
+            foreach (var p in peers)
+            {
+                if (!p.HasExited) { p.Kill(); p.WaitForExit(5000); }
+                p.Dispose();
+            }
+            Directory.Delete(dir, true);
+        }
+
+        private static int FreePort()
+        {
+            var l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            int port = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            return port;
+        }
+
+        /// <summary>
+        /// Starts a dcmtk tool and waits (5 s at most) until its port accepts connections.
+        /// </summary>
+        private int StartPeer(string exe, string args)
+        {
+            int port = FreePort();
+            var p = Process.Start(new ProcessStartInfo(exe, $"{args} {port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            peers.Add(p);
+            p.OutputDataReceived += (s, e) => { };
+            p.ErrorDataReceived += (s, e) => { };
+            p.BeginOutputReadLine();
+            p.BeginErrorReadLine();
+            var sw = Stopwatch.StartNew();
+            while (sw.ElapsedMilliseconds < 5000)
+            {
+                try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return port; } }
+                catch (SocketException) { System.Threading.Thread.Sleep(50); }
+            }
+            throw new TimeoutException(exe + " did not start");
+        }
+
+        private static string Run(string exe, string args)
+        {
+            using var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
+            Assert.True(p.WaitForExit(10000), exe + " hung");
+            Assert.True(p.ExitCode == 0, exe + " failed: " + output);
+            return output;
+        }
+
+        private static CServerDicomMwl Server(string calledAE, int port, params CTransferSyntax.eTransferSyntax[] syntaxes)
+        {
+            var server = new CServerDicomMwl();
+            var list = syntaxes.Select(ts => new CTransferSyntaxRec { Enabled = true, TransferSyntax = ts }).ToList();
+            server.InitAll("test", true, CServerDicomMwl.eServerType.DICOM, CServerDicomMwl.eTransportType.IP,
+                calledAE, "LORSADEX", list, "127.0.0.1", port, 10, "");
+            return server;
+        }
+
+        private static CTransaction Transaction(CServerDicomMwl server)
+        {
+            var dcm = new DicomObject("1.2.826.0.1.3680043.9.7777", "LORSADEX_T", "Maker", 1, 2);
+            dcm.InitServer(server);
+            dcm.InitStudy("1.2.826.0.1.3680043.9.7777.1", "7", "1.2.826.0.1.3680043.9.7777.2", "3", "STATION", "ACC-9", "Op", "Reader", "Ref",
+                new DateTime(2024, 6, 1, 10, 0, 0), "comments", "Lower arterial");
+            dcm.InitPatient(server, "Jane", "Q", "Doe", "PID-42", new DateTime(1990, 5, 20), "", "F");
+            return new CTransaction(dcm.ImplementationClassUID, dcm.ImplementationVersionName, "Maker", null, null) { server = server, dcmObj = dcm };
+        }
+
+        private static void AssertPatientAndStudy(string dump)
+        {
+            Assert.Contains("(0010,0010) PN [Doe^Jane]", dump);
+            Assert.Contains("(0010,0020) LO [PID-42]", dump);
+            Assert.Contains("(0010,1010) AS [034Y]", dump);
+            Assert.Contains("(0008,0050) SH [ACC-9]", dump);
+            Assert.Contains("(0020,000d) UI [1.2.826.0.1.3680043.9.7777.1]", dump);
+            Assert.Contains("(0020,000e) UI [1.2.826.0.1.3680043.9.7777.2]", dump);
+        }
+
+        /// <summary>
+        /// Sends through storescp and dumps what it stored. storescp names the file after the
+        /// SOP class that the association and C-STORE request announced.
+        /// </summary>
+        private string StoreOne(DicomUid.eSupportedSOPClass sendType, string announced, CTransaction tx, params CTransferSyntax.eTransferSyntax[] syntaxes)
+        {
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", StartPeer("storescp", $"-od {outDir}"), syntaxes);
+            CDicomHelper.sendDicom(tx, sendType);
+            string file = Assert.Single(Directory.GetFiles(outDir));
+            Assert.StartsWith(announced + ".", Path.GetFileName(file));
+            return Run("dcmdump", file);
+        }
+
+        [Fact]
+        public void Echo_AgainstStorescp_Succeeds()
+        {
+            var server = Server("STORESCP", StartPeer("storescp", ""), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            CEcho.sendCEcho(server, "1.2.826.0.1.3680043.9.7777", "LORSADEX_T");
+        }
+
+        [Fact]
+        public void Echo_NothingListening_ThrowsDicomException()
+        {
+            var server = Server("STORESCP", FreePort());
+            var sw = Stopwatch.StartNew();
+            Assert.Throws<DicomException>(() => CEcho.sendCEcho(server, "1.2.826.0.1.3680043.9.7777", "LORSADEX_T"));
+            Assert.True(sw.ElapsedMilliseconds < 5000);
+        }
+
+        [Fact]
+        public void Store_ComprehensiveSR_BigEndian_ReceivedByStorescp()
+        {
+            var tx = Transaction(null);
+            var sr = new StructuredReporting();
+            sr.CreateStudy("arterial", "Lower arterial report");
+            StructuredReporting.AddNotes(sr.BuildSummary(null), "Summary", "normal flow");
+            tx.dcmObj.SReport = sr;
+            string dump = StoreOne(DicomUid.eSupportedSOPClass.ComprehensiveSR, "SRc", tx, CTransferSyntax.eTransferSyntax.explicitVRBigEndian);
+            AssertPatientAndStudy(dump);
+            Assert.Contains("(0002,0010) UI =BigEndianExplicit", dump);
+            Assert.Contains("(0008,0016) UI =ComprehensiveSRStorage", dump);
+            Assert.Contains("(0008,0104) LO [Vascular Ultrasound Procedure Report]", dump);
+            Assert.Contains("(0040,a160) UT [normal flow]", dump);
+            Assert.DoesNotContain("error", dump, StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void Store_EncapsulatedPdf_ReceivedByStorescp()
+        {
+            var tx = Transaction(null);
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.WriteString("%PDF-1.4\n%%EOF\n");
+            string dump = StoreOne(DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage, "PDF", tx, CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            AssertPatientAndStudy(dump);
+            Assert.Contains("(0002,0002) UI =EncapsulatedPDFStorage", dump);
+            Assert.Contains("(0008,0016) UI =EncapsulatedPDFStorage", dump);
+            Assert.Contains("(0042,0011) OB 25\\50\\44\\46", dump);
+            Assert.Contains("(0042,0012) LO [application/pdf]", dump);
+        }
+
+        [Fact]
+        public void Store_FileTransport_WritesDcmFileUnderFilePath()
+        {
+            var tx = Transaction(Server("FILE", 0, CTransferSyntax.eTransferSyntax.implicitVRLittleEndian));
+            tx.server.TransportType = CServerDicomMwl.eTransportType.File;
+            tx.FilePath = dir;
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.WriteString("%PDF-1.4\n%%EOF\n");
+            CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage);
+            string file = Path.Combine(dir, tx.dcmObj.StudyInstanceUID, tx.dcmObj.SeriesInstanceUID, tx.dcmObj.SopInstanceUID + ".dcm");
+            string dump = Run("dcmdump", file);
+            AssertPatientAndStudy(dump);
+            Assert.Contains("(0002,0010) UI =LittleEndianImplicit", dump);
+            Assert.Contains("(0042,0012) LO [application/pdf]", dump);
+        }
+
+        private void WriteWorklist(string aeDir, string name, string patient, string id)
+        {
+            string dumpFile = Path.Combine(aeDir, name + ".dump");
+            File.WriteAllText(dumpFile, string.Join("\n",
+                "(0008,0005) CS [ISO_IR 100]", "(0008,0050) SH [ACC-" + id + "]", "(0010,0010) PN [" + patient + "]",
+                "(0010,0020) LO [" + id + "]", "(0010,0030) DA [19630629]", "(0010,0040) CS [M]",
+                "(0020,000d) UI [1.2.826.0.1.3680043.9.7777.3." + name.Length + "]", "(0032,1060) LO [US Lower Art]",
+                "(0040,0100) SQ (Sequence with undefined length #=1)", "(fffe,e000) na (Item with undefined length #=6)",
+                "(0008,0060) CS [US]", "(0040,0001) AE [LORSADEX]", "(0040,0002) DA [20240601]", "(0040,0003) TM [0900]",
+                "(0040,0007) LO [Lower arterial]", "(0040,0009) SH [SPS-" + id + "]",
+                "(fffe,e00d) na (ItemDelimitationItem)", "(fffe,e0dd) na (SequenceDelimitationItem)",
+                "(0040,1001) SH [RP-" + id + "]") + "\n");
+            Run("dump2dcm", $"{dumpFile} {Path.Combine(aeDir, name + ".wl")}");
+        }
+
+        [Fact]
+        public void Worklist_AgainstWlmscpfs_ReturnsMatchingEntries()
+        {
+            string aeDir = Directory.CreateDirectory(Path.Combine(dir, "wl", "WLMSCP")).FullName;
+            File.WriteAllText(Path.Combine(aeDir, "lockfile"), "");
+            WriteWorklist(aeDir, "a", "Doe^John", "PID-1");
+            WriteWorklist(aeDir, "bb", "Roe^Jane", "PID-2");
+            var server = Server("WLMSCP", StartPeer("wlmscpfs", $"-dfp {Path.Combine(dir, "wl")}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            string capture = Path.Combine(dir, "capture.bin");
+
+            var all = MWLHelper.GetMWL(server, new MWLQueryParameters(), "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", capture);
+            Assert.Equal(new[] { "Doe John PID-1", "Roe Jane PID-2" },
+                all.Select(r => $"{r.PatientNameLast} {r.PatientNameFirst} {r.PatientID}").OrderBy(s => s));
+
+            // The captured reply replays through the DEBUGIN called AE.
+            server.CalledAE = "DEBUGIN";
+            Assert.Equal(2, MWLHelper.GetMWL(server, new MWLQueryParameters(), "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", capture).Count);
+
+            server.CalledAE = "WLMSCP";
+            var none = MWLHelper.GetMWL(server, new MWLQueryParameters { patientId = "NOBODY" }, "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", null);
+            Assert.Empty(none);
+        }
+
+        [Theory]
+        [InlineData("1990-05-20", "2024-06-01", "034Y")]
+        [InlineData("2023-01-20", "2024-03-10", "013M")]
+        public void GenerateAge_DayOfMonthBeforeBirthday_CountsCompletedUnits(string dob, string study, string age)
+        {
+            Assert.Equal(age, CDicomHelper.GenerateAge(DateTime.Parse(study), DateTime.Parse(dob)));
+        }
+    }
+}
