@@ -18,12 +18,13 @@ namespace drabetia.share.dicom
             MWL,
             HL7,
             RAW,
+            dicom = DICOM, MWL_SCP = MWL, FcrPortrait = HL7, ArchiveFCRdicom = RAW,
         }
         public enum eTransportType
         {
             TCP,
             File,
-            IP = TCP,
+            IP = TCP, Network = TCP, tcp = TCP, FILE = File,
         }
 
         /// <summary>

@@ -13,7 +13,9 @@ namespace drabetia.share.dicom
 			UltrasoundImageStorage = 100,
 			SecondaryCaptureImageStorage = 200,
 			ComprehensiveSR = 300,
-			EncapsulatedPDFStorage = 400
+			EncapsulatedPDFStorage = 400,
+			CTImageStorage = 500, eUID_ExplicitVRBigEndian = 600, eUID_JPEGLosslessSV1 = 700,
+			Unknown = Default, BasicTextSR = ComprehensiveSR, EncapsulatedDocument = EncapsulatedPDFStorage
 
 		}
 

@@ -10,6 +10,7 @@ namespace drabetia.share.dicom
         /// </summary>
         Default = 0,
         BMP = 5,
-        PNG = 20
+        PNG = 20,
+        BmpBitmapEncoder = BMP
     }
 }

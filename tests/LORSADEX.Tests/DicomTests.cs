@@ -136,6 +136,8 @@ namespace LORSADEX.Tests
             var sr = new StructuredReporting();
             sr.CreateStudy("arterial", "Lower arterial report");
             StructuredReporting.AddNotes(sr.BuildSummary(null), "Summary", "normal flow");
+            sr.BuildFindings().AddChild(StructuredReporting.AddSite(CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eBodyMap.brachial),
+                CCodedEntryDictionary.GetNodeCode(CCodedEntryDictionary.eLaterality.Right)));
             tx.dcmObj.SReport = sr;
             string dump = StoreOne(DicomUid.eSupportedSOPClass.ComprehensiveSR, "SRc", tx, CTransferSyntax.eTransferSyntax.explicitVRBigEndian);
             AssertPatientAndStudy(dump);
@@ -143,6 +145,8 @@ namespace LORSADEX.Tests
             Assert.Contains("(0008,0016) UI =ComprehensiveSRStorage", dump);
             Assert.Contains("(0008,0104) LO [Vascular Ultrasound Procedure Report]", dump);
             Assert.Contains("(0040,a160) UT [normal flow]", dump);
+            Assert.Contains("(0008,0104) LO [Brachial Artery]", dump);
+            Assert.Contains("(0008,0104) LO [Right]", dump);
             Assert.DoesNotContain("error", dump, StringComparison.OrdinalIgnoreCase);
         }
 

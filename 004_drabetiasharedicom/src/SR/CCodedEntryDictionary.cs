@@ -125,7 +125,8 @@ namespace drabetia.share.dicom.SR
             Torralia,
             USV5100,
             USV3504,
-            USV2
+            USV2,
+            FormatVIP = VIP, FormatTorralia = Torralia, _13 = USV, _15 = USV5100
         }
 
         /// <summary>
@@ -192,6 +193,19 @@ namespace drabetia.share.dicom.SR
 
             penis,
             penileArtery,
+
+            AnkleLateral, AnkleMedial, LowerArm, LowerLeg, FeetDorsalPlantar, ErectileTissue,
+            UpperArmComparison, FeetDorsalPlantarComparison, LowerArmToesComparison,
+            UpperArmComparisonAuricular, LowerLegComparisonAuricular, ForearmComparisonAuricular,
+            ToesComparisonAuricular, FingersComparisonAuricular, OtherComparisonAuricular,
+            Auricular1, Auricular2, Auricular3, Auricular4, Auricular5, Auricular6,
+            Auricular7, Auricular8, Auricular9, Auricular10, Auricular11, Auricular12,
+            Carotid, BrachiocephalicArtery, CommonCarotidArtery, BifurcationCarotidArtery,
+            InternalCarotid, ExternalCarotid, VertebralsArtery, B2, B3, B4, B5,
+
+            None = NotDefined, Brachial = brachial, BrachialArtery = brachial, SubclavianArteries = subclavian,
+            Wrist = wrist, Forearm = forearm, UpperArm = upperarm, Thigh = thigh, LowerLegCalf = calf,
+            DigitalToe = DigitToe, PenileArtery = penileArtery,
         }
 
         public enum eFindingMap
@@ -262,7 +276,8 @@ namespace drabetia.share.dicom.SR
             Anterolateral,
             Posterolateral,
             Intra_articular,
-            Marginal
+            Marginal,
+            right = Right, left = Left, N_A = NotDefined
         }
 
         /// <summary>
@@ -280,7 +295,8 @@ namespace drabetia.share.dicom.SR
 
             UserChosenValue,
             MostRecentValueChosen,
-            MeanValueChosen
+            MeanValueChosen,
+            manual = UserChosenValue
         }
 
         /// <summary>
@@ -305,7 +321,8 @@ namespace drabetia.share.dicom.SR
             mms,
             percent,
             ratio,
-            second
+            second,
+            no_units = unary, Number = unary, si_degC = degreesCelsius, Celsius = degreesCelsius, si_degF = degreesFahrenheit, Fahrenheit = degreesFahrenheit
         }
 
         private const string SCT = "SCT";
@@ -734,8 +751,9 @@ namespace drabetia.share.dicom.SR
 
             // The code meaning is the enum member's name, so renaming a member such as Right
             // changes the CodeMeaning written into reports. NotDefined and members with no case
-            // here, such as Extra_articular or Marginal, return null.
-            var codeMeaning = Laterality.ToString();
+            // here, such as Extra_articular or Marginal, return null. Right and Left are spelt out
+            // because the aliases right and left share their values.
+            var codeMeaning = Laterality == eLaterality.Right ? "Right" : Laterality == eLaterality.Left ? "Left" : Laterality.ToString();
 
             return new CCodedEntry(TagId.eGroupElement.ConceptCodeSequence, codeValue, SRT, codeMeaning);
         }

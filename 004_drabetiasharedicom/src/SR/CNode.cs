@@ -23,6 +23,7 @@ namespace drabetia.share.dicom.SR
             HasObservationContext,//language2,在DICOM Standard Part-3 新增
             HasAcquisitionContext,//language2,在DICOM Standard Part-3 新增
             HasConceptModifier,//language2,在DICOM Standard Part-3 新增
+            has_properties = HasProperties,
         }
 
         private const string RelationshipTypeContains = "CONTAINS";
