@@ -178,6 +178,14 @@ namespace LORSADEX.Tests
             AssertPatientAndStudy(dump);
             Assert.Contains("(0002,0010) UI =LittleEndianImplicit", dump);
             Assert.Contains("(0042,0012) LO [application/pdf]", dump);
+
+            // The reader used for converter output skips to the data set's first element.
+            using var fs = File.OpenRead(file);
+            Assert.True(DicomFile.ReadDicomFileHeader(fs));
+            DicomFile.Read02Header(fs);
+            var tag = new byte[4];
+            fs.ReadExactly(tag);
+            Assert.Equal(new byte[] { 0x08, 0x00, 0x08, 0x00 }, tag);
         }
 
         private void WriteWorklist(string aeDir, string name, string patient, string id)
