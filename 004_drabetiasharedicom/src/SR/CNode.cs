@@ -23,6 +23,7 @@ namespace drabetia.share.dicom.SR
             HasObservationContext,//language2,在DICOM Standard Part-3 新增
             HasAcquisitionContext,//language2,在DICOM Standard Part-3 新增
             HasConceptModifier,//language2,在DICOM Standard Part-3 新增
+            has_properties = HasProperties,
         }
 
         private const string RelationshipTypeContains = "CONTAINS";
@@ -33,6 +34,11 @@ namespace drabetia.share.dicom.SR
         private const string RelationshipTypeHasObservationContext = "HAS OBS CONTEXT";
         private const string RelationshipTypeHasAcquisitionContext = "HAS ACQ CONTEXT";
         private const string RelationshipTypeHasConceptModifier = "HAS CONCEPT MOD";
+
+        /// <summary>
+        /// Byte order of the data set being written, set by StructuredReporting.GetContainerBytes.
+        /// </summary>
+        [System.ThreadStatic] internal static bool BigEndian;
 
         public CNode() {
             Name = null;
@@ -117,7 +123,7 @@ namespace drabetia.share.dicom.SR
         /// </summary>
         public void DumpAsBytes(CMyBuf myBuf, bool isExplicit) 
         {
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             if(RelationshipType != eRelationshipType.None) {
@@ -146,7 +152,7 @@ namespace drabetia.share.dicom.SR
                 return;
             }
 
-            bool TagIsEnd = false;
+            bool TagIsEnd = BigEndian;
             bool isImplicit = (isExplicit == false);
 
             CDataElement.WriteSequenceIntroducer(myBuf, isImplicit, TagIsEnd, TagId.eGroupElement.ContentSequence);
