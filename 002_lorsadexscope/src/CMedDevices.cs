@@ -822,8 +822,6 @@ namespace lorsadex.scope {
                             break;
 
                         case eModality.Deflate:
-                        case eModality.Inflate:
-                        case eModality.MPI:
                             return true;
                     }
                     break;

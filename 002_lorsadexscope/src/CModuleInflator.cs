@@ -384,7 +384,6 @@ namespace lorsadex.scope
             switch (region.Location)
             {
                 case lorsadex.data.study.eRegionLocation.LeftArm:
-                case lorsadex.data.study.eRegionLocation.RightArm:
                     port = ePortMask.UpperArm;
                     break;
 
@@ -415,21 +414,15 @@ namespace lorsadex.scope
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftElbow:
-                case lorsadex.data.study.eRegionLocation.RightElbow:
-                case lorsadex.data.study.eRegionLocation.UpperArms:
                     port = ePortMask.Ankle;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.Ankle:
-                case lorsadex.data.study.eRegionLocation.LeftAnkle:
-                case lorsadex.data.study.eRegionLocation.RightAnkle:
                 case lorsadex.data.study.eRegionLocation.LeftMidCalf:
-                case lorsadex.data.study.eRegionLocation.RightMidCalf:
                     port = ePortMask.Ankle;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftWrist:
-                case lorsadex.data.study.eRegionLocation.RightWrist:
                 case lorsadex.data.study.eRegionLocation.RightFingers:
                     port = ePortMask.Digit;
                     break;
@@ -494,7 +487,6 @@ namespace lorsadex.scope
             switch (region.Location)
             {
                 case lorsadex.data.study.eRegionLocation.LeftArm:
-                case lorsadex.data.study.eRegionLocation.RightArm:
                     cuff = eCuffMask.UpperArm;
                     break;
 
@@ -521,21 +513,15 @@ namespace lorsadex.scope
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftElbow:
-                case lorsadex.data.study.eRegionLocation.RightElbow:
-                case lorsadex.data.study.eRegionLocation.UpperArms:
                     cuff = eCuffMask.ForeArm;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.Ankle:
-                case lorsadex.data.study.eRegionLocation.LeftAnkle:
-                case lorsadex.data.study.eRegionLocation.RightAnkle:
                 case lorsadex.data.study.eRegionLocation.LeftMidCalf:
-                case lorsadex.data.study.eRegionLocation.RightMidCalf:
                     cuff = eCuffMask.Ankle;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftWrist:
-                case lorsadex.data.study.eRegionLocation.RightWrist:
                 case lorsadex.data.study.eRegionLocation.RightFingers:
                     cuff = eCuffMask.Wrist;
                     break;

@@ -173,9 +173,6 @@ namespace lorsadex.report.visuals
 					case eRegionLocation.DigitalIIIRight:
 					case eRegionLocation.DigitalIVRight:
 					case eRegionLocation.DigitalVRight:
-					case eRegionLocation.DigitalIIILeft:
-					case eRegionLocation.DigitalIVLeft:
-					case eRegionLocation.DigitalVLeft:
 						top = 130;
 						diameter = IsProcedure ? 30 : 175;
 						margin = 10;
@@ -316,9 +313,6 @@ namespace lorsadex.report.visuals
 							case eRegionLocation.DigitalIIIRight:
 							case eRegionLocation.DigitalIVRight:
 							case eRegionLocation.DigitalVRight:
-							case eRegionLocation.DigitalIIILeft:
-							case eRegionLocation.DigitalIVLeft:
-							case eRegionLocation.DigitalVLeft:
 								top = 140;
 								margin = 15;
 								break;

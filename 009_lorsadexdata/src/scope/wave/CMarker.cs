@@ -14,7 +14,18 @@ namespace lorsadex.data.scope.wave
 		Pressure	= 4,
 		Temperature	= 8,
 
-		Any			= Text | Wave | Pressure | Temperature
+		Any			= Text | Wave | Pressure | Temperature,
+
+		// Names the callers use for the members above
+		None = NotDefined, none = NotDefined, Unknown = NotDefined, all = Any,
+		Numeric = Text, eTestTextNumeric = Text, Compute = Text,
+		Waves = Wave, ACQUIRE_WAVE = Wave, ALGO = Wave, Note = Wave, Capture = Wave, COMPOUND = Wave,
+		Done = Wave, Scope2x2 = Wave, spectral = Wave, LimitedSimultaneous = Wave,
+		Pressures = Pressure, ACQUIRE_PRESSURE = Pressure, PVR_LOOP = Pressure, Measure = Pressure,
+		NIBP = Pressure, BPR = Pressure, Auto = Pressure, Calibrate = Pressure,
+		TEMPERATURE = Temperature, ACQUIRE_TEMPERATURE = Temperature, MEMS = Temperature, Freeze = Temperature,
+		// Modes the callers name that have no member above
+		FRAME = 16, ECG = 32, M = 64, PW = 128
 	}
 
 	public enum eMarkerType
@@ -24,7 +35,13 @@ namespace lorsadex.data.scope.wave
 		Pressure,
 		Temperature,
 		Text,
-		Measurement
+		Measurement,
+
+		// Names the callers use for the members above
+		Label = Text, Peak = Pressure, BP = Pressure, Temp = Temperature,
+		Time = Measurement, UserDuration = Measurement, MeasurementMarker = Measurement, VAmpVolt2Marker = Measurement,
+		// Marker types the callers name that have no member above
+		LeftRight = 6, UserDefined
 	}
 
 	public enum eModality
@@ -49,5 +66,14 @@ namespace lorsadex.data.scope.wave
 
 		Pressure = Pressure_mmHg,
 		Wave = Doppler + PPG + PVR,
+
+		// Names the callers use for the members above
+		DopplerIQ = Doppler_IQ, Dop = Doppler, Spectral = Doppler, Pwave = PPG, mod_plethysmogram = PPG, Twave = PVR, Pleth = PVR,
+		Celsius = Temperature_C, Temperature_c = Temperature_C, Fahrenheit = Temperature_F,
+		mod_metric = Pressure_mmHg, PressureMode = Pressure_mmHg, NIBP = Pressure_mmHg, M = Pressure_mmHg,
+		Deflate = Pressure_mmHg,
+		ECG_II = Wave, CFM = Wave, Compound = Wave, Preferred = Wave, Waves = Wave, Artery = Wave, MatrixMode = Wave,
+		// Modalities the callers name that have no member above
+		ECG = 1024, Eeg = 2048,
 	}
 }

@@ -21,13 +21,32 @@ namespace lorsadex.data.scope.wave
 		PVR				= 1 << 17,
 		Temperature		= 1 << 24,
 		Inflator		= 1 << 25,
-		MPI				= 1 << 26
+		MPI				= 1 << 26,
+
+		// Names the callers use for the members above
+		None = NotDefined, NotDfined = NotDefined, Off = NotDefined, Undetermined = NotDefined,
+		Dop = Doppler, _33D = Doppler, DopHi = DopplerHi, DopplerHI = DopplerHi, DOPPLER_HI = DopplerHi, DOPPLER_HI_WAVE = DopplerHi,
+		DopLo = DopplerLo, DopplerLO = DopplerLo, DOPPLER_LO = DopplerLo, DOPPLER_BOTH = DopplerHi | DopplerLo,
+		PPG_INFRARED = PPG, PVR_INFRARED = PVR, VRef = PVR, P = PVR, BPR = PVR, NIBP = PVR,
+		Inf = Inflator, Input = Inflator, INFLATOR = Inflator, MODULE_INFLATOR = Inflator, VI4100_Inf = Inflator, _37D = Inflator,
+		Temp = Temperature, INFORMAL = Temperature,
+		CardioModule = Doppler | DopplerHi | DopplerLo, CWD = CardioModule, ChannelModule = PPG | PVR,
+		// Modules the callers name that have no member above
+		LP1 = 1ul << 32, LP2 = 1ul << 33, LP3 = 1ul << 34, PWD = 1ul << 35, IVCF = 1ul << 36, TF = 1ul << 37
 	}
 
 	public enum ePower
 	{
 		Off				= 0,
 		On				= 1,
-		OnIfOff			= 2
+		OnIfOff			= 2,
+
+		// Names the callers use for the members above. The modules store every request but Off
+		// as On, and a keep request (hold, Hot, Run) leaves a running module as it is.
+		off = Off, CmdOff = Off, Standby = Off,
+		on = On, CmdOn = On, Warm = On, Stop = On, always = On,
+		hold = OnIfOff, Hot = OnIfOff, Run = OnIfOff,
+		// Requests the callers name that have no member above
+		OnReset = 3
 	}
 }
