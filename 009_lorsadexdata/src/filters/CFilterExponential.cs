@@ -196,5 +196,10 @@ namespace lorsadex.data.filters
 
 		public bool FiltersOn { get; set; }
 		public int numChannels { get; private set; }
+
+		// The names the scope callers use.
+		public double filterExpX { get { return FilterExpX; } set { FilterExpX = value; } }
+		public int filterExpPoles { get { return FilterExpOrder; } set { FilterExpOrder = value; } }
+		public int filterExpPolesMax => FilterExpOrderMax;
 	}
 }

@@ -1,0 +1,3 @@
+// Namespaces that files import without taking a name from them.
+namespace lorsadex.util { }
+namespace lorsadex.data.helpers { }
