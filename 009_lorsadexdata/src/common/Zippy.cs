@@ -16,7 +16,7 @@ namespace lorsadex.data.common
 
         public const string	FileExtensionZip = "zip";
 
-		private static readonly string MyHero1 = "ZIP_PASSWORD_PLACEHOLDER";
+		internal static readonly string MyHero1 = "ZIP_PASSWORD_PLACEHOLDER";
 
 		#endregion
 

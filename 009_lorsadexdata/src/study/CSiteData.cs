@@ -25,6 +25,7 @@ namespace lorsadex.data.study
 
         public int _version;
 
+        [JsonProperty]
         public int Version
         {
             get { return _version; }
@@ -33,6 +34,7 @@ namespace lorsadex.data.study
 
         private CSite site;
 
+        [JsonProperty]
         public CSite Site
         {
             get { return site; }
@@ -41,6 +43,7 @@ namespace lorsadex.data.study
 
         Dictionary<int, string> _Text;
 
+        [JsonProperty]
         public Dictionary<int, string> Text
         {
             get { return _Text; }
@@ -49,6 +52,7 @@ namespace lorsadex.data.study
 
         Dictionary<int, CWaves> _Waves;
 
+        [JsonProperty]
         public Dictionary<int, CWaves> Waves
         {
             get { return _Waves; }
@@ -57,6 +61,7 @@ namespace lorsadex.data.study
 
         Dictionary<int, CWaves> _WavesPressure;
 
+        [JsonProperty]
         public Dictionary<int, CWaves> WavesPressure
         {
             get { return _WavesPressure; }
@@ -65,6 +70,7 @@ namespace lorsadex.data.study
 
         Dictionary<int, CWaves> _WavesTemperature;
 
+        [JsonProperty]
         public Dictionary<int, CWaves> WavesTemperature
         {
             get { return _WavesTemperature; }
@@ -192,7 +198,7 @@ namespace lorsadex.data.study
         /// Succeeds only for a purely numeric manual entry or a calculated value. Any trailing
         /// comment text makes it return false, even when the leading digits parse.
         /// </summary>
-        public bool GetPressure(int index, out float pressure)
+        public bool GetPressure(int index, ref float pressure)
         {
             string pressureNum = null;
             string comment = null;
@@ -277,9 +283,9 @@ namespace lorsadex.data.study
         /// Returns false when the manual text is not numeric, although the unit flags are still set
         /// by the call above.
         /// </summary>
-        public bool GetTemperature(int index, out float temperature, out Boolean IsCelsius, out Boolean IsFahrenheit)
+        public bool GetTemperature(int index, ref float temperature, ref Boolean IsCelsius, ref Boolean IsFahrenheit)
         {
-            string temperatureValue = GetTemperature(index, out IsCelsius, out IsFahrenheit);
+            string temperatureValue = GetTemperature(index, ref IsCelsius, ref IsFahrenheit);
             if (float.TryParse(temperatureValue, out temperature) == false)
                 return false;
             else
@@ -288,12 +294,12 @@ namespace lorsadex.data.study
 
         public string GetTemperature(int index)
         {
-            Boolean IsCelsius;
-            Boolean IsFahrenheit;
-            return GetTemperature(index, out IsCelsius, out IsFahrenheit);
+            Boolean IsCelsius = false;
+            Boolean IsFahrenheit = false;
+            return GetTemperature(index, ref IsCelsius, ref IsFahrenheit);
         }
 
-        public string GetTemperature(int index, out Boolean IsCelsius, out Boolean IsFahrenheit)
+        public string GetTemperature(int index, ref Boolean IsCelsius, ref Boolean IsFahrenheit)
         {
             IsCelsius = false;
             IsFahrenheit = false;

@@ -56,6 +56,7 @@ namespace lorsadex.data.study
 
         CStudyRec _StudyRec;
 
+        [JsonProperty]
         public CStudyRec StudyRec
         {
             get { return _StudyRec; }
@@ -64,6 +65,7 @@ namespace lorsadex.data.study
 
         CPatient _Patient;
 
+        [JsonProperty]
         public CPatient Patient
         {
             get { return _Patient; }
@@ -72,6 +74,7 @@ namespace lorsadex.data.study
 
         CClinic _Clinic;
 
+        [JsonProperty]
         public CClinic Clinic
         {
             get { return _Clinic; }
@@ -80,6 +83,7 @@ namespace lorsadex.data.study
 
         CHistory _History;
 
+        [JsonProperty]
         public CHistory History
         {
             get { return _History; }
@@ -88,6 +92,7 @@ namespace lorsadex.data.study
 
         CSummary _Summary;
 
+        [JsonProperty]
         public CSummary Summary
         {
             get { return _Summary; }
@@ -96,6 +101,7 @@ namespace lorsadex.data.study
 
         CTests _Tests;
 
+        [JsonProperty]
         public CTests Tests
         {
             get { return _Tests; }

@@ -15,6 +15,7 @@ namespace lorsadex.data.study
         #region Properties
 
         private int _version;
+        [JsonProperty]
         public int Version
         {
             get { return _version; }
@@ -23,6 +24,7 @@ namespace lorsadex.data.study
 
         eStudyType _StudyType;
 
+        [JsonProperty]
         public eStudyType StudyType
         {
             get { return _StudyType; }
@@ -31,6 +33,7 @@ namespace lorsadex.data.study
 
         string _StudyName;
 
+        [JsonProperty]
         public string StudyName
         {
             get { return _StudyName; }
@@ -39,6 +42,7 @@ namespace lorsadex.data.study
 
         DateTime _StudyDate;
 
+        [JsonProperty]
         public DateTime StudyDate
         {
             get { return _StudyDate; }
@@ -47,6 +51,7 @@ namespace lorsadex.data.study
 
         Guid _StudyGUID;
 
+        [JsonProperty]
         public Guid StudyGUID
         {
             get { return _StudyGUID; }
@@ -55,6 +60,7 @@ namespace lorsadex.data.study
 
         DateTime _StudyDateTimeCreated;
 
+        [JsonProperty]
         public DateTime StudyDateTimeCreated
         {
             get { return _StudyDateTimeCreated; }
@@ -63,6 +69,7 @@ namespace lorsadex.data.study
 
         DateTime studyDateTimeSendDICOM;
 
+        [JsonProperty]
         public DateTime StudyDateTimeSendDICOM
         {
             get { return studyDateTimeSendDICOM; }
@@ -71,6 +78,7 @@ namespace lorsadex.data.study
 
         DateTime _StudyDateTimeFirstInput;
 
+        [JsonProperty]
         public DateTime StudyDateTimeFirstInput
         {
             get { return _StudyDateTimeFirstInput; }
@@ -79,6 +87,7 @@ namespace lorsadex.data.study
 
         DateTime _StudyDateTimeModified;
 
+        [JsonProperty]
         public DateTime StudyDateTimeModified
         {
             get { return _StudyDateTimeModified; }
@@ -87,6 +96,7 @@ namespace lorsadex.data.study
 
         bool _StudyCreatedFromMWL;
 
+        [JsonProperty]
         public bool StudyCreatedFromMWL
         {
             get { return _StudyCreatedFromMWL; }
@@ -98,6 +108,7 @@ namespace lorsadex.data.study
         //
         string studyID;
 
+        [JsonProperty]
         public string StudyID
         {
             get { return studyID; }
@@ -106,6 +117,7 @@ namespace lorsadex.data.study
 
         string _StudyInstanceUID;
 
+        [JsonProperty]
         public string StudyInstanceUID
         {
             get { return _StudyInstanceUID; }
@@ -114,6 +126,7 @@ namespace lorsadex.data.study
 
         Version appVersionRaw;
 
+        [JsonProperty]
         public Version AppVersionRaw
         {
             get { return appVersionRaw; }
@@ -122,6 +135,7 @@ namespace lorsadex.data.study
 
         string _StudyPrimaryDeviceModel;
 
+        [JsonProperty]
         public string StudyPrimaryDeviceModel
         {
             get { return _StudyPrimaryDeviceModel; }
@@ -130,6 +144,7 @@ namespace lorsadex.data.study
 
         string _StudyPrimaryDeviceSerial;
 
+        [JsonProperty]
         public string StudyPrimaryDeviceSerial
         {
             get { return _StudyPrimaryDeviceSerial; }
@@ -147,6 +162,7 @@ namespace lorsadex.data.study
         /// while showing the real make/model and the SN of the device
         /// that's out being repaired or calibrated
         /// </summary>
+        [JsonProperty]
         public string PrimaryDeviceSerialInternal
         {
             get { return primaryDeviceSerialInternal; }

@@ -15,6 +15,7 @@ namespace lorsadex.data.study
         #region Properties
 
         private int _version;
+        [JsonProperty]
         public int Version
         {
             get { return _version; }
@@ -23,6 +24,7 @@ namespace lorsadex.data.study
 
         CNotes _Notes;
 
+        [JsonProperty]
         public CNotes Notes
         {
             get { return _Notes; }
@@ -31,6 +33,7 @@ namespace lorsadex.data.study
 
         ObservableCollection<CCachedFile> images;
 
+        [JsonProperty]
         public ObservableCollection<CCachedFile> Images
         {
             get { return images; }
@@ -40,6 +43,7 @@ namespace lorsadex.data.study
 
         string signatureName;
 
+        [JsonProperty]
         public string SignatureName
         {
             get { return signatureName; }
@@ -49,6 +53,7 @@ namespace lorsadex.data.study
 
         DateTime signatureDateTime;
 
+        [JsonProperty]
         public DateTime SignatureDateTime
         {
             get { return signatureDateTime; }
@@ -58,6 +63,7 @@ namespace lorsadex.data.study
 
         CCachedFile signatureImage;
 
+        [JsonProperty]
         public CCachedFile SignatureImage
         {
             get { return signatureImage; }

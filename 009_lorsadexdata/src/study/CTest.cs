@@ -465,11 +465,11 @@ namespace lorsadex.data.study
 			}
 			foreach (CTest tTest in tTests)
 			{
-				float tMax = 0;
+				float tMax = 0, tValue = 0;
 				foreach (CSite tSite in tTest.Sites ?? new List<CSite>())
 				{
 					if (tSite.Region != null && tSite.Region.IsLocation(eRegionLocation.brachial)
-						&& tTest.GetSiteData(Study, tSite) is CSiteData tData && tData.GetPressure(index, out float tValue))
+						&& tTest.GetSiteData(Study, tSite) is CSiteData tData && tData.GetPressure(index, ref tValue))
 					{
 						tMax = Math.Max(tMax, tValue);
 					}

@@ -92,7 +92,7 @@ namespace lorsadex.data.scope.wave
         {
             return this.TotalSamples() / this.SampleRate;
         }
-        public bool Dequeue(out byte[] Sample)
+        public bool Dequeue(ref byte[] Sample)
         {
             // Advances the shared tail; the overload below lets a caller walk with its own cursor
             // and leave BufTail alone.
