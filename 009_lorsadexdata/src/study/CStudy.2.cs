@@ -186,11 +186,11 @@ namespace lorsadex.data.study
 
         // Names the callers use for the members above
         None = NotDefined, Undefined = NotDefined, _Undefined = NotDefined,
-        Lower = L, LOWER = L, eStudyLower = L, Left = L, Regular = L, BrachialIndex = L, BP_FORM = L,
+        Lower = L, LOWER = L, eStudyLower = L, Left = L, Regular = L, BrachialIndex = L, BP_FORM = L, STOP_MODE_FORM = L, STOP_STUDY = L,
         Upper = U, UPPER = U, eStudyUpper = U, Right = U, UpperVenous = U, BLADDER_FORM = U,
         VENOUS = V, eStudyVarices = V, RESTING = V, LowerVenous = V, VOID_FORM = V,
         UpperLower = LU, RESTINGLU = LU, Arterial = A, ABR = A, EABR = E,
         // Study types the callers name that have no member above
-        STOP_MODE_FORM = 64, STOP_STUDY = 128, AVF = 256, Renal = 512, Legacy = 1024, Demo = 2048,
+        AVF = 64, Renal = 128, Legacy = 256, Demo = 512,
     }
 }

@@ -81,9 +81,10 @@ namespace lorsadex.data.study
 		Venous_Reflux = vReflux, VenousReflux = vReflux,
 
 		// Test types the callers name that have no member above. DIDIFLOWRATE must stay the lowest
-		// test type (DataTestVM.SetTestView), so it sits below lABI.
+		// test type (DataTestVM.SetTestView), so it sits below lABI; the others are negative, so they
+		// fall in no study type's range and get no test page.
 		DIDIFLOWRATE = 99,
-		DIDINASAL = 400, DIDITESTS, PVRFLOW, PVRPRESSURES, PVRTESTS, Epap, Pap, STOP, CountSTOP, STOPBANG, CountSTOPBANG,
+		DIDINASAL = -100, DIDITESTS, PVRFLOW, PVRPRESSURES, PVRTESTS, Epap, Pap, STOP, CountSTOP, STOPBANG, CountSTOPBANG,
 		EpotMvcL, EpotMvcR, RomePotMvcL, RomePotMvcR, RomeL, Ape1L, Strength, StrengthExercise, Neurologic,
 		CEREBRAL_TCD_D, CEREBRAL_TCD_P, CEREBRAL_TCD_V, CEREBRAL_TEN_D, CEREBRAL_TEN_P, CEREBRAL_TEN_V, CPT_ABI_MI2,
 		ArteryLowerPVR, ArteryLowerNotes, ArteryUpperPVR, ArteryUpperNotes,
