@@ -101,9 +101,10 @@ namespace lorsadex.data.study
 
 		// Names the callers use for the members above
 		Unknown = NotDefined, Z1 = T1S1, S1T1 = T1S1, TestResting = T1S1, ZN = TnS1Fold, STnFold = TnS1Fold, TestResting1Wave = TnS1Fold,
-		ZnRL = TnS1Split, RL = TnS1Split, TestSymmetry = TnS1Split, TestPalmarHyper = T1Sn,
+		ZnRL = TnS1Split, RL = TnS1Split, TestSymmetry = TnS1Split, Resting_Stressed = TnS1Split, Peripheral_Stressed_Post = TnS1Split,
+		TestPalmarHyper = T1Sn,
 		// View types the callers name that have no member above
-		Carotid_Stressed_BySide = 1, Carotid_Stressed_Post, Peripheral_Stressed_Post, Resting_Stressed
+		Carotid_Stressed_BySide = 1, Carotid_Stressed_Post
 	}
 }
 

@@ -19,13 +19,13 @@ namespace lorsadex.data.scope.wave
 		// Names the callers use for the members above
 		None = NotDefined, none = NotDefined, Unknown = NotDefined, all = Any,
 		Numeric = Text, eTestTextNumeric = Text, Compute = Text,
-		Waves = Wave, ACQUIRE_WAVE = Wave, ALGO = Wave, Note = Wave, Capture = Wave, COMPOUND = Wave,
+		Waves = Wave, ACQUIRE_WAVE = Wave, ALGO = Wave, Note = Wave, Capture = Wave, COMPOUND = Wave, PW = Wave,
 		Done = Wave, Scope2x2 = Wave, spectral = Wave, LimitedSimultaneous = Wave,
 		Pressures = Pressure, ACQUIRE_PRESSURE = Pressure, PVR_LOOP = Pressure, Measure = Pressure,
-		NIBP = Pressure, BPR = Pressure, Auto = Pressure, Calibrate = Pressure,
+		NIBP = Pressure, BPR = Pressure, Auto = Pressure, Calibrate = Pressure, M = Pressure,
 		TEMPERATURE = Temperature, ACQUIRE_TEMPERATURE = Temperature, MEMS = Temperature, Freeze = Temperature,
 		// Modes the callers name that have no member above
-		FRAME = 16, ECG = 32, M = 64, PW = 128
+		FRAME = 16, ECG = 32
 	}
 
 	public enum eMarkerType

@@ -31,8 +31,9 @@ namespace lorsadex.data.scope.wave
 		Inf = Inflator, Input = Inflator, INFLATOR = Inflator, MODULE_INFLATOR = Inflator, VI4100_Inf = Inflator, _37D = Inflator,
 		Temp = Temperature, INFORMAL = Temperature,
 		CardioModule = Doppler | DopplerHi | DopplerLo, CWD = CardioModule, ChannelModule = PPG | PVR,
+		LP1 = Doppler, LP2 = PPG, LP3 = PVR,
 		// Modules the callers name that have no member above
-		LP1 = 1ul << 32, LP2 = 1ul << 33, LP3 = 1ul << 34, PWD = 1ul << 35, IVCF = 1ul << 36, TF = 1ul << 37
+		PWD = 1ul << 32, IVCF = 1ul << 33, TF = 1ul << 34
 	}
 
 	public enum ePower
