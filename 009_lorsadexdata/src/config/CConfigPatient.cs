@@ -46,7 +46,7 @@ namespace lorsadex.data.config
             // callback stays set and those defaults are saved by SaveOnlyIfDirty.
             IsDirty = false; // We will throw away the initial config changes
 
-            thisSerializable = CConfigPatient_Serializable.Load(pathFileName, OnVerify);
+            CConfigPatient_Serializable.Load(pathFileName, OnVerify);
         }
 
         public void Save(CDirLORSADEX DirLORSADEX)

@@ -9,6 +9,7 @@ using lorsadex.data.common;
 using lorsadex.data.config;
 using lorsadex.data.study;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace lorsadex.data.filer
 {
@@ -69,7 +70,7 @@ namespace lorsadex.data.filer
 
 		internal static void Write(CStudy Study, string pathFileName, string xpsFile)
 		{
-			string json = JsonConvert.SerializeObject(Study);
+			string json = ToJson(Study, Formatting.None);
 			CBaseDir.VerifyPathExist(Path.GetDirectoryName(pathFileName));
 			using (ZipFile zipFile = new ZipFile())
 			{
@@ -107,19 +108,11 @@ namespace lorsadex.data.filer
 				{
 					return null;
 				}
-				int errors = 0;
-				JsonSerializerSettings settings = new JsonSerializerSettings
-				{
-					Error = (sender, args) => { errors++; args.ErrorContext.Handled = true; }
-				};
 				CStudy study;
+				int errors;
 				using (StreamReader reader = new StreamReader(entry.OpenReader()))
 				{
-					study = JsonConvert.DeserializeObject<CStudy>(reader.ReadToEnd(), settings);
-				}
-				if (study == null)
-				{
-					return null;
+					study = FromJson(reader.ReadToEnd(), out errors);
 				}
 				ZipEntry report = zipFile[EntryReport];
 				if (report != null && withReport)
@@ -138,6 +131,45 @@ namespace lorsadex.data.filer
 				study.IsReportDirty = report == null;
 				return study;
 			}
+		}
+
+		/// <summary>
+		/// The study's stored parts as a JSON object. CStudy itself is not reflected over, since
+		/// it also holds the report document.
+		/// </summary>
+		internal static string ToJson(CStudy Study, Formatting formatting)
+		{
+			JsonSerializer serializer = JsonSerializer.CreateDefault();
+			JObject jObject = new JObject();
+			foreach ((string name, object value) in new (string, object)[] { (nameof(CStudy.StudyRec), Study.StudyRec),
+				(nameof(CStudy.Patient), Study.Patient), (nameof(CStudy.Clinic), Study.Clinic), (nameof(CStudy.History), Study.History),
+				(nameof(CStudy.Summary), Study.Summary), (nameof(CStudy.Tests), Study.Tests) })
+			{
+				jObject.Add(name, value == null ? JValue.CreateNull() : JToken.FromObject(value, serializer));
+			}
+			return jObject.ToString(formatting);
+		}
+
+		/// <summary>
+		/// A part that cannot be read is counted in errors and keeps its new-study value.
+		/// </summary>
+		internal static CStudy FromJson(string json, out int errors)
+		{
+			int count = 0;
+			JsonSerializer serializer = JsonSerializer.CreateDefault(new JsonSerializerSettings
+			{
+				Error = (sender, args) => { count++; args.ErrorContext.Handled = true; }
+			});
+			JObject jObject = JObject.Parse(json);
+			CStudy study = new CStudy(eStudyType.NotDefined);
+			study.StudyRec = jObject[nameof(CStudy.StudyRec)]?.ToObject<CStudyRec>(serializer) ?? study.StudyRec;
+			study.Patient = jObject[nameof(CStudy.Patient)]?.ToObject<CPatient>(serializer) ?? study.Patient;
+			study.Clinic = jObject[nameof(CStudy.Clinic)]?.ToObject<CClinic>(serializer) ?? study.Clinic;
+			study.History = jObject[nameof(CStudy.History)]?.ToObject<CHistory>(serializer) ?? study.History;
+			study.Summary = jObject[nameof(CStudy.Summary)]?.ToObject<CSummary>(serializer) ?? study.Summary;
+			study.Tests = jObject[nameof(CStudy.Tests)]?.ToObject<CTests>(serializer) ?? study.Tests;
+			errors = count;
+			return study;
 		}
 
 		public static string GetTempFileNamePDF(CDirLORSADEX DirLORSADEX)

@@ -17,7 +17,7 @@ namespace lorsadex.data.filer
 		{
 			try
 			{
-				return JsonConvert.SerializeObject(Study, Formatting.Indented);
+				return CFiler.ToJson(Study, Formatting.Indented);
 			}
 			catch (Exception ex)
 			{

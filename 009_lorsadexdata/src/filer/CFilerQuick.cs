@@ -23,7 +23,7 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public static Task StudyWriteQuickAsync(CStudy Study, CDirLORSADEX DirLORSADEX)
 		{
-			CStudy copy = JsonConvert.DeserializeObject<CStudy>(JsonConvert.SerializeObject(Study));
+			CStudy copy = CFiler.FromJson(CFiler.ToJson(Study, Formatting.None), out int errors);
 			string path = PathQuick(DirLORSADEX);
 			return Task.Run(() =>
 			{

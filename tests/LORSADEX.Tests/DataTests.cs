@@ -1,0 +1,228 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using lorsadex.data.config;
+using lorsadex.data.filer;
+using lorsadex.data.scope.wave;
+using lorsadex.data.study;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LORSADEX.Tests
+{
+    public class DataTests : IDisposable
+    {
+        readonly string root = Path.Combine(Path.GetTempPath(), "lorsadex-data-" + Guid.NewGuid().ToString("N"));
+        readonly CDirLORSADEX dir;
+
+        public DataTests() { dir = new CDirLORSADEX(Path.Combine(root, "exe"), Path.Combine(root, "data")); }
+
+        public void Dispose() { Directory.Delete(root, true); }
+
+        /// <summary>Progress that reports on the calling thread, so the test sees every report in order.</summary>
+        class SyncProgress : IProgress<CFilerIndexRec>
+        {
+            public readonly List<CFilerIndexRec> Reports = new();
+            readonly Action<CFilerIndexRec> then;
+            public SyncProgress(Action<CFilerIndexRec> then) { this.then = then; }
+            public void Report(CFilerIndexRec value) { Reports.Add(value); then(value); }
+        }
+
+        static CSite Site(CTest test, eRegionLocation location, eRegionAttribute side) =>
+            test.Sites.First(s => s.Region.Location == location && s.Region.IsAttribute(side));
+
+        static CStudy NewStudy(string last, DateTime created)
+        {
+            CStudy study = new CStudy(eStudyType.L);
+            study.StudyRec.StudyDateTimeCreated = created;
+            study.Patient.PatientNameLast = last;
+            study.Patient.PatientNameFirst = "Ann";
+            study.Patient.PatientDOB = new DateTime(1950, 3, 4);
+            study.History.PrimaryIndication.Answer = "Claudication";
+            study.History.QuestionList.Add(new CQuestion { Question = "Smoke", AnswerList = "NeverPreviousCurrent", Answer = "Previous" });
+            study.History.Notes.NoteData = "history note";
+            study.Clinic.ReadBy1 = "Dr. Who";
+
+            CTest test = study.Tests.GetTest(eTestType.lABI, true);
+            test.Notes.NoteData = "test note";
+            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, "120");
+            test.SaveManualPressure(study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, "108");
+            CWave wave = new CWave(100, -1000, 1000, eModality.PVR);
+            for (int i = 0; i < 250; i++) wave.Enqueue(i % 50);
+            test.GetSiteData(study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.left), save: true)
+                .SaveWaves(eAcquireMode.Wave, new CWaves(wave), 0);
+            return study;
+        }
+
+        [Fact]
+        public void StudySavedAndReadBackEqual()
+        {
+            CStudy study = NewStudy("Smith", DateTime.Now);
+            CFiler.StudyWrite(study, dir);
+            Assert.False(study.IsDataDirty);
+
+            CStudy read = CFiler.StudyRead(dir, new CFilerIndexRec { PathRelative = CFiler.StudyPathRelative(study) });
+            Assert.Equal(0, read.CountFileReadErrors);
+            Assert.Equal(study.StudyRec.StudyGUID, read.StudyRec.StudyGUID);
+            Assert.Equal("Smith, Ann", read.Patient.FormatPatientName());
+            Assert.Equal(study.Patient.PatientDOB, read.Patient.PatientDOB);
+            Assert.Equal("Claudication", read.History.PrimaryIndication.Answer);
+            Assert.Equal("Previous", read.History.QuestionList.Single().Answer);
+            Assert.Equal("history note", read.History.Notes.NoteData);
+            Assert.Equal("Dr. Who", read.Clinic.ReadBy1);
+
+            CTest test = read.Tests.GetTest(eTestType.lABI);
+            Assert.Equal("test note", test.Notes.NoteData);
+            float pressure = 0;
+            Assert.True(test.GetSiteData(read, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right)).GetPressure(0, ref pressure));
+            Assert.Equal(108f, pressure);
+            CWave wave = test.GetSiteWaves(read, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.left), 0, eAcquireMode.Wave).GetWave(eModality.Wave);
+            Assert.Equal(Enumerable.Range(0, 250).Select(i => (float)(i % 50)), wave.ToList());
+            Assert.Equal(100m, wave.SampleRate);
+
+            Assert.Null(CFiler.StudyRead(dir, new CFilerIndexRec { PathRelative = "rec00000000.LORSADEX" }));
+        }
+
+        [Fact]
+        public async Task QuickSaveRecoveredOnceThenGone()
+        {
+            CStudy study = NewStudy("Quick", DateTime.Now);
+            await CFilerQuick.StudyWriteQuickAsync(study, dir);
+
+            CStudy recovered = CFilerQuick.StudyReadQuick(dir);
+            Assert.Equal("Quick", recovered.Patient.PatientNameLast);
+            Assert.True(recovered.IsDataDirty);
+            Assert.Null(CFilerQuick.StudyReadQuick(dir));
+
+            // A normal save drops a quick save made before it.
+            await CFilerQuick.StudyWriteQuickAsync(study, dir);
+            CFiler.StudyWrite(study, dir);
+            Assert.Null(CFilerQuick.StudyReadQuick(dir));
+        }
+
+        [Fact]
+        public async Task IndexRebuiltFromFilesAndOldStudyDeleted()
+        {
+            CStudy recent = NewStudy("Recent", DateTime.Now.AddDays(-2));
+            CStudy old = NewStudy("Old", DateTime.Now.AddDays(-40));
+            CFiler.StudyWrite(recent, dir);
+            CFiler.StudyWrite(old, dir);
+
+            CFilerIndex index = new CFilerIndex(dir);
+            SyncProgress progress = null;
+            progress = new SyncProgress(rec => { if (rec != null) index.AddFileToIndexGuiThread(rec); });
+            await index.RebuildIndexAsync(CancellationToken.None, progress);
+            Assert.Null(progress.Reports[0]);
+            Assert.Equal(2, index.RebuildIndexCount);
+            Assert.Equal(new[] { "Old", "Recent" }, index.StudyRecs.Select(r => r.NameLast).OrderBy(n => n));
+
+            CancellationTokenSource cts = new CancellationTokenSource();
+            SyncProgress cancelling = new SyncProgress(rec => cts.Cancel());
+            await Assert.ThrowsAnyAsync<OperationCanceledException>(() => index.RebuildIndexAsync(cts.Token, cancelling));
+            Assert.Single(cancelling.Reports);
+
+            await index.RebuildIndexAsync(CancellationToken.None, progress);
+            index.SaveIndex();
+            Assert.Equal(1, index.DeleteOldStudies(30));
+            Assert.False(File.Exists(Path.Combine(dir.DirArchives, CFiler.StudyPathRelative(old))));
+            CFilerIndex reloaded = new CFilerIndex(dir);
+            reloaded.LoadIndex();
+            Assert.Equal("Recent", reloaded.StudyRecs.Single().NameLast);
+        }
+
+        [Fact]
+        public void StudyExportedAsJson()
+        {
+            string json = CFilerJson.ConvertToJson(NewStudy("Jones", DateTime.Now));
+            Assert.Contains("\"PatientNameLast\": \"Jones\"", json);
+            Assert.Contains("\"ManualPressure\": \"108\"", json);
+            Assert.Contains("\"NoteData\": \"test note\"", json);
+        }
+
+        [Fact]
+        public void PressureAndBrachialIndex()
+        {
+            CStudy study = NewStudy("Bi", DateTime.Now);
+            CTest test = study.Tests.GetTest(eTestType.lABI);
+            string pressure = "stale", bi = "stale";
+            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, ref pressure, ref bi);
+            Assert.Equal("108", pressure);
+            Assert.Equal((0.90).ToString("F2"), bi);
+
+            // The brachial site itself gets no index; the higher brachial pressure is the reference.
+            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.left), 0, "135");
+            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, ref pressure, ref bi);
+            Assert.Equal("120", pressure);
+            Assert.Null(bi);
+            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, ref pressure, ref bi);
+            Assert.Equal((0.80).ToString("F2"), bi);
+
+            // Without any brachial pressure there is no index; a site without data gives nothing.
+            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, "");
+            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.left), 0, "NC");
+            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, ref pressure, ref bi);
+            Assert.Equal("108", pressure);
+            Assert.Null(bi);
+            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.anklePedisDorsalis, eRegionAttribute.left), 0, ref pressure, ref bi);
+            Assert.Null(pressure);
+        }
+
+        [Fact]
+        public void SettingsDefaultsSavedLoadedAndOldVersionsReset()
+        {
+            CConfigSettings settings = new CConfigSettings(dir);
+            Assert.Equal(40, settings.ConfigScope.GridSizeHeightMM);
+            Assert.Equal(11m, settings.ConfigReport.PageHeight);
+            Assert.Equal("Edema", settings.ConfigHistory.QuestionList[0].Question);
+            CTest abi = settings.ConfigTests.ConfigTest(eTestType.lABI);
+            Assert.Equal(6, abi.Sites.Count);
+            Assert.True(settings.ConfigTests.IsTestVisible(eTestType.lABI));
+
+            settings.ConfigScope.GridSizeHeightMM = 50;
+            settings.ConfigScope.GetScopeChanSettings(eModule.Doppler, eAcquireMode.Wave).LPF = 33;
+            settings.ConfigReport.FontFamily = "Arial";
+            abi.Hide = true;
+            abi.Sites[1].Hide = true;
+            settings.ConfigHistory.QuestionList[0].Question = "Swelling";
+            settings.ConfigPatient.SaveExaminedBy("Dr. A");
+            settings.ConfigEmail.ServerAddress = "127.0.0.1";
+            settings.ConfigHipaa.DaysBeforeDelete = 30;
+            settings.ConfigDicomMwl.InstitutionName = "Clinic";
+            settings.ConfigAppColor.AppBackground = "#FF102030";
+            settings.Save(dir);
+
+            CConfigSettings loaded = new CConfigSettings(dir);
+            Assert.Equal(50, loaded.ConfigScope.GridSizeHeightMM);
+            Assert.Equal(33, loaded.ConfigScope.GetScopeChanSettings(eModule.Doppler, eAcquireMode.Wave).LPF);
+            Assert.Equal("Arial", loaded.ConfigReport.FontFamily);
+            Assert.False(loaded.ConfigTests.IsTestVisible(eTestType.lABI));
+            Assert.True(loaded.ConfigTests.ConfigTest(eTestType.lABI).Sites[1].Hide);
+            Assert.Equal(eRegionLocation.brachial, loaded.ConfigTests.ConfigTest(eTestType.lABI).Sites[1].Region.Location);
+            Assert.Equal("Swelling", loaded.ConfigHistory.QuestionList[0].Question);
+            Assert.Contains("Dr. A", loaded.ConfigPatient.ExaminedByList);
+            Assert.Equal("127.0.0.1", loaded.ConfigEmail.ServerAddress);
+            Assert.Equal(30, loaded.ConfigHipaa.DaysBeforeDelete);
+            Assert.Equal("Clinic", loaded.ConfigDicomMwl.InstitutionName);
+            Assert.Equal("#FF102030", loaded.ConfigAppColor.AppBackground);
+
+            // A file stored by an older version of scope, report, tests, history or patient
+            // settings reads back as defaults.
+            foreach (string path in new[] { dir.PathSettingsScope, dir.PathSettingsReport, dir.PathSettingsTests, dir.PathSettingsHistory, dir.PathSettingsPatient })
+            {
+                JObject json = JObject.Parse(File.ReadAllText(path));
+                json["version"] = (int)json["version"] - 1;
+                File.WriteAllText(path, json.ToString());
+            }
+            CConfigSettings reset = new CConfigSettings(dir);
+            Assert.Equal(40, reset.ConfigScope.GridSizeHeightMM);
+            Assert.Equal("Segoe UI", reset.ConfigReport.FontFamily);
+            Assert.True(reset.ConfigTests.IsTestVisible(eTestType.lABI));
+            Assert.Equal("Edema", reset.ConfigHistory.QuestionList[0].Question);
+            Assert.DoesNotContain("Dr. A", reset.ConfigPatient.ExaminedByList);
+            Assert.Equal(30, reset.ConfigHipaa.DaysBeforeDelete);
+        }
+    }
+}
