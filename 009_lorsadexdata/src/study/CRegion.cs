@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -36,12 +37,23 @@ namespace lorsadex.data.study
 			get
 			{
 				string side = IsAttribute(eRegionAttribute.right) ? "Right " : IsAttribute(eRegionAttribute.left) ? "Left " : "";
-				string name = Location.ToString();
+				string name = LocationName(Location);
 				name = Regex.Replace(name, "^(df|dt)([1-5])$", m => (m.Groups[1].Value == "df" ? "Digit Finger " : "Digit Toe ") + m.Groups[2].Value);
 				name = Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
 				int n = NAttribute();
 				return side + char.ToUpper(name[0]) + name.Substring(1) + (n > 0 ? " " + n : "");
 			}
+		}
+
+		/// <summary>
+		/// The first declared name of the location; names declared later for the same value
+		/// (aliases) are not used, while ToString could return any of them.
+		/// </summary>
+		public static string LocationName(eRegionLocation Location)
+		{
+			FieldInfo field = typeof(eRegionLocation).GetFields(BindingFlags.Public | BindingFlags.Static)
+				.FirstOrDefault(f => (eRegionLocation)f.GetValue(null) == Location);
+			return field?.Name ?? Location.ToString();
 		}
 
 		/// <summary>

@@ -128,7 +128,7 @@ namespace lorsadex.data.study
 
 		public string ToolTipSite
 		{
-			get { return Region == null ? null : string.Format("{0} ({1})", Region.Description, Region.Location); }
+			get { return Region == null ? null : string.Format("{0} ({1})", Region.Description, CRegion.LocationName(Region.Location)); }
 		}
 
 		/// <summary>

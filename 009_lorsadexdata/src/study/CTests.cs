@@ -45,7 +45,7 @@ namespace lorsadex.data.study
 			return tTest != null && tTest.HasData();
 		}
 
-		static IEnumerable<eTestType> AllTests => Enum.GetValues(typeof(eTestType)).Cast<eTestType>().Where(t => (int)t >= 100);
+		static IEnumerable<eTestType> AllTests => Enum.GetValues(typeof(eTestType)).Cast<eTestType>().Where(t => (int)t >= 100).Distinct();
 
 		/// <summary>
 		/// Screen order without the ABI/WBI and complete tests, which the config list puts first.
@@ -54,7 +54,8 @@ namespace lorsadex.data.study
 			AllTests.Where(t => t != eTestType.lABI && t != eTestType.lComplete && t != eTestType.uWBI && t != eTestType.uComplete);
 
 		/// <summary>
-		/// Report order: every test type by number, so ABI comes before the other lower tests.
+		/// Report order: every test type by number, so ABI comes before the other lower tests. Names
+		/// that share a value (aliases) appear once.
 		/// </summary>
 		public static IEnumerable<eTestType> TestTypesOrderedByReport => AllTests;
 	}
