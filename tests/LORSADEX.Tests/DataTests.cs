@@ -134,12 +134,21 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
-        public void StudyExportedAsJson()
+        public void StudyExportedAsJsonAndXml()
         {
-            string json = CFilerJson.ConvertToJson(NewStudy("Jones", DateTime.Now));
+            CStudy study = NewStudy("Jones", DateTime.Now);
+            string json = CFilerJson.ConvertToJson(study);
             Assert.Contains("\"PatientNameLast\": \"Jones\"", json);
             Assert.Contains("\"ManualPressure\": \"108\"", json);
             Assert.Contains("\"NoteData\": \"test note\"", json);
+
+            CTest seg = study.Tests.GetTest(eTestType.lSegPressures, true);
+            seg.SaveManualPressure(study, Site(seg, eRegionLocation.ankleTibialPosterior, eRegionAttribute.left), 0, "95");
+            lorsadex.data.export.CExportStudy.ExportXML(study, root);
+            string xml = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(
+                Path.Combine(root, Path.GetFileNameWithoutExtension(CFiler.StudyPathRelative(study)), "master.xml")), @">\s+<", "><");
+            Assert.Contains("<SiteID>T-47600</SiteID><SampleType>Pressure</SampleType><Description>Left Ankle Tibial Posterior</Description>", xml);
+            Assert.Contains("<Side>Left</Side><Reading><ReadingID></ReadingID><ReadingValue>95</ReadingValue>", xml);
         }
 
         [Fact]
