@@ -147,7 +147,7 @@ namespace LORSADEX.Tests
             lorsadex.data.export.CExportStudy.ExportXML(study, root);
             string xml = System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(
                 Path.Combine(root, Path.GetFileNameWithoutExtension(CFiler.StudyPathRelative(study)), "master.xml")), @">\s+<", "><");
-            Assert.Contains("<SiteID>T-47600</SiteID><SampleType>Pressure</SampleType><Description>Left Ankle Tibial Posterior</Description>", xml);
+            Assert.Contains("<SiteID>T-47600</SiteID><SampleType>Pressure</SampleType><Description>Ankle Tibial Posterior</Description>", xml);
             Assert.Contains("<Side>Left</Side><Reading><ReadingID></ReadingID><ReadingValue>95</ReadingValue>", xml);
         }
 

@@ -30,18 +30,18 @@ namespace lorsadex.data.study
 		public eRegionAttribute LocationAttribute { get; set; }
 
 		/// <summary>
-		/// Display text, e.g. "Right Ankle Tibial Posterior" or "Left Digit Toe 1".
+		/// Display text without the side, which callers show apart: e.g. "Ankle Tibial Posterior",
+		/// "Digit Toe 1", or "Calf 2" for the n2 site of a location.
 		/// </summary>
 		public string Description
 		{
 			get
 			{
-				string side = IsAttribute(eRegionAttribute.right) ? "Right " : IsAttribute(eRegionAttribute.left) ? "Left " : "";
 				string name = LocationName(Location);
 				name = Regex.Replace(name, "^(df|dt)([1-5])$", m => (m.Groups[1].Value == "df" ? "Digit Finger " : "Digit Toe ") + m.Groups[2].Value);
 				name = Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
 				int n = NAttribute();
-				return side + char.ToUpper(name[0]) + name.Substring(1) + (n > 0 ? " " + n : "");
+				return char.ToUpper(name[0]) + name.Substring(1) + (n > 0 ? " " + n : "");
 			}
 		}
 

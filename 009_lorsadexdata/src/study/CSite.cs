@@ -121,14 +121,22 @@ namespace lorsadex.data.study
 			set { SetProperty(ref _ModalityAvailablePressure, value); }
 		}
 
+		/// <summary>
+		/// The side as "R " or "L ", then the region, e.g. "R Brachial".
+		/// </summary>
 		public string Name
 		{
-			get { return Region?.Description; }
+			get { return Region == null ? null : Side("R ", "L ") + Region.Description; }
 		}
 
 		public string ToolTipSite
 		{
-			get { return Region == null ? null : string.Format("{0} ({1})", Region.Description, CRegion.LocationName(Region.Location)); }
+			get { return Region == null ? null : Side("Right ", "Left ") + Region.Description; }
+		}
+
+		string Side(string right, string left)
+		{
+			return Region.IsAttribute(eRegionAttribute.right) ? right : Region.IsAttribute(eRegionAttribute.left) ? left : "";
 		}
 
 		/// <summary>
