@@ -77,7 +77,7 @@ namespace lorsadex.controls
             Attachment[] attachments = null;
 
             string strBody = "ping";
-            CEmail.Send(Window.GetWindow(this), "Email Test", ConfigEmail.UserName, "support@vendor.example", strBody, "LORSADEX email Config Test",
+            CEmail.Send(Window.GetWindow(this), "Email Test", ConfigEmail.UserName, "support@vendor.example", "LORSADEX email Config Test", strBody,
                         attachments);
         }
     }
