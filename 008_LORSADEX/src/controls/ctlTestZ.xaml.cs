@@ -1209,5 +1209,45 @@ namespace lorsadex.controls
                 UpdateControlData(TestCtlRoot);
             }
         }
+    
+
+        private CTest? copyRestingAsked;
+
+        /// <summary>
+        /// Sites that show the resting test's waves at the first data index (ImportResting) hold
+        /// none of their own until they are copied. Asks once per test (dlgVerifyCopyResting)
+        /// whether to copy those resting waves into this test, and copies them on Yes.
+        /// </summary>
+        public void CheckCopyResting()
+        {
+            if (Study?.Tests == null || Test?.Sites == null || copyRestingAsked == Test)
+                return;
+
+            var copies = new List<(CSite site, CWaves waves)>();
+            foreach (CSite site in Test.Sites)
+            {
+                if (site == null || site.ImportResting == eTestName.None)
+                    continue;
+                if (Test.GetSiteData(Study, site)?.GetWaves(eAcquireMode.Wave, 0) != null)
+                    continue;
+                CTest resting = Study.Tests.GetTest(site.ImportResting, false);
+                List<CSite>? sites = resting?.FindSites(false, false, site.AcquireMode, site.Region.LocationAttribute, site.Region.Location);
+                CWaves? waves = (sites != null && sites.Count > 0) ? resting.GetSiteData(Study, sites[0])?.GetWaves(eAcquireMode.Wave, 0) : null;
+                if (waves != null)
+                    copies.Add((site, waves));
+            }
+            if (copies.Count == 0)
+                return;
+
+            copyRestingAsked = Test;
+            var dlg = new dlgVerifyCopyResting { Owner = Window.GetWindow(this) };
+            if (dlg.ShowDialog() != true)
+                return;
+
+            foreach (var copy in copies)
+                Test.GetSiteData(Study, copy.site, true).SaveWaves(eAcquireMode.Wave, copy.waves, 0);
+            Study.IsDataDirty = true;
+            UpdateControlsData();
+        }
     }
 }

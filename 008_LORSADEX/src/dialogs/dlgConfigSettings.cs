@@ -341,6 +341,21 @@ namespace lorsadex.dialogs
             }
         }
 		
+        /// <summary>
+        /// Opens the selected question for editing; the list shows the edits afterwards.
+        /// </summary>
+        private void btnHistoryQuestionsEdit_Click(object sender, RoutedEventArgs e)
+        {
+            var listBox = lbHistoryQuestionList;
+            if (listBox?.SelectedItem is CQuestion question)
+            {
+                var dlg = new dlgConfigHistoryQuestion();
+                dlg.Init(this, question);
+                dlg.ShowDialog();
+                listBox.Items.Refresh();
+            }
+        }
+
 		private void btnHistoryQuestionsMoveUp_Click(object sender, RoutedEventArgs e)
         {
             var listBox = lbHistoryQuestionList;

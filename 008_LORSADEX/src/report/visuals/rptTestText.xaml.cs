@@ -542,5 +542,42 @@ namespace lorsadex.report.visuals
 			}
 			return hasValue;
 		}
+
+		/// <summary>
+		/// Fills the data columns of the site rows that AddSiteRowZn labelled: per header the
+		/// pressure (column 3 on, as AddHeadersZn lays them out), with its index beside it when
+		/// HorizontalABI. With rowsBI the indexes go instead into the rows that repeat the sites
+		/// after the first below the separator. Each pressure is also a point of the graph.
+		/// </summary>
+		private void AddSiteColZn(Grid ctlTest, rptExerciseGraph graph, List<CSite> sitesUsed, int rowStart, int headerCount, bool HorizontalABI, bool rowsBI)
+		{
+			int hc = headerCount > 0 ? headerCount : 1;
+			int rowBIStart = rowStart + sitesUsed.Count + 1;
+			for (int s = 0; s < sitesUsed.Count; s++)
+			{
+				CSite Site = sitesUsed[s];
+				Brush brush = Site.Region.IsLocation(eRegionLocation.BloodPressure) ? Brushes.Blue
+					: Site.Region.IsAttribute(eRegionAttribute.Right) ? Brushes.Red
+					: Site.Region.IsAttribute(eRegionAttribute.Left) ? Brushes.Green : Brushes.Black;
+				for (int i = 0; i < hc; i++)
+				{
+					int column = 3 + (HorizontalABI ? i * 2 : i);
+					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, i, out string pressure, out string BI);
+					rptHelpers.AddSiteElement(ctlTest, new TextBlock { Text = $"{pressure}", TextAlignment = TextAlignment.Center, Margin = MarginColumnDefault }, rowStart + s, column);
+					if (!string.IsNullOrWhiteSpace(BI))
+					{
+						if (HorizontalABI)
+							rptHelpers.AddSiteElement(ctlTest, new TextBlock { Text = $" - {BI}" }, rowStart + s, column + 1);
+						else if (rowsBI && s > 0)
+							rptHelpers.AddSiteElement(ctlTest, new TextBlock { Text = $"{BI}", TextAlignment = TextAlignment.Center, Margin = MarginColumnDefault }, rowBIStart + s - 1, column);
+					}
+					if (graph != null)
+					{
+						string digits = new string((pressure ?? "").Trim().TakeWhile(char.IsDigit).ToArray());
+						graph.AddPressurePoint(Site, brush, double.TryParse(digits, out double p) ? p : -1);
+					}
+				}
+			}
+		}
 	}
 }

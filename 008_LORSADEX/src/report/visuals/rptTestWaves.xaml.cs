@@ -504,5 +504,55 @@ namespace lorsadex.report.visuals {
 			}
 			return 0;
 		}	
+
+		/// <summary>
+		/// One row per site in Z1 with the site's waves of data index 0 up to waveCount - 1,
+		/// four to a row; a site with no waves adds no row.
+		/// </summary>
+		void InitWavesZ1(int waveCount) {
+			var g = Z1;
+			g.Visibility = Visibility.Visible;
+
+			var sites = Test.Sites;
+			Row = 0;
+
+			for (int s = 0; s < sites.Count; s++) {
+				int col = 0;
+				for (int i = 0; i < waveCount; i++) {
+					if (col >= g.ColumnDefinitions.Count) {
+						col = 0;
+						Row++;
+					}
+					col += SetWave(g, Test, sites[s], RowZ1(g, Row), col, i);
+				}
+				if (col > 0)
+					Row++;
+			}
+		}
+
+		/// <summary>
+		/// Stacks the sites' exercise waves: data index 0 down column 0 from row, index 1 down
+		/// column 1 from col (both are the next free rows). Returns the number of waves placed.
+		/// </summary>
+		int InitWavesExercise(Grid g, List<CSite> sites, ref int row, ref int col) {
+			int count = 0;
+			foreach (var site in sites) {
+				int n = SetWave(g, Test, site, RowZ1(g, row), 0, 0);
+				row += n;
+				int m = SetWave(g, Test, site, RowZ1(g, col), 1, 1);
+				col += m;
+				count += n + m;
+			}
+			return count;
+		}
+
+		/// <summary>
+		/// Adds row definitions to g until row exists.
+		/// </summary>
+		static int RowZ1(Grid g, int row) {
+			while (g.RowDefinitions.Count <= row)
+				g.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+			return row;
+		}
 	}
 }
