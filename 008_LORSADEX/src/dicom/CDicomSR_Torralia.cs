@@ -27,7 +27,7 @@ namespace lorsadex.dicom
             if (Study != null && Study.StudyRec != null)
             {
                 sr.container = new CNodeStudy(
-                        CCodedEntryDictionaryTorralia.GetCodedEntry("1"));
+                        CCodedEntryDictionaryTorralia.GetCodedEntry("1"), false, null);
             }
         }
 

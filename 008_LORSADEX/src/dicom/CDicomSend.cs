@@ -267,7 +267,7 @@ public class CDicomSend
         Transaction.dcmObj = new DicomObject(
             CDicomConstants.ImplementationClassUID
             , CDicomConstants.ImplementationVersionName
-            , CDicomConstants.Manufacturer
+            , CDicomConstants.Manufacturer, 0, 0
         );
 
         // A study without an instance UID gets a generated one and its StudyID reset to "1".

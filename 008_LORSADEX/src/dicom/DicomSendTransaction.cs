@@ -74,7 +74,7 @@ namespace lorsadex.dicom
             if (progress != null)
                 progress.Report(this);
         }
-        internal void AddServerStatus(string status,bool isError,bool isBold)
+        internal void AddServerStatus(string status,bool isError = false,bool isBold = false)
         {
             var cServerStatus = new CServerStatus { status = status, IsError = isError, IsBold = isBold };
             // The key is the count before adding, so entries are numbered 0, 1, 2… in the order

@@ -150,31 +150,31 @@ namespace lorsadex.dicom
          if (null != ServersDicomMwl)
          {
             drabetia.share.dicom.CServerDicomMwl cfg = new drabetia.share.dicom.CServerDicomMwl();
-            cfg.InitAll(Name: "TODO: configure me",
-                         Enabled: true,
+            cfg.InitAll(name: "TODO: configure me",
+                         enabled: true,
                          ServerType: drabetia.share.dicom.CServerDicomMwl.eServerType.MWL_SCP,
-                         TransportType: drabetia.share.dicom.CServerDicomMwl.eTransportType.TCP,
-                         path: String.Empty,
-                         CallingAE: "LORSADEX",
-                         TransferSyntax: null,
-                         ipAddress: "localhost",
-                         ipPort: 104,
-                         StudyRequestDelaySec: 10);
-            cfg.InitDICOM(CFG_SaveImageDCM: true,
-                           CFG_SendReportDCM: false,
-                           CFG_ForceNewSeries: false,
-                           CFG_SendReportPdf: false,
-                           CFG_SendReportSR: true,
-                           CFG_SendReportJPG: false);
-            cfg.InitMWL(UseScheduledDate: true,
-                         IncludeSR: true,
-                         ExamDateRange: -1,
-                         StudyType: 1,
-                         Modality: "US",
-                         ScheduledStationName: String.Empty,
-                         PrependScheduledStationName: true,
-                         QMEquipmentId: String.Empty,
-                         CartNo: String.Empty);
+                         transportType: drabetia.share.dicom.CServerDicomMwl.eTransportType.TCP,
+                         calledAE: String.Empty,
+                         callingAE: "LORSADEX",
+                         transferSyntax: null,
+                         ip: "localhost",
+                         port: 104,
+                         TimeoutSeconds: 10, path: String.Empty);
+            cfg.InitDICOM(sendImage: true,
+                           sendSR: false,
+                           invertImage: false,
+                           IncludeWavesInSR: false,
+                           newSeriesInstanceUID: true,
+                           useStringForGender: false);
+            cfg.InitMWL(daysBackOn: true,
+                         daysForwardOn: true,
+                         numDaysBack: -1,
+                         numDaysForward: 1,
+                         modality: "US",
+                         scheduledAETitle: String.Empty,
+                         requestedProcedureDescriptionOn: true,
+                         requestedProcedureDescription: String.Empty,
+                         scheduledProcedureStepDescription: String.Empty);
 
             ServersDicomMwl.Servers.Add(cfg);
             VerifyTransferSyntax();
