@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Diagnostics;
 using System.Windows.Threading;
-using Sink;
 using lorsadex.ViewModel;
 using lorsadex.View;
 using drabetia.share.wmi;                // CWin32_OperatingSystem
@@ -11,7 +10,6 @@ using drabetia.share.devstream;
 using drabetia.share.winusb;
 using drabetia.share.utils;               // CLogger.
 using drabetia.share.win32;                // SystemPower.
-using drabetia.lorsadex.data;                  // CAppData.
 using lorsadex.Controller;
 using System.Windows.Input;
 using Forms = System.Windows.Forms;

@@ -1,5 +1,4 @@
 using lorsadex.data.common;
-using lorsadex.data.module;
 using lorsadex.ViewModel;
 using System.Windows;
 using System.Windows.Controls;

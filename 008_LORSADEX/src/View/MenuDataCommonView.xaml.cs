@@ -1,5 +1,4 @@
 using lorsadex.ViewModel;
-using lorsadex.ViewModel.General;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -3,9 +3,8 @@ using lorsadex.Model;
 using lorsadex.data.config;
 using lorsadex.data.common;
 using System.Windows.Input;
+using System.Collections.Generic;
 using System.Windows;
-using lorsadex.data.security;
-using lorsadex.data.wmi;
 
 namespace lorsadex.ViewModel
 {

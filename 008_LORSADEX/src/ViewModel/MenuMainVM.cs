@@ -2,7 +2,6 @@ using System.Windows;
 
 using lorsadex.Common;
 using System.Windows.Input;
-using lorsadex.Data.Utils;
 using lorsadex.Controller;
 
 namespace lorsadex.ViewModel

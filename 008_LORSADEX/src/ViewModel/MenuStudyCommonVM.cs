@@ -1,8 +1,6 @@
 using lorsadex.Common;
 using lorsadex.Controller;
 using lorsadex.data;
-using lorsadex.data.lex;
-using lorsadex.Data.Utils;
 using System.Windows;
 using System.Windows.Input;
 

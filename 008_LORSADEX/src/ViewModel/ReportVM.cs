@@ -8,14 +8,11 @@ using lorsadex.data;
 using lorsadex.data.config;
 using lorsadex.data.study;
 using lorsadex.dialogs;
-using lorsadex.report.utils;
-using lorsadex.Data.Utils;
 using System.Windows.Controls;
 using System.Windows.Xps.Packaging;
 using lorsadex.View;
 using System.Windows.Xps;
 using drabetia.share.winusb;
-using lorsadex.data.lex;
 
 namespace lorsadex.ViewModel
 {

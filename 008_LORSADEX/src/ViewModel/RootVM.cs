@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using lorsadex.Common;
 using lorsadex.Controller;
-using lorsadex.Data.Utils;
 using System.Windows.Controls;
 
 namespace lorsadex.ViewModel

@@ -2,13 +2,10 @@ using System.Runtime.CompilerServices;
 using System.Windows;
 using lorsadex.Common;
 using lorsadex.Controller;
-using lorsadex.Data.Utils;
 using lorsadex.View;
-using lorsadex.util;
 using lorsadex.data.config;
 using lorsadex.dialogs;
 using lorsadex.data;
-using lorsadex.data.exept;
 
 namespace lorsadex.ViewModel
 {

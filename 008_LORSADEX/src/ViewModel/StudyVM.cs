@@ -2,7 +2,6 @@ using System.Windows;
 using lorsadex.Common;
 using lorsadex.Controller;
 using lorsadex.View;
-using lorsadex.Data.Utils;
 using System.Windows.Controls;
 
 namespace lorsadex.ViewModel

@@ -1,10 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
 
-using drabetia.share.winusb.devices;
 
 using lorsadex.data;
-using lorsadex.scope.devices.inflator;
 
 namespace lorsadex.controls
 {

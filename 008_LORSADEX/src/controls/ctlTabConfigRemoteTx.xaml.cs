@@ -7,11 +7,9 @@ using lorsadex.data.config;
 using lorsadex.data.common;
 using lorsadex.scope;
 
-using lorsadex.scope.data;
-using lorsadex.scope.devices.lorsadexRemote.mdRemote;
+using static lorsadex.scope.devices.lorsadexRemote.mdRemote;
 using System.Collections.Generic;
 
-using lorsadex.orig;
 using drabetia.share.utils;
 using System;
 using System.Windows.Threading;

@@ -1,6 +1,5 @@
 using lorsadex.data.study;
 using lorsadex.data.common;
-using lorsadex.data.scope.vital;
 using lorsadex.data.scope.wave;
 
 namespace lorsadex.controls

@@ -13,7 +13,6 @@ using lorsadex.data.study;
 using lorsadex.dialogs;
 using lorsadex.scope;
 using lorsadex.scope.controls;
-using lorsadex.controls.assets;
 
 /*
   Row Definitions grow down (sufficient height)

@@ -8,6 +8,7 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Documents.Serialization;
 using System.Windows.Xps.Packaging;
+using System.Windows.Xps;
 
 namespace lorsadex.dialogs
 {

@@ -1,6 +1,5 @@
 using lorsadex.controls;
 using lorsadex.data.study;
-using lorsadex.data.study.findings;
 using lorsadex.helpers;
 using lorsadex.report;
 using System;
@@ -17,6 +16,7 @@ using System.Windows.Documents.Serialization;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Xps.Packaging;
+using System.Windows.Xps;
 
 namespace lorsadex.dialogs
 {

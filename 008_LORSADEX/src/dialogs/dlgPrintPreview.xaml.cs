@@ -15,7 +15,6 @@ using System.Windows.Xps.Packaging;
 using drabetia.share.utils;
 using drabetia.share.dicom;
 
-using lorsadex.config;
 using lorsadex.controls;
 using lorsadex.data.filer;
 using lorsadex.data.study;

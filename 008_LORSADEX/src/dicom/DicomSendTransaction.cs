@@ -1,6 +1,8 @@
 using drabetia.share.dicom;
 using drabetia.share.utils;
 using lorsadex.data.study;
+using System;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Windows.Documents;

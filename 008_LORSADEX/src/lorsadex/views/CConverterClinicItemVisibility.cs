@@ -1,6 +1,5 @@
 using drabetia.share.utils;
 using lorsadex.data.config;
-using lorsadex.data.daos.patient;
 using System;
 using System.Globalization;
 using System.Windows;

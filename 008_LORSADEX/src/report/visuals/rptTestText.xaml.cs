@@ -9,7 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 
-using static lorsadex.data.scope.wave;
+using lorsadex.data.scope.wave;
 using static lorsadex.data.study.CPressure;
 using static lorsadex.data.study.CTest;
 

@@ -9,7 +9,6 @@ using System.Collections.Generic;
 
 using lorsadex.data;
 using lorsadex.data.scope.wave;
-using lorsadex.data.scope.dataPump;
 using lorsadex.data.study;
 
 namespace lorsadex.report.visuals {

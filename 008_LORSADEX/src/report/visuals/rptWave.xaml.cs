@@ -5,7 +5,6 @@ using System.ComponentModel;
 
 using lorsadex.scope.controls;
 using lorsadex.data.scope.wave;
-using lorsadex.data.scope.dataPump;
 using lorsadex.data.study;
 
 namespace lorsadex.report.visuals {
