@@ -92,7 +92,6 @@ namespace lorsadex.Model
                 return;
             CFiler.StudyWrite(s, CGlobalsLORSADEX.DirLORSADEX);
             this.FilerIndex.SaveStudyIndex(s);
-            s.IsDataDirty = false;
         }
 
         public void RaiseStudy_OR_StudyTypeChanged()

@@ -37,5 +37,21 @@ namespace lorsadex.dicom
 
             return CDicomSR_USV.CreateSR(Transaction, Study);
         }
+
+        /// <summary>
+        /// The body map entry named like the site's region location (the two enums share their
+        /// names); NotDefined where there is none.
+        /// </summary>
+        public static CCodedEntryDictionary.eBodyMap GetBodyMap(CSiteData SiteData)
+        {
+            CCodedEntryDictionary.eBodyMap bodyMap;
+            string location = SiteData?.Region?.Location.ToString();
+            return System.Enum.TryParse(location, true, out bodyMap) ? bodyMap : CCodedEntryDictionary.eBodyMap.NotDefined;
+        }
+
+        public static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)
+        {
+            return CDicomSR_USV.GetPressure(siteData, index, out pressureFloat, out brachialIndexFloat, out comment, out isCompressible);
+        }
     } //class CDicomSR
 } // namespace lorsadex.dicom

@@ -238,7 +238,7 @@ namespace lorsadex.dicom
             return CCodedEntryDictionary.GetNodeCode(CCodedEntryDictionary.eSelectionMethod.manual);
         }
 
-        static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)
+        internal static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)
         {
             string szPressure;
             string szBrachialIndex;

@@ -1,6 +1,7 @@
 using lorsadex.data.config;
 using lorsadex.data.filer;
 using lorsadex.data.study;
+using lorsadex.dicom;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
