@@ -13,7 +13,6 @@ using drabetia.share.devstream;
 using System.Windows.Controls;
 using System.Windows;
 using System.Net.NetworkInformation;
-using lorsadex.data.map;
 
 namespace lorsadex.scope
 {

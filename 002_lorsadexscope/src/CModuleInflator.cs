@@ -152,6 +152,8 @@ namespace lorsadex.scope
             HighThigh = 0x0008, //obsolete, legacy Microflow
             LowThigh = 0x0010, //obsolete, legacy Microflow
             Calf = 0x0020, //obsolete, legacy Microflow
+            TMC = Digit, // TMC and penile cuffs sit on the digit port, as MapRegionToPortMask maps them
+            Penile = Digit,
         }
 
         /// <summary>
@@ -169,7 +171,7 @@ namespace lorsadex.scope
             LowThigh = 0x0010,  //legacy Microflow requires two cuff types
             Calf = 0x0020, //obsolete, legacy Microflow
             /// <summary>
-            /// TMC and the higher cuff bits have no counterpart in ePortMask, so cuff and port
+            /// TMC and the higher cuff bits have no bit of their own in ePortMask, so cuff and port
             /// values must not be cast between the two enums.
             /// </summary>
             TMC = 0x0100,

@@ -1,4 +1,3 @@
-using devStream;
 using lorsadex.data.scope.wave;
 using lorsadex.data.study;
 using System;

@@ -1,4 +1,3 @@
-using devStream;
 using System;
 using lorsadex.data.scope.wave;
 namespace lorsadex.scope

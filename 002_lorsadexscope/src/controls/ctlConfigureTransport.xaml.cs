@@ -8,7 +8,6 @@ using System.Windows.Documents;
 using lorsadex.data.common;
 using drabetia.share.devstream;
 
-using lorsadex.scope.app;
 
 namespace lorsadex.scope.controls
 {

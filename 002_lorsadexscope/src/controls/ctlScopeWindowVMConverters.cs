@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Controls;
 using lorsadex.data.common;
-using lorsadex.data.exam;
 using lorsadex.data.study;
-using lorsadex.data.exam.trend;
 using lorsadex.data.scope.wave;
 
 namespace lorsadex.scope.controls

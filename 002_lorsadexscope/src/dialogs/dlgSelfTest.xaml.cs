@@ -97,7 +97,7 @@ namespace lorsadex.scope.dialogs
             tbResults.AppendText(text);
             switch (args.code)
             {
-                case (int)CMedDevice.CSelfTestEventArgs.Code.Done:
+                case (int)CMedDevice.CSelfTestEventArgs.eCodes.finish:
                     IsFinished = true;
                     // Sending results is enabled only once Done arrives, so partial output cannot
                     // be sent.
@@ -119,7 +119,7 @@ namespace lorsadex.scope.dialogs
                     System.Windows.MessageBox.Show(text, "Self Test Complete");
                     break;
 
-                case (int)CMedDevice.CSelfTestEventArgs.Code.Fail:
+                case (int)CMedDevice.CSelfTestEventArgs.eCodes.fail:
                     countFail++;
                     break;
             }

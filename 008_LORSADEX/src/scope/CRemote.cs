@@ -1,4 +1,3 @@
-using lorsadex.data.scope.eRemote;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,7 +7,6 @@ using System.Windows;
 using System.Diagnostics;
 using System.Windows.Controls;
 using Newtonsoft.Json.Serialization;
-using drabetia.share.wmi;
 
 namespace lorsadex.scope
 {
@@ -89,6 +87,7 @@ namespace lorsadex.scope
 
         public void SendRemoteCommand(eRemoteCommand remoteCommand, bool isRepeat)
         {
+            SendRemoteCommand(new CRemoteEventArgs(0, DateTime.Now, eRemoteProtocol.NotDefined, remoteCommand, 0, 0, isRepeat));
         }
 
         /// <summary>

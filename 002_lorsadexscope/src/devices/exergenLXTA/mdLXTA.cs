@@ -74,7 +74,7 @@ namespace lorsadex.scope.devices.exergenLXTA
           break;
       }
 
-      this.SetTemperature(temperature);
+      this.SetTemperature(temperature, 0);
       // While frozen only the latest value is kept, so the wave is not advanced.
       if (_parentMedDevice.frozen)
       {

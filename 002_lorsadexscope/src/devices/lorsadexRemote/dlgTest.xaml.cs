@@ -11,7 +11,7 @@ namespace lorsadex.scope.devices.lorsadexRemote
     /// </summary>
     public partial class dlgTest : Window
     {
-        eRemoteCommand RemoteCommand = eRemoteCommand.None;
+        eRemoteCommand RemoteCommand = eRemoteCommand.NoCommand;
         int RemoteKeyTimingsCount = 0;
         Stopwatch stopWatch = new Stopwatch();
 

@@ -54,7 +54,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 			CSyncStreamVL	syncStream,
 			bool		HostAudioOn)
 			: base(
-				(eModule)eModalityTypesGLM.Doppler,
+				eModule.Doppler,
 				parentMedDevice,
 				HostAudioOn)
 		{
@@ -223,9 +223,9 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 		//-----------------------------------------------------
 		public override bool CanHandleModule(eModule module)
 		{
-			if (module == (eModule)eModalityTypesGLM.Doppler ||
-				module == (eModule)eModalityTypesGLM.DopplerLo ||
-				module == (eModule)eModalityTypesGLM.DopplerHi)
+			if (module == eModule.Doppler ||
+				module == eModule.DopplerLo ||
+				module == eModule.DopplerHi)
 			{
 				return true;
 			}
@@ -794,7 +794,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 		//-------------------------------------------------------------
 		private CSyncStreamVL.eCommandDop CommandDop()
 		{
-			if (module == (eModule)eModalityTypesGLM.DopplerLo)
+			if (module == eModule.DopplerLo)
 			{
 				return CSyncStreamVL.eCommandDop.CmdLo;
 			}

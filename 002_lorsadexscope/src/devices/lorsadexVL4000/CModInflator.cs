@@ -1,5 +1,4 @@
 using drabetia.share.devstream;
-using drabetia.share.lmDFU;
 using drabetia.share.utils;
 using ndec = lorsadex.data.common;
 using lorsadex.data.filters;
@@ -68,7 +67,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
             int ch;
             int pressureCount;
 
-            CSyncStreamVL.eCommand cmd = syncStream.frameCommand;
+            CSyncStreamVL.eCommand cmd = (CSyncStreamVL.eCommand)syncStream.frameCommand;
             switch (cmd)
             {
                 case CSyncStreamVL.eCommand.CmdDataInf:

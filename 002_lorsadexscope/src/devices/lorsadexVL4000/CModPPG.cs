@@ -84,7 +84,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
         /// </summary>
         int IModVL4000.ProcessFrame()
         {
-            if (syncStream.frameCommand == CSyncStreamVL.eCommand.CmdDataPpg)
+            if ((CSyncStreamVL.eCommand)syncStream.frameCommand == CSyncStreamVL.eCommand.CmdDataPpg)
             {
                 syncStream.ParseBegin();
 

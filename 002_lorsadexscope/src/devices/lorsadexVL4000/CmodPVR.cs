@@ -57,7 +57,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
             int chan;
 
             //============================
-            if (syncStream.frameCommand == (byte)CSyncStreamVL.eCommand.CmdPvr) {
+            if (syncStream.frameCommand == (byte)CSyncStreamVL.eCommand.CmdDataPvr) {
                 syncStream.ParseBegin();
                 //Sequential number
                 byte sequence = syncStream.ParseInt8();

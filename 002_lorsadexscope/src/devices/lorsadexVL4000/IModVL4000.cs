@@ -1,4 +1,3 @@
-using devStream;
 using lorsadex.data.scope.wave;
 
 namespace lorsadex.scope.devices.lorsadexVL4000

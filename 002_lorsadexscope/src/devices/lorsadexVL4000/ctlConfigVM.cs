@@ -23,32 +23,29 @@ namespace lorsadex.scope.devices.lorsadexVL4000
             }
         }
 
-        public uint   DopRomHi
+        public string DopRomHi
         {
             get
             {
-                uint hi;
                 string key = ConfigUtils.Badge_GetDopCrcHiKey();
-                // A missing or unparsable value reads as 0. Config has to be set before this
-                // getter is used.
-                return Config.TryGetValue(key, out key) && uint.TryParse(key, out hi) ? hi : 0u;
+                // A missing value reads as null. Config has to be set before this getter is used.
+                return Config.TryGetValue(key, out key) ? key : null;
             }
             set
             {
-                Config[ConfigUtils.Badge_GetDopCrcHiKey()] = value.ToString();
+                Config[ConfigUtils.Badge_GetDopCrcHiKey()] = value;
             }
         }
-        public uint DopRomLo
+        public string DopRomLo
         {
             get
             {
-                uint lo;
                 string key = ConfigUtils.Badge_GetDopCrcLoKey();
-                return Config.TryGetValue(key, out key) && uint.TryParse(key, out lo) ? lo : 0u;
+                return Config.TryGetValue(key, out key) ? key : null;
             }
             set
             {
-                Config[ConfigUtils.Badge_GetDopCrcLoKey()] = value.ToString();
+                Config[ConfigUtils.Badge_GetDopCrcLoKey()] = value;
             }
         }
         #region constructors

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using drabetia.share.devstream;
-using drabetia.share.lmDFU;
+using drabetia.share.winusb;
 using drabetia.share.utils;
 using lorsadex.data.scope.wave;
 using System;
@@ -308,7 +308,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 				uint pid = 328;
 				// The vid and pid match those written in dfuStartup. If the call throws, the field
 				// keeps its old value, which may be null, and the Wait in dfuStartupTI then fails.
-				taskVerifyFirmwareTI = lmDFU.VerifyFirmwareAsync(vid, pid, _syncStream.CmdDfu.Firmware);
+				taskVerifyFirmwareTI = Task.Run(() => lmDFU.VerifyFirmware((ushort)vid, (ushort)pid, _syncStream.CmdDfu.Firmware));
 				}
 			catch (Exception e)
 				{

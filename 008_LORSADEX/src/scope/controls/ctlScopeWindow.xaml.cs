@@ -8,11 +8,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using lorsadex.data;
 using lorsadex.data.config;
-using lorsadex.data.logs;
 using lorsadex.data.scope;
 using lorsadex.data.scope.wave;
 using lorsadex.data.study;
-using utils;
 
 namespace lorsadex.scope.controls
 {
@@ -507,7 +505,7 @@ namespace lorsadex.scope.controls
 			}
 		}
 
-		internal void AddMarkerMeasurement()
+		public void AddMarkerMeasurement()
 		{
 			CWaves waves = GetWaves(0);
 			if (waves == null) return;

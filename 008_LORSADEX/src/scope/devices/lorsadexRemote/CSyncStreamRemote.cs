@@ -258,6 +258,7 @@ namespace lorsadex.scope.devices.lorsadexRemote
                 }
                 remoteProtocol = eRemoteProtocol.Nec;
             }
+            if (Raise_OnKeyPressedHandler(keyPressed)) return;
             CMedDevices.Remote.SendRemoteCommand(0, DateTime.Now, remoteProtocol, (uint)keyPressed, (uint)systemCode, isRepeat);
         }
         internal bool KeyPressed() { return NewKey || RepeatKeyCount == 0; }

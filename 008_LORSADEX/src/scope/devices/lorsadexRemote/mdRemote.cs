@@ -171,7 +171,6 @@ namespace lorsadex.scope.devices.lorsadexRemote
                         if (_syncStream.KeyPressed())
                         {
                             stopWatch.Restart();
-                            CMedDevices.Remote.SendRemoteCommand(_syncStream.MappedKey(), _syncStream.IsRepeat);
                         }
                     }
                     catch (Exception e)

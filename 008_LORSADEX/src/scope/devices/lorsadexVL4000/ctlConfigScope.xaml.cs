@@ -1,4 +1,3 @@
-using lorsadex.data.device;
 using lorsadex.data.scope.wave;
 using System.Windows;
 

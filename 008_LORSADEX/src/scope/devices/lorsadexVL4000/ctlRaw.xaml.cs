@@ -1,5 +1,4 @@
 using drabetia.share.utils;
-using lorsadex.data.device;
 using lorsadex.data.scope.wave;
 using System;
 using System.Printing;

@@ -1,6 +1,5 @@
 using drabetia.share.utils;
 using lorsadex.data.common;
-using lorsadex.data.device;
 using lorsadex.data.scope.wave;
 using System;
 using System.Linq;
