@@ -192,6 +192,17 @@ namespace drabetia.share.dicom.SR
 
             penis,
             penileArtery,
+
+            // Names the VIP report uses for the members above
+            None = NotDefined, Brachial = brachial, BrachialArtery = brachial, Wrist = wrist, Forearm = forearm, LowerArm = forearm,
+            UpperArm = upperarm, SubclavianArteries = subclavian, Thigh = thigh, LowerLegCalf = calf, DigitalToe = DigitToe, PenileArtery = penileArtery,
+            // Sites the VIP report names that have no member above; they get private 99VIP codes
+            FeetDorsalPlantar = penileArtery + 1, LowerLeg, UpperArmComparison, FeetDorsalPlantarComparison, LowerArmToesComparison,
+            AnkleMedial, AnkleLateral, ErectileTissue, UpperArmComparisonAuricular, LowerLegComparisonAuricular, ForearmComparisonAuricular,
+            ToesComparisonAuricular, FingersComparisonAuricular, OtherComparisonAuricular,
+            Auricular1, Auricular2, Auricular3, Auricular4, Auricular5, Auricular6, Auricular7, Auricular8, Auricular9, Auricular10, Auricular11, Auricular12,
+            Carotid, BrachiocephalicArtery, CommonCarotidArtery, BifurcationCarotidArtery, InternalCarotid, ExternalCarotid, VertebralsArtery,
+            B2, B3, B4, B5,
         }
 
         public enum eFindingMap

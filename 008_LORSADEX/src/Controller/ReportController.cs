@@ -107,7 +107,7 @@ namespace lorsadex.Controller
     public void Init(CStudy? study)
     {
       vm.SetDocument(study);
-      ctlExportPHI.Init(viewReport: true, exportReport: true);
+      ctlExportPHI.Init(showPHI: true, includePHI: true);
 
       Format_Panel.Children.Clear();
 

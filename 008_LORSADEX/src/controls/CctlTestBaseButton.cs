@@ -44,7 +44,7 @@ namespace lorsadex.controls
             // Only the DataIndex 0 cell of a site that imports resting data is read-only. It then
             // cannot take focus, and because a drag starts only from a focused button, it cannot
             // start a drag.
-            this.IsReadOnly = (TestCtlRoot != null) && (TestCtlRoot.DataIndex == 0) && (Site != null) && (Site.ImportResting != CSite.eImportResting.None);
+            this.IsReadOnly = (TestCtlRoot != null) && (TestCtlRoot.DataIndex == 0) && (Site != null) && (Site.ImportResting != eTestType.NotDefined);
             this.Focusable = (!this.IsReadOnly);
             this.Background = Brushes.White;
             /* Appearance */

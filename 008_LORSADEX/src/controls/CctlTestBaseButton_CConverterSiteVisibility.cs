@@ -80,10 +80,10 @@ namespace lorsadex.controls
                             // A hidden site with a test type collapses every cell, whether or not
                             // it has data. With no test type, only the DataIndex 0 cell of a
                             // resting-import site is forced hidden.
-                            if (site.TestType != CSite.eTestType.None)
+                            if (site.TestType != eTestType.NotDefined)
                             { return Visibility.Collapsed; }
                             else
-                            if ((testCtlRoot != null) && (testCtlRoot.DataIndex == 0) && (site.ImportResting != CSite.eImportResting.None))
+                            if ((testCtlRoot != null) && (testCtlRoot.DataIndex == 0) && (site.ImportResting != eTestType.NotDefined))
                             { return Visibility.Collapsed; }
                         }
                     }

@@ -56,7 +56,7 @@ namespace lorsadex.controls
                 CSiteData sitedata = null;
                 // For the first data index with ImportResting set, waves come from the resting
                 // test instead of this one.
-                if (TestCtlRoot.DataIndex == 0 && Study != null && Study.Tests != null && Site != null && Site.ImportResting != eTestName.None)
+                if (TestCtlRoot.DataIndex == 0 && Study != null && Study.Tests != null && Site != null && Site.ImportResting != eTestType.NotDefined)
                 {
                     //------------------------------------------------------
                     // Use Resting Waves on 1st test for MPI

@@ -1225,7 +1225,7 @@ namespace lorsadex.controls
             var copies = new List<(CSite site, CWaves waves)>();
             foreach (CSite site in Test.Sites)
             {
-                if (site == null || site.ImportResting == eTestName.None)
+                if (site == null || site.ImportResting == eTestType.NotDefined)
                     continue;
                 if (Test.GetSiteData(Study, site)?.GetWaves(eAcquireMode.Wave, 0) != null)
                     continue;

@@ -26,11 +26,11 @@ namespace lorsadex.dicom
                 switch (Transaction?.server?.FileFormatSR)
                 {
                     // VIP
-                    case CCodedEntryDictionary.FileFormatType.FormatVIP:
+                    case CCodedEntryDictionary.FileFormatType.VIP:
                         return CDicomSR_VIP.CreateSR(Transaction, Study);
 
                     // Torralia
-                    case CCodedEntryDictionary.FileFormatType.FormatTorralia:
+                    case CCodedEntryDictionary.FileFormatType.Torralia:
                         return CDicomSR_Torralia.CreateSR(Transaction, Study);
                 }
             }
@@ -40,13 +40,21 @@ namespace lorsadex.dicom
 
         /// <summary>
         /// The body map entry named like the site's region location (the two enums share their
-        /// names); NotDefined where there is none.
+        /// names; a location may have several names); NotDefined where there is none.
         /// </summary>
         public static CCodedEntryDictionary.eBodyMap GetBodyMap(CSiteData SiteData)
         {
             CCodedEntryDictionary.eBodyMap bodyMap;
-            string location = SiteData?.Region?.Location.ToString();
-            return System.Enum.TryParse(location, true, out bodyMap) ? bodyMap : CCodedEntryDictionary.eBodyMap.NotDefined;
+            if (SiteData?.Region != null)
+            {
+                eRegionLocation location = SiteData.Region.Location;
+                foreach (string name in System.Enum.GetNames(typeof(eRegionLocation)))
+                {
+                    if (System.Enum.Parse<eRegionLocation>(name) == location && System.Enum.TryParse(name, true, out bodyMap))
+                        return bodyMap;
+                }
+            }
+            return CCodedEntryDictionary.eBodyMap.NotDefined;
         }
 
         public static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)

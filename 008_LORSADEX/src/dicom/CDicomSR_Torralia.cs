@@ -234,7 +234,7 @@ namespace lorsadex.dicom
             }
             else
             {
-                i = CCodedEntryDictionary.eLaterality.N_A;
+                i = CCodedEntryDictionary.eLaterality.NotDefined;
             }
             return i;
         }
@@ -246,7 +246,7 @@ namespace lorsadex.dicom
         {
             CCodedEntryDictionary.eLaterality i = GetLaterality(SiteData);
 
-            if (i == CCodedEntryDictionary.eLaterality.N_A)
+            if (i == CCodedEntryDictionary.eLaterality.NotDefined)
                 return null;
 
             return CCodedEntryDictionary.GetNodeCode(i);
@@ -255,7 +255,7 @@ namespace lorsadex.dicom
         {
             CCodedEntryDictionary.eLaterality i = GetLaterality(SiteData);
 
-            if (i == CCodedEntryDictionary.eLaterality.N_A)
+            if (i == CCodedEntryDictionary.eLaterality.NotDefined)
                 return null;
 
             return CCodedEntryDictionaryTorralia.GetNodeCode(i);

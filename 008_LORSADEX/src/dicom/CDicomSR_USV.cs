@@ -20,7 +20,7 @@ namespace lorsadex.dicom
             var sr = new SR.StructuredReporting();
             // The study container must exist before the other sections, because they are added to
             // the report after it.
-            CreateStudy(Transaction?.server?.FileFormatSR ?? CCodedEntryDictionary.FileFormatType._13, sr, Study);
+            CreateStudy(Transaction?.server?.FileFormatSR ?? CCodedEntryDictionary.FileFormatType.USV, sr, Study);
             if (Study != null)
             {
                 BuildPatientCharacteristics(sr, Study);
@@ -41,13 +41,13 @@ namespace lorsadex.dicom
             var code = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A043, "125100", "DCM", "Vascular Ultrasound Procedure Report");
             // Only format _15 uses the DCMR 5100 template. Every other format, including the _13
             // default, keeps the private 99VIP template.
-            if(fileFormatSR == CCodedEntryDictionary.FileFormatType._15)
+            if(fileFormatSR == CCodedEntryDictionary.FileFormatType.USV5100)
                 sr.container = new CNodeStudy(code, false, new CTemplateID("DCMR", "5100"));
             else
                 sr.container = new CNodeStudy(code, false, new CTemplateID("99VIP", "99VIP5100"));
             var nc = sr.container;
 			nc.AddChild(new CNodeText(CCodedEntryDictionaryUSV.GetCodedEntryName("1"), "{98D8C047-5872-4F0B-9796-C7EE037B898B}"));
-            nc.AddChild(new CNodeNum(CCodedEntryDictionaryUSV.GetCodedEntryName("2"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.no_units), "1"));
+            nc.AddChild(new CNodeNum(CCodedEntryDictionaryUSV.GetCodedEntryName("2"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.unary), "1"));
 
             var studyType = CStudy.GetStudyNameFromStudyType(Study.StudyRec.StudyType, false);
 
@@ -215,7 +215,7 @@ namespace lorsadex.dicom
             var cformal = mapLocation == default(CCodedEntryDictionary.eBodyMap) ? null : CCodedEntryDictionary.GetCodedEntry(mapLocation);
             if (cformal == null)
                 cformal = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A168, mapLocation.ToString(), "99VIP", SiteData.Region.Location.ToString());
-            SR.StructuredReporting.AddSiteTags(pc, cformal, SideCode(SiteData), SelectionCode(SiteData), CNode.eRelationshipType.has_properties);
+            SR.StructuredReporting.AddSiteTags(pc, cformal, SideCode(SiteData), SelectionCode(SiteData), CNode.eRelationshipType.HasProperties);
         }
 
         private static CNodeCode SideCode(CSiteData SiteData)
@@ -224,9 +224,9 @@ namespace lorsadex.dicom
             // Left is checked first. A region with neither colour-set attribute gets no laterality
             // code (null).
             if (SiteData.Region.IsAttribute(eRegionAttribute.kRegionAttributeColorSetL))
-                laterality = CCodedEntryDictionary.eLaterality.left;
+                laterality = CCodedEntryDictionary.eLaterality.Left;
             else if (SiteData.Region.IsAttribute(eRegionAttribute.kRegionAttributeColorSetR))
-                laterality = CCodedEntryDictionary.eLaterality.right;
+                laterality = CCodedEntryDictionary.eLaterality.Right;
             else
                 return null;
 
@@ -235,7 +235,7 @@ namespace lorsadex.dicom
 
         private static CNodeCode SelectionCode(CSiteData SiteData)
         {
-            return CCodedEntryDictionary.GetNodeCode(CCodedEntryDictionary.eSelectionMethod.manual);
+            return CCodedEntryDictionary.GetNodeCode(CCodedEntryDictionary.eSelectionMethod.UserChosenValue);
         }
 
         internal static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)
@@ -285,7 +285,7 @@ namespace lorsadex.dicom
                 bool fCompressible = false;
                 string temperatureGrade = string.Empty;
                 CWaves wave = null;
-                CCodedEntryDictionary.eUnitsOfMeasure unitsTemperature = CCodedEntryDictionary.eUnitsOfMeasure.si_degF;
+                CCodedEntryDictionary.eUnitsOfMeasure unitsTemperature = CCodedEntryDictionary.eUnitsOfMeasure.degreesFahrenheit;
                 string szTemperature = string.Empty;
                 string szText = string.Empty;
 
@@ -306,7 +306,7 @@ namespace lorsadex.dicom
 
                     case "13":
                         szTemperature = siteData.GetTemperature(i, ref fCelcius, ref fKelvin);
-                        unitsTemperature = fCelcius ? CCodedEntryDictionary.eUnitsOfMeasure.si_degC : CCodedEntryDictionary.eUnitsOfMeasure.si_degF;
+                        unitsTemperature = fCelcius ? CCodedEntryDictionary.eUnitsOfMeasure.degreesCelsius : CCodedEntryDictionary.eUnitsOfMeasure.degreesFahrenheit;
                         fAddTemperature = !string.IsNullOrWhiteSpace(szTemperature);
                         break;
 
@@ -326,7 +326,7 @@ namespace lorsadex.dicom
                     nc.AddChild(nreading);
 
                     var c3 = CCodedEntryDictionaryUSV.GetNodeCode_Compressible(fCompressible);
-                    c3.RelationshipType = CNode.eRelationshipType.has_properties;
+                    c3.RelationshipType = CNode.eRelationshipType.HasProperties;
                     nreading.AddChild(c3);
 
                     // Index 0 gets only the rest stage code. Stress indexes also get a stage code,
@@ -340,11 +340,11 @@ namespace lorsadex.dicom
                         // and a meaning of the "100100" meaning plus "-03".
                         var codeValue = stressCode + i.ToString("D2");
                         var codeMeaning = CCodedEntryDictionaryUSV.GetCodeMeaning(stressCode + "00") + "-" + i.ToString("D2");
-                        c3 = new CNodeCode(CCodedEntryDictionaryUSV.GetCodedEntryName("22"), CCodedEntryDictionaryUSV.GetCodedEntryValue(codeValue, codeMeaning), CNode.eRelationshipType.has_properties);
+                        c3 = new CNodeCode(CCodedEntryDictionaryUSV.GetCodedEntryName("22"), CCodedEntryDictionaryUSV.GetCodedEntryValue(codeValue, codeMeaning), CNode.eRelationshipType.HasProperties);
                         nreading.AddChild(c3);
 
                         // by definition - these will be integers
-                        var n3 = new CNodeNum(CCodedEntryDictionaryUSV.GetCodedEntryName("21"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.no_units), i.ToString());
+                        var n3 = new CNodeNum(CCodedEntryDictionaryUSV.GetCodedEntryName("21"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.unary), i.ToString());
                         nreading.AddChild(n3);
 
                         // The elapsed time is a fixed 30 seconds per stage, so index 3 gives 90
@@ -437,7 +437,7 @@ namespace lorsadex.dicom
                 int i = siteData.Region.NAttribute();
                 siteContainer.AddChild(new CNodeNum(
                                         CCodedEntryDictionaryVIP.GetCodedEntry("index"),
-                                        CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.no_units),
+                                        CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.unary),
                                         i.ToString()));
             }
 
@@ -466,7 +466,7 @@ namespace lorsadex.dicom
                     (wave != null))
                 {
                     siteData.GetTemperature(DataIndex, ref temperatureFloat, ref fCelcius, ref fKelvin);
-                    var eUnits = fCelcius ? CCodedEntryDictionary.eUnitsOfMeasure.si_degC : CCodedEntryDictionary.eUnitsOfMeasure.si_degF;
+                    var eUnits = fCelcius ? CCodedEntryDictionary.eUnitsOfMeasure.degreesCelsius : CCodedEntryDictionary.eUnitsOfMeasure.degreesFahrenheit;
                     var nc = StructuredReporting.AddReading(siteContainer, DataIndex, szText, szGrade, temperatureFloat, eUnits);
                     if (!string.IsNullOrWhiteSpace(szPressure))
                     {

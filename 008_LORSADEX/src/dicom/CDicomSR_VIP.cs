@@ -552,7 +552,7 @@ namespace lorsadex.dicom
             if (siteData.Region.IsAttribute(eRegionAttribute.Index))
             {
                 int index = siteData.Region.NAttribute();
-                siteContainer.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("index"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.Number), index.ToString()));
+                siteContainer.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("index"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.unary), index.ToString()));
             }
 
             // containers: description
@@ -585,7 +585,7 @@ namespace lorsadex.dicom
                     siteData.GetTemperature(reading, ref temperatureFloat, ref tempF, ref hasTemperature);
                     // Celsius is used whenever the temperature is not flagged Fahrenheit,
                     // including slots with no temperature.
-                    CCodedEntryDictionary.eUnitsOfMeasure temperatureUnit = tempF ? CCodedEntryDictionary.eUnitsOfMeasure.Fahrenheit : CCodedEntryDictionary.eUnitsOfMeasure.Celsius;
+                    CCodedEntryDictionary.eUnitsOfMeasure temperatureUnit = tempF ? CCodedEntryDictionary.eUnitsOfMeasure.degreesFahrenheit : CCodedEntryDictionary.eUnitsOfMeasure.degreesCelsius;
 
                     CNodeContainer na = StructuredReporting.AddReading(siteContainer, reading, text, grade, temperatureFloat, temperatureUnit);
 

@@ -67,7 +67,7 @@ public class CDicomSend
         {
             // This overwrites the settings of the caller's server object, so the forced PDF-only
             // setup stays on it after this send.
-            if (server?.ServerType == CServerDicomMwl.eServerType.FcrPortrait)
+            if (server?.ServerType == CServerDicomMwl.eServerType.HL7)
             {
                 server.SendPDF = true;
                 server.SendImage = false;
@@ -234,7 +234,7 @@ public class CDicomSend
             BitmapEncoder encoder;
             switch (imageFormatDicom)
             {
-                case eBitmapEncoder.BmpBitmapEncoder:
+                case eBitmapEncoder.BMP:
                     encoder = new BmpBitmapEncoder();
                     break;
                 default:
@@ -418,7 +418,7 @@ public class CDicomSend
         msg += $"Server start: {s.Name}";
         if (s.UseStringForGender) msg += $", UseStringForGender";
         msg += $"\n";
-        if (s.TransportType == CServerDicomMwl.eTransportType.Network)
+        if (s.TransportType == CServerDicomMwl.eTransportType.TCP)
         {
             msg +=
                 $"Server ({s.ipAddress}:{s.ipPort}) \n";
@@ -473,7 +473,7 @@ public class CDicomSend
                         Transaction.dcmObj.images = Transaction.images;
                         var sopClass = Transaction.server.SendTypeImage;
                         // A server with no image SOP class set sends as CT Image Storage.
-                        if (sopClass == DicomUid.eSupportedSOPClass.Unknown) sopClass = DicomUid.eSupportedSOPClass.CTImageStorage; // Default SOP Class
+                        if (sopClass == DicomUid.eSupportedSOPClass.Default) sopClass = DicomUid.eSupportedSOPClass.SecondaryCaptureImageStorage; // Default SOP Class
                         CDicomHelper.sendDicom(Transaction, sopClass);
                     }
                     else if ((callMask & 0x02) != 0)
@@ -485,7 +485,7 @@ public class CDicomSend
                         msg += "\n";
 
                         Transaction.dcmObj.SReport = CDicomSR.CreateSR(Transaction, study);
-                        CDicomHelper.sendDicom(Transaction, DicomUid.eSupportedSOPClass.BasicTextSR);
+                        CDicomHelper.sendDicom(Transaction, DicomUid.eSupportedSOPClass.ComprehensiveSR);
                     }
                     else if ((callMask & 0x04) != 0)
                     {
@@ -495,7 +495,7 @@ public class CDicomSend
                         msg += $"SendPDF\n";
                         Transaction.dcmObj.EncapsulatedDocumentMIME = Transaction.EncapsulatedDocumentMIME;
                         Transaction.dcmObj.EncapsulatedDocument = Transaction.EncapsulatedDocument;
-                        CDicomHelper.sendDicom(Transaction, DicomUid.eSupportedSOPClass.EncapsulatedDocument);
+                        CDicomHelper.sendDicom(Transaction, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage);
                     }
                     else if ((callMask & 0x08) != 0)
                     {
@@ -507,7 +507,7 @@ public class CDicomSend
                     }
                 }
             }
-            else if (server.ServerType == CServerDicomMwl.eServerType.FcrPortrait)
+            else if (server.ServerType == CServerDicomMwl.eServerType.HL7)
             {
                 // FCR SMS Neo PDF
                 callMask = 0; // ignore other calls
@@ -518,7 +518,7 @@ public class CDicomSend
                     CHL7Helper.Send(Transaction);
                 }
             }
-            else if (server.ServerType == CServerDicomMwl.eServerType.ArchiveFCRdicom)
+            else if (server.ServerType == CServerDicomMwl.eServerType.RAW)
             {
                 // FCR SMS Neo Archive file called recNNNNNNNN.LORSADEX into DICOM folder.
                 //  This file is ready for uploading, may exceed 1GB, and is warped with

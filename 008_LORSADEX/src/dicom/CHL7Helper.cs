@@ -32,7 +32,7 @@ namespace lorsadex.dicom
             transaction.Status_TotalPages = 1;
             transaction.Status_TotalBytes = transaction.Status_TotalBytes + buf.Length;
 
-            if (server.TransportType == CServerDicomMwl.eTransportType.FILE)
+            if (server.TransportType == CServerDicomMwl.eTransportType.File)
             {
                try
                {

@@ -152,7 +152,7 @@ namespace lorsadex.dicom
             drabetia.share.dicom.CServerDicomMwl cfg = new drabetia.share.dicom.CServerDicomMwl();
             cfg.InitAll(name: "TODO: configure me",
                          enabled: true,
-                         ServerType: drabetia.share.dicom.CServerDicomMwl.eServerType.MWL_SCP,
+                         ServerType: drabetia.share.dicom.CServerDicomMwl.eServerType.MWL,
                          transportType: drabetia.share.dicom.CServerDicomMwl.eTransportType.TCP,
                          calledAE: String.Empty,
                          callingAE: "LORSADEX",

@@ -40,8 +40,8 @@ namespace lorsadex.dicom
          {
             switch ((drabetia.share.dicom.DicomUid.eSupportedSOPClass)o)
             {
-               case drabetia.share.dicom.DicomUid.eSupportedSOPClass.eUID_ExplicitVRBigEndian:
-               case drabetia.share.dicom.DicomUid.eSupportedSOPClass.eUID_JPEGLosslessSV1:
+               case drabetia.share.dicom.DicomUid.eSupportedSOPClass.ComprehensiveSR:
+               case drabetia.share.dicom.DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage:
                   continue;    // reject from list
                default:
                   SendTypeImage.Add((drabetia.share.dicom.DicomUid.eSupportedSOPClass)o);

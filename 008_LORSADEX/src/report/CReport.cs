@@ -425,7 +425,7 @@ namespace lorsadex.report {
                 statusReport += "Is low on toner. ";
             }
 
-            if ((pq.QueueStatus & PrintQueueStatus.UserInterventionRequired) == PrintQueueStatus.UserInterventionRequired) {
+            if ((pq.QueueStatus & PrintQueueStatus.UserIntervention) == PrintQueueStatus.UserIntervention) {
                 statusReport += "Needs user intervention. ";
             }
 

@@ -727,7 +727,7 @@ namespace lorsadex.views
         /// </summary>
         private void View_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            CViewHelper.PreviewKeyDown_Enter(sender, e);
+            View.ViewHelper.PreviewKeyDown_Enter(sender, e);
         }
         
     }

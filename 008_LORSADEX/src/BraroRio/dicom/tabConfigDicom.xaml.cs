@@ -127,7 +127,7 @@ namespace lorsadex.BraroRio.dicom
 		/// </summary>
 		private void btnAdd_Click(object sender, RoutedEventArgs e) {
 			CServerDicomMwl Server = new CServerDicomMwl();
-			Server.InitAll("", true, CServerDicomMwl.eServerType.dicom, CServerDicomMwl.eTransportType.tcp, "", "LORSADEX", null, "localhost", 104, 10, null);
+			Server.InitAll("", true, CServerDicomMwl.eServerType.DICOM, CServerDicomMwl.eTransportType.TCP, "", "LORSADEX", null, "localhost", 104, 10, null);
 			Server.InitDICOM(true, false, false, false, true, false);
 			Server.InitMWL(true, true, -1, 1, "US", "", true, "", "");
 			if (Rename(Server, "Add Server") == true) {

@@ -131,10 +131,12 @@ namespace lorsadex.report.visuals
 				{
 					CSite Site = ls[i];
 					string Location = Site.Region.Description;
-					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, 0, out string pressure, out string BI);
+					string pressure = null, BI = null;
+					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, 0, ref pressure, ref BI);
 
 					CSite SiteBuddy = rptHelpers.FindBuddySite(ls, Site);
-					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, SiteBuddy, 0, out string pressureBuddy, out string BuddyBI);
+					string pressureBuddy = null, BuddyBI = null;
+					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, SiteBuddy, 0, ref pressureBuddy, ref BuddyBI);
 					if (!string.IsNullOrWhiteSpace(pressure) || !string.IsNullOrWhiteSpace(pressureBuddy))
 					{
 						AddRowZ1(Location, pressure, BI, row, 0);
@@ -522,7 +524,8 @@ namespace lorsadex.report.visuals
 			for (int i = 0; i < hc; i++)
 			{
 				int columnTemp = columnStart + i * colsPerPressure;
-				Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, i, out string pressure, out string BI);
+				string pressure = null, BI = null;
+				Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, i, ref pressure, ref BI);
 				if (!string.IsNullOrWhiteSpace(pressure) || !string.IsNullOrWhiteSpace(BI))
 				{
 					hasValue = true;
@@ -544,6 +547,40 @@ namespace lorsadex.report.visuals
 		}
 
 		/// <summary>
+		/// The pressures under the body diagram: per right site a row with its pressure, the
+		/// location and the pressure of its left buddy, and a gray row with their indexes
+		/// (SetPressureBodyRowBI) where there are any.
+		/// </summary>
+		public void InitPressuresBody(Panel panel)
+		{
+			Grid grid = new Grid();
+			for (int c = 0; c < 7; c++)
+				ColumnDefinitionX(grid, GridUnitType.Auto);
+			Row = 0;
+			List<CSite> ls = Test?.Sites ?? new List<CSite>();
+			foreach (CSite Site in ls)
+			{
+				if (!Site.Region.IsAttribute(eRegionAttribute.Right))
+					continue;
+				CSite SiteBuddy = rptHelpers.FindBuddySite(ls, Site);
+				string rPressure = null, rBI = null, lPressure = null, lBI = null;
+				Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, 0, ref rPressure, ref rBI);
+				if (SiteBuddy != null)
+					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, SiteBuddy, 0, ref lPressure, ref lBI);
+				if (string.IsNullOrWhiteSpace(rPressure) && string.IsNullOrWhiteSpace(lPressure))
+					continue;
+				RowDefinitionX(grid, GridUnitType.Auto);
+				rptHelpers.AddSiteElement(grid, new TextBlock { Text = rPressure, TextAlignment = TextAlignment.Center, Margin = MarginColumnDefault }, Row, 1);
+				rptHelpers.AddSiteElement(grid, new TextBlock { Text = Site.Region.Description, FontWeight = FontWeights.Bold, Margin = MarginColumnDefault }, Row, 3);
+				rptHelpers.AddSiteElement(grid, new TextBlock { Text = lPressure, TextAlignment = TextAlignment.Center, Margin = MarginColumnDefault }, Row, 6);
+				Row++;
+				if (!string.IsNullOrWhiteSpace(rBI) || !string.IsNullOrWhiteSpace(lBI))
+					SetPressureBodyRowBI(grid, Row, "Index", rBI, lBI);
+			}
+			panel.Children.Add(grid);
+		}
+
+		/// <summary>
 		/// Fills the data columns of the site rows that AddSiteRowZn labelled: per header the
 		/// pressure (column 3 on, as AddHeadersZn lays them out), with its index beside it when
 		/// HorizontalABI. With rowsBI the indexes go instead into the rows that repeat the sites
@@ -562,7 +599,8 @@ namespace lorsadex.report.visuals
 				for (int i = 0; i < hc; i++)
 				{
 					int column = 3 + (HorizontalABI ? i * 2 : i);
-					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, i, out string pressure, out string BI);
+					string pressure = null, BI = null;
+					Test.CalculatePressureBI(CGlobalsLORSADEX.ConfigSettings, doc.Study, Site, i, ref pressure, ref BI);
 					rptHelpers.AddSiteElement(ctlTest, new TextBlock { Text = $"{pressure}", TextAlignment = TextAlignment.Center, Margin = MarginColumnDefault }, rowStart + s, column);
 					if (!string.IsNullOrWhiteSpace(BI))
 					{
