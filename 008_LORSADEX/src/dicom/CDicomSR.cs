@@ -26,11 +26,11 @@ namespace lorsadex.dicom
                 switch (Transaction?.server?.FileFormatSR)
                 {
                     // VIP
-                    case CCodedEntryDictionary.FileFormatType.VIP:
+                    case CCodedEntryDictionary.FileFormatType.FormatVIP:
                         return CDicomSR_VIP.CreateSR(Transaction, Study);
 
                     // Torralia
-                    case CCodedEntryDictionary.FileFormatType.Torralia:
+                    case CCodedEntryDictionary.FileFormatType.FormatTorralia:
                         return CDicomSR_Torralia.CreateSR(Transaction, Study);
                 }
             }

@@ -234,7 +234,7 @@ namespace lorsadex.dicom
             }
             else
             {
-                i = CCodedEntryDictionary.eLaterality.NotDefined;
+                i = CCodedEntryDictionary.eLaterality.N_A;
             }
             return i;
         }
@@ -246,7 +246,7 @@ namespace lorsadex.dicom
         {
             CCodedEntryDictionary.eLaterality i = GetLaterality(SiteData);
 
-            if (i == CCodedEntryDictionary.eLaterality.NotDefined)
+            if (i == CCodedEntryDictionary.eLaterality.N_A)
                 return null;
 
             return CCodedEntryDictionary.GetNodeCode(i);
@@ -255,7 +255,7 @@ namespace lorsadex.dicom
         {
             CCodedEntryDictionary.eLaterality i = GetLaterality(SiteData);
 
-            if (i == CCodedEntryDictionary.eLaterality.NotDefined)
+            if (i == CCodedEntryDictionary.eLaterality.N_A)
                 return null;
 
             return CCodedEntryDictionaryTorralia.GetNodeCode(i);
