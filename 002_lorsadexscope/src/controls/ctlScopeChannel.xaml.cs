@@ -599,14 +599,14 @@ namespace lorsadex.scope.controls
         /// </summary>
         private void ResetWave()
         {
-            float f;
-            byte[] b;
+            float f = 0;
+            byte[] b = null;
             if (wave != null)
             {
-                while (wave.Dequeue(out f)) ;
+                while (wave.Dequeue(ref f)) ;
                 if (wave.Spectral != null)
                 {
-                    while (wave.Spectral.Dequeue(out b)) ;
+                    while (wave.Spectral.Dequeue(ref b)) ;
 
                 }
             }

@@ -87,10 +87,10 @@ namespace lorsadex.scope.devices.exergenLXTA
   public class ctlConfigVM : lorsadex.data.common.CNotifyPropertyChanged
   {
     private IMedDevice medDeviceParent;
-    public IMedDevice MedDeviceParent { get { return this.medDeviceParent; } set { SetProperty(ref this.medDeviceParent, value, () => this.MedDeviceParent); } }
+    public IMedDevice MedDeviceParent { get { return this.medDeviceParent; } set { SetProperty(ref this.medDeviceParent, value); } }
 
     private Dictionary<string, string> config;
-    public Dictionary<string, string> Config { get { return this.config; } set { SetProperty(ref this.config, value, () => this.Config); } }
+    public Dictionary<string, string> Config { get { return this.config; } set { SetProperty(ref this.config, value); } }
 		
 	}
 }

@@ -145,14 +145,14 @@ namespace lorsadex.scope.devices.exergenLXTA
   public class dlgConfigureVM : lorsadex.data.common.CNotifyPropertyChanged
   {
     private IMedDevice medDeviceParent;
-    public IMedDevice MedDeviceParent { get { return this.medDeviceParent; } set { SetProperty(ref this.medDeviceParent, value, () => this.MedDeviceParent); } }
+    public IMedDevice MedDeviceParent { get { return this.medDeviceParent; } set { SetProperty(ref this.medDeviceParent, value); } }
 
     private Dictionary<string, string> config;
     /// <summary>
     /// Assigning Config also rebuilds TextTransport, keeping the summary in step with the
     /// dictionary.
     /// </summary>
-    public Dictionary<string, string> Config { get { return this.config; } set { SetProperty(ref this.config, value, () => this.Config); SetTextTransport(); } }
+    public Dictionary<string, string> Config { get { return this.config; } set { SetProperty(ref this.config, value); SetTextTransport(); } }
 
     private String textTransport;
     public String TextTransport { get { return this.textTransport; } set { SetProperty(ref this.textTransport, value, "TextTransport"); } }

@@ -52,7 +52,7 @@ namespace lorsadex.scope.devices.nonin
 
         public override void SetModeSafe()
         {
-            devStream.Write(new byte[] { 0x09 });
+            devStream?.Write(new byte[] { 0x09 });
         }
 
         public override string deviceName { get { return "PPG"; } }
@@ -65,6 +65,18 @@ namespace lorsadex.scope.devices.nonin
 
         protected override void ThreadDoIt()
         {
+            // The port is opened here, as the other devices do, and retried once a second until
+            // it opens; the sync stream reads from it from then on.
+            if (devStream == null)
+            {
+                ThreadSleep_mSec = 1000;
+                OpenDevStream();
+                if (devStream == null)
+                    return;
+                _syncStream.SetStream(devStream);
+                ThreadSleep_mSec = 20;
+            }
+
             // This drains every complete, synced frame in one cycle and stops at the first partial
             // or unsynced one.
             while (_syncStream.Read() > 0 && _syncStream.IsFrameSynced())

@@ -1,0 +1,310 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using drabetia.share.devstream;
+using lorsadex.data.study;
+using lorsadex.scope;
+using lorsadex.scope.devices.exergenLXTA;
+using lorsadex.scope.devices.lorsadexRemote;
+using lorsadex.scope.devices.lorsadexVL4000;
+using Xunit;
+
+namespace LORSADEX.Tests
+{
+    public class ScopeTests
+    {
+        const int TimeoutMS = 5000;
+
+        // One 64-byte VL4000 frame: length byte (63), command, payload, zero padding.
+        static byte[] VLFrame(CSyncStreamVL.eCommand cmd, params byte[] payload)
+        {
+            var f = new byte[64];
+            f[0] = 63;
+            f[1] = (byte)cmd;
+            payload.CopyTo(f, 2);
+            return f;
+        }
+
+        // Two 24-bit ADC samples in the device's interleaved byte order.
+        static byte[] AdcPair(int d0, int d1)
+        {
+            return new byte[] { (byte)(d0 >> 8), (byte)(d0 >> 16), (byte)(d1 >> 16), (byte)d0, (byte)d1, (byte)(d1 >> 8) };
+        }
+
+        static byte[] NoninFrame(int sample)
+        {
+            var f = new byte[] { 0x81, (byte)(sample >> 8), (byte)sample, 0x00, 0 };
+            f[4] = (byte)(f[0] + f[1] + f[2] + f[3]);
+            return f;
+        }
+
+        // The per-packet loop of mdVL4000.ThreadDoIt: each synced frame is offered to the modules
+        // until one claims it.
+        static void Pump(CSyncStreamVL syncStream, params IModVL4000[] modules)
+        {
+            while (syncStream.Read() > 0 && syncStream.IsFrameSynced())
+            {
+                foreach (var module in modules)
+                {
+                    syncStream.ParseBegin();
+                    if (module.ProcessFrame() >= 0) break;
+                }
+                syncStream.ClearFrameBuffer();
+            }
+        }
+
+        static CDevFIFO Fifo()
+        {
+            var fifo = new CDevFIFO();
+            fifo.CreatePort("");
+            fifo.OpenExistingPort();
+            return fifo;
+        }
+
+        static Dictionary<string, string> TcpConfig(TcpListener listener)
+        {
+            return new Dictionary<string, string>
+            {
+                [CDevStream.keyDevStream] = CDevTCP.devName,
+                [CDevTCP.FormatKeyName(CDevTCP.paramIP)] = "127.0.0.1",
+                [CDevTCP.FormatKeyName(CDevTCP.paramPort)] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(),
+            };
+        }
+
+        [Fact]
+        public void VL4000_FramesFillPvrPpgAndInflatorWaves()
+        {
+            var fifo = Fifo();
+            var syncStream = new CSyncStreamVL(fifo);
+            var device = new mdVL4000();
+            var pvr = new CModPVR(device, syncStream);
+            var ppg = new CModPPG(device, syncStream);
+            var inflator = new CModInflator(device, syncStream);
+            var modules = new IModVL4000[] { pvr, ppg, inflator };
+
+            // PVR: sequence, reserved, ten sample pairs (right positive, left negative).
+            var pvrPayload = new List<byte> { 1, 0 };
+            for (int i = 0; i < 10; i++) pvrPayload.AddRange(AdcPair(5000, -3000));
+            fifo.Write(VLFrame(CSyncStreamVL.eCommand.CmdDataPvr, pvrPayload.ToArray()));
+
+            // PPG: sequence, two channels, 30 reserved bytes, 10 bytes per channel, then the two
+            // channels' Nonin frames interleaved byte by byte.
+            var right = NoninFrame(0x8000 + 400).Concat(NoninFrame(0x8000 + 400)).ToArray();
+            var left = NoninFrame(0x8000 - 400).Concat(NoninFrame(0x8000 - 400)).ToArray();
+            var ppgPayload = new List<byte> { 1, 2 };
+            ppgPayload.AddRange(new byte[30]);
+            ppgPayload.AddRange(new byte[] { 10, 10 });
+            for (int i = 0; i < 10; i++) { ppgPayload.Add(right[i]); ppgPayload.Add(left[i]); }
+            fifo.Write(VLFrame(CSyncStreamVL.eCommand.CmdDataPpg, ppgPayload.ToArray()));
+
+            // Inflator: 20 frames of two raw pressures in 1/100 mmHg (the running average keeps two
+            // extra bits, then /400).
+            for (int n = 1; n <= 20; n++)
+            {
+                var inf = new List<byte> { (byte)n, 2, 0, 0, 0, 0, 0, 0, 0, 0 };
+                inf.AddRange(BitConverter.GetBytes(10000));
+                inf.AddRange(BitConverter.GetBytes(5000));
+                fifo.Write(VLFrame(CSyncStreamVL.eCommand.CmdDataInf, inf.ToArray()));
+            }
+
+            Pump(syncStream, modules);
+
+            Assert.Equal(10, pvr.GetWave(0).TotalSamples());
+            Assert.All(pvr.GetWave(0), v => Assert.True(v > 0));
+            Assert.All(pvr.GetWave(1), v => Assert.True(v < 0));
+            Assert.Equal(2, ppg.GetWave(0).TotalSamples());
+            Assert.All(ppg.GetWave(0), v => Assert.True(v > 0));
+            Assert.All(ppg.GetWave(1), v => Assert.True(v < 0));
+            Assert.Equal(20, inflator.GetWave(0).TotalSamples());
+            Assert.Equal(100f, inflator.PressureRawRight, 1);
+            Assert.Equal(50f, inflator.PressureRawLeft, 1);
+            Assert.Equal(50f, inflator.GetWave(1).Last(), 1);
+            Assert.Equal(0, device.ErrorCountPacketSequence);
+        }
+
+        [Fact]
+        public void VL4000_DopplerFramesOverTcpGiveSpectrumEnvelope()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
+                Assert.Null(err);
+                using var peer = listener.AcceptTcpClient();
+                var syncStream = new CSyncStreamVL(devStream);
+                var doppler = new CModDoppler(new mdVL4000(), syncStream, false);
+
+                // A tone on I and Q; frames carry a sequence byte, a size byte and ten pairs.
+                int k = 0;
+                for (byte seq = 1; seq <= 200; seq++)
+                {
+                    var payload = new List<byte> { seq, 30 };
+                    for (int i = 0; i < 10; i++, k++)
+                        payload.AddRange(AdcPair((int)(100000 * Math.Cos(k * 0.5)), (int)(100000 * Math.Sin(k * 0.5))));
+                    peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDataDop, payload.ToArray()));
+                }
+                peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdStatusResp, 1, 0, (byte)'H', (byte)'1', 0));
+
+                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
+                while (doppler.DopRomHi == null && DateTime.Now < until) Pump(syncStream, doppler);
+
+                Assert.Equal("H1", doppler.DopRomHi);
+                Assert.True(doppler.GetWave(0).TotalSamples() > 0);
+                devStream.Close();
+            }
+            finally { listener.Stop(); }
+        }
+
+        [Fact]
+        public void FirmwareCrc_DeviceReplyDecidesRunOrErase()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
+                using var peer = listener.AcceptTcpClient();
+                peer.ReceiveTimeout = TimeoutMS;
+                var syncStream = new CSyncStreamVL(devStream);
+                var dfu = syncStream.CmdDfu;
+                // CRC-32 check value of "123456789" is 0xCBF43926.
+                dfu.SetFirmware(Encoding.ASCII.GetBytes("123456789"), 0x3400);
+
+                byte[] Received()
+                {
+                    var f = new byte[64];
+                    for (int n = 0; n < 64; ) n += peer.GetStream().Read(f, n, 64 - n);
+                    return f.Skip(1).Take(11).ToArray();
+                }
+                CSyncStreamVL.tCmdDfu.EStateDFU Answer(uint crc)
+                {
+                    peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDfuResp,
+                        new byte[] { 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 }.Concat(BitConverter.GetBytes(crc)).ToArray()));
+                    var state = dfu.StateDFU;
+                    var until = DateTime.Now.AddMilliseconds(TimeoutMS);
+                    while (dfu.StateDFU == state && DateTime.Now < until) dfu.dfuStartupAsync(syncStream);
+                    return dfu.StateDFU;
+                }
+                // CmdDfu, CRC request, 0, address 0x3400, count 9.
+                var crcRequest = new byte[] { 0x06, 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 };
+
+                dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
+                dfu.dfuStartupAsync(syncStream);
+                Assert.Equal(crcRequest, Received());
+                Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.EraseStart, Answer(0x12345678));
+
+                dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
+                dfu.dfuStartupAsync(syncStream);
+                Assert.Equal(crcRequest, Received());
+                Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.CompleteVerified, Answer(0xCBF43926));
+                // The device is told to run the code at the firmware address.
+                Assert.Equal(new byte[] { 0x06, 2, 0, 0, 0x34, 0, 0, 0, 0, 0, 0 }, Received());
+                devStream.Close();
+            }
+            finally { listener.Stop(); }
+        }
+
+        [Fact]
+        public void Nonin_RegisteredDeviceReadsFramesOverTcpAndResyncs()
+        {
+            var nonin = CMedDevices.MedDevices.Single(d => d.deviceNameUnique == "lorsadex.scope.devices.nonin.mdNonin");
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                nonin.Open(TcpConfig(listener));
+                using var peer = listener.AcceptTcpClient();
+                // A stray byte, a frame with a bad checksum, then two good frames.
+                var bad = NoninFrame(0x8000 + 7);
+                bad[4]++;
+                peer.GetStream().Write(new byte[] { 0x12 }.Concat(bad).Concat(NoninFrame(0x8000 + 100)).Concat(NoninFrame(0x8000 - 100)).ToArray());
+
+                var wave = ((CModule)nonin.GetModalities()[0]).GetWave(0);
+                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
+                while (wave.TotalSamples() < 2 && DateTime.Now < until) System.Threading.Thread.Sleep(20);
+                Assert.Equal(new float[] { 100, -100 }, wave.ToArray());
+            }
+            finally { nonin.Close(); listener.Stop(); }
+        }
+
+        [Fact]
+        public void LXTA_StreamResyncsAndModuleConvertsToCelsius()
+        {
+            var fifo = Fifo();
+            var syncStream = new CSyncStreamLXTA(fifo);
+            var module = new CModTemperature(new mdLXTA(), lorsadex.data.scope.wave.eModality.Celsius);
+            // Unit flag clear: the thermometer sends 98.6 F ("0986", one decimal).
+            var frame = new byte[] { 1, 0, 0, 0, (byte)'0', (byte)'9', (byte)'8', (byte)'6', (byte)'1', 0, 13, 10 };
+            fifo.Write(new byte[] { 0x33, 0x44 }.Concat(frame).ToArray());
+
+            Assert.False(syncStream.Read() > 0 && syncStream.IsFrameSynced());
+            Assert.True(syncStream.Read() > 0 && syncStream.IsFrameSynced());
+            module.ProcessFrame(syncStream.frameBuffer);
+            Assert.Equal(37f, module.Temperature, 2);
+            Assert.Equal(37f, module.GetWave(0).Single(), 2);
+        }
+
+        [Fact]
+        public void Remote_KeysOverTcpReachCRemoteEventAndCapture()
+        {
+            var events = new BlockingCollection<CRemoteEventArgs>();
+            CRemote.RemoteEventHandler handler = (s, a) => events.Add(a);
+            CMedDevices.Remote.EventAddDataEnqueued(handler);
+            var remote = new mdRemote();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                remote.Open(TcpConfig(listener));
+                using var peer = listener.AcceptTcpClient();
+
+                // NEC frame from the UIR2 remote (address 0x6E), key 0.
+                peer.GetStream().Write(Encoding.ASCII.GetBytes("N6E0000\r\n"));
+                Assert.True(events.TryTake(out var key, TimeoutMS));
+                Assert.Equal(eRemoteCommand.Inflate, key.RemoteCommand);
+                Assert.Equal(eRemoteProtocol.Nec, key.Protocol);
+                Assert.Equal(0x6Eu, key.Address);
+
+                // While the settings capture keys, a Sony key goes to the capture only.
+                var captured = new BlockingCollection<eRemoteCommand>();
+                remote.CaptureKeysStart(k => captured.Add(k));
+                peer.GetStream().Write(Encoding.ASCII.GetBytes("S0004\r\n"));
+                Assert.True(captured.TryTake(out var capturedKey, TimeoutMS));
+                Assert.Equal(eRemoteCommand.Save, capturedKey);
+                remote.CaptureKeysStop();
+                Assert.Empty(events);
+
+                // The thermometer's Save key goes through the same event.
+                CMedDevices.Remote.SendRemoteCommand(eRemoteCommand.Save, false);
+                Assert.True(events.TryTake(out var save, 0));
+                Assert.Equal(eRemoteCommand.Save, save.RemoteCommand);
+            }
+            finally { remote.Close(); listener.Stop(); CMedDevices.Remote.EventDelDataEnqueued(handler); }
+        }
+
+        [Fact]
+        public void Inflator_RegionsMapToCuffsAndPorts()
+        {
+            var right = new CRegion(eRegionLocation.Thigh, 0);
+            var left = new CRegion(eRegionLocation.TMC, eRegionAttribute.Second);
+
+            CModuleInflator.MapRegionToPortMask(0x40000, right, left, out var portRight, out var portLeft);
+            CModuleInflator.MapRegionToCuffMask(right, left, out var cuffRight, out var cuffLeft);
+
+            Assert.Equal(CModuleInflator.ePortMask.LowThigh | CModuleInflator.ePortMask.HighThigh, portRight);
+            Assert.Equal(CModuleInflator.ePortMask.Digit, portLeft);
+            Assert.Equal(CModuleInflator.eCuffMask.Thigh, cuffRight);
+            Assert.Equal(CModuleInflator.eCuffMask.TMC, cuffLeft);
+
+            // Without the high-thigh flag a thigh uses only the low thigh port.
+            CModuleInflator.MapRegionToPortMask(0, right, null, out portRight, out portLeft);
+            Assert.Equal(CModuleInflator.ePortMask.LowThigh, portRight);
+            Assert.Equal(CModuleInflator.ePortMask.Off, portLeft);
+        }
+    }
+}
