@@ -7,7 +7,6 @@ using lorsadex.data.config;
 using lorsadex.data.common;
 using lorsadex.scope;
 
-using static lorsadex.scope.devices.lorsadexRemote.mdRemote;
 using System.Collections.Generic;
 
 using drabetia.share.utils;

@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
 using lorsadex.data.filer;
+using System.Collections.Generic;
 
 namespace lorsadex.views
 {
