@@ -29,6 +29,8 @@ namespace lorsadex.Model
         public PrimaryModel()
         {
             this.FilerIndex = new CFilerIndex(CGlobalsLORSADEX.DirLORSADEX);
+            // loaded at once, so that saving a study or the index keeps the studies already listed
+            this.FilerIndex.LoadIndex();
             this.ClockTicker = new CClockTicker();
         }
 
