@@ -37,5 +37,29 @@ namespace lorsadex.dicom
 
             return CDicomSR_USV.CreateSR(Transaction, Study);
         }
+
+        /// <summary>
+        /// The body map entry named like the site's region location (the two enums share their
+        /// names; a location may have several names); NotDefined where there is none.
+        /// </summary>
+        public static CCodedEntryDictionary.eBodyMap GetBodyMap(CSiteData SiteData)
+        {
+            CCodedEntryDictionary.eBodyMap bodyMap;
+            if (SiteData?.Region != null)
+            {
+                eRegionLocation location = SiteData.Region.Location;
+                foreach (string name in System.Enum.GetNames(typeof(eRegionLocation)))
+                {
+                    if (System.Enum.Parse<eRegionLocation>(name) == location && System.Enum.TryParse(name, true, out bodyMap))
+                        return bodyMap;
+                }
+            }
+            return CCodedEntryDictionary.eBodyMap.NotDefined;
+        }
+
+        public static bool GetPressure(CSiteData siteData, int index, out float pressureFloat, out float brachialIndexFloat, out string comment, out bool isCompressible)
+        {
+            return CDicomSR_USV.GetPressure(siteData, index, out pressureFloat, out brachialIndexFloat, out comment, out isCompressible);
+        }
     } //class CDicomSR
 } // namespace lorsadex.dicom

@@ -1,6 +1,8 @@
 using drabetia.share.dicom;
 using drabetia.share.utils;
 using lorsadex.data.study;
+using System;
+using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Drawing;
 using System.Windows.Documents;
@@ -74,7 +76,7 @@ namespace lorsadex.dicom
             if (progress != null)
                 progress.Report(this);
         }
-        internal void AddServerStatus(string status,bool isError,bool isBold)
+        internal void AddServerStatus(string status,bool isError = false,bool isBold = false)
         {
             var cServerStatus = new CServerStatus { status = status, IsError = isError, IsBold = isBold };
             // The key is the count before adding, so entries are numbered 0, 1, 2… in the order

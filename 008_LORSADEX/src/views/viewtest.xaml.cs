@@ -9,6 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows;
 using lorsadex.data.filer;
+using System.Collections.Generic;
 
 namespace lorsadex.views
 {
@@ -727,7 +728,7 @@ namespace lorsadex.views
         /// </summary>
         private void View_PreviewKeyDown(object sender, KeyEventArgs e)
         {
-            CViewHelper.PreviewKeyDown_Enter(sender, e);
+            View.ViewHelper.PreviewKeyDown_Enter(sender, e);
         }
         
     }
