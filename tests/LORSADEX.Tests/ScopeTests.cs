@@ -75,6 +75,14 @@ namespace LORSADEX.Tests
             };
         }
 
+        // The device thread connects on its own; a device that never does fails the test.
+        static TcpClient Accept(TcpListener listener)
+        {
+            var accept = listener.AcceptTcpClientAsync();
+            Assert.True(accept.Wait(TimeoutMS), "the device did not connect");
+            return accept.Result;
+        }
+
         [Fact]
         public void VL4000_FramesFillPvrPpgAndInflatorWaves()
         {
@@ -135,7 +143,7 @@ namespace LORSADEX.Tests
             {
                 var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
                 Assert.Null(err);
-                using var peer = listener.AcceptTcpClient();
+                using var peer = Accept(listener);
                 var syncStream = new CSyncStreamVL(devStream);
                 var doppler = new CModDoppler(new mdVL4000(), syncStream, false);
 
@@ -168,7 +176,7 @@ namespace LORSADEX.Tests
             try
             {
                 var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
-                using var peer = listener.AcceptTcpClient();
+                using var peer = Accept(listener);
                 peer.ReceiveTimeout = TimeoutMS;
                 var syncStream = new CSyncStreamVL(devStream);
                 var dfu = syncStream.CmdDfu;
@@ -218,7 +226,7 @@ namespace LORSADEX.Tests
             try
             {
                 nonin.Open(TcpConfig(listener));
-                using var peer = listener.AcceptTcpClient();
+                using var peer = Accept(listener);
                 // A stray byte, a frame with a bad checksum, then two good frames.
                 var bad = NoninFrame(0x8000 + 7);
                 bad[4]++;
@@ -261,7 +269,7 @@ namespace LORSADEX.Tests
             try
             {
                 remote.Open(TcpConfig(listener));
-                using var peer = listener.AcceptTcpClient();
+                using var peer = Accept(listener);
 
                 // NEC frame from the UIR2 remote (address 0x6E), key 0.
                 peer.GetStream().Write(Encoding.ASCII.GetBytes("N6E0000\r\n"));
