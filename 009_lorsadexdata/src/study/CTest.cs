@@ -81,9 +81,10 @@ namespace lorsadex.data.study
 		Venous_Reflux = vReflux, VenousReflux = vReflux,
 
 		// Test types the callers name that have no member above. DIDIFLOWRATE must stay the lowest
-		// test type (DataTestVM.SetTestView), so it sits below lABI.
+		// test type (DataTestVM.SetTestView), so it sits below lABI; the others are negative, so they
+		// fall in no study type's range and get no test page.
 		DIDIFLOWRATE = 99,
-		DIDINASAL = 400, DIDITESTS, PVRFLOW, PVRPRESSURES, PVRTESTS, Epap, Pap, STOP, CountSTOP, STOPBANG, CountSTOPBANG,
+		DIDINASAL = -100, DIDITESTS, PVRFLOW, PVRPRESSURES, PVRTESTS, Epap, Pap, STOP, CountSTOP, STOPBANG, CountSTOPBANG,
 		EpotMvcL, EpotMvcR, RomePotMvcL, RomePotMvcR, RomeL, Ape1L, Strength, StrengthExercise, Neurologic,
 		CEREBRAL_TCD_D, CEREBRAL_TCD_P, CEREBRAL_TCD_V, CEREBRAL_TEN_D, CEREBRAL_TEN_P, CEREBRAL_TEN_V, CPT_ABI_MI2,
 		ArteryLowerPVR, ArteryLowerNotes, ArteryUpperPVR, ArteryUpperNotes,
@@ -100,9 +101,10 @@ namespace lorsadex.data.study
 
 		// Names the callers use for the members above
 		Unknown = NotDefined, Z1 = T1S1, S1T1 = T1S1, TestResting = T1S1, ZN = TnS1Fold, STnFold = TnS1Fold, TestResting1Wave = TnS1Fold,
-		ZnRL = TnS1Split, RL = TnS1Split, TestSymmetry = TnS1Split, TestPalmarHyper = T1Sn,
+		ZnRL = TnS1Split, RL = TnS1Split, TestSymmetry = TnS1Split, Resting_Stressed = TnS1Split, Peripheral_Stressed_Post = TnS1Split,
+		TestPalmarHyper = T1Sn,
 		// View types the callers name that have no member above
-		Carotid_Stressed_BySide = 1, Carotid_Stressed_Post, Peripheral_Stressed_Post, Resting_Stressed
+		Carotid_Stressed_BySide = 1, Carotid_Stressed_Post
 	}
 }
 
