@@ -26,5 +26,17 @@ namespace LORSADEX.Tests
             Assert.True(region.IsLocation(eRegionLocation.thighHigh));
             Assert.True(region.IsAttribute(eRegionAttribute.left) && !region.IsAttribute(eRegionAttribute.Right));
         }
+
+        /// <summary>
+        /// A history question excluded for lower studies, as the question dialog stores it (the
+        /// names of the L forms joined), is hidden for a lower study and still shown for an upper one.
+        /// </summary>
+        [Fact]
+        public void QuestionExcludedForLowerIsShownForUpper()
+        {
+            var question = new CQuestion { Question = "Claudication", FilterExclude = "LLL" };
+            Assert.True(question.IsFiltered(eStudyType.Lower));
+            Assert.False(question.IsFiltered(eStudyType.Upper));
+        }
     }
 }

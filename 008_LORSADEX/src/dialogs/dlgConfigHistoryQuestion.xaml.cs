@@ -1,4 +1,5 @@
 using System.Windows;
+using drabetia.share.utils;
 using lorsadex.data.study;
 using lorsadex.data.config;
 
@@ -62,14 +63,14 @@ namespace lorsadex.dialogs
             Question.Question = QuestionQuestion;
             Question.AnswerList = QuestionAnswerList;
             // Rebuilt from empty as enum names joined with no separator; L and V checked give
-            // "STOP_MODE_FORMSTOP_STUDYBP_FORMVOID_FORM".
+            // "LLLV", the first declared names of their values.
             Question.FilterExclude = "";
 
             if (QuestionL)
             {
-                Question.FilterExclude += eStudyType.STOP_MODE_FORM.ToString();
-                Question.FilterExclude += eStudyType.STOP_STUDY.ToString();
-                Question.FilterExclude += eStudyType.BP_FORM.ToString();
+                Question.FilterExclude += eStudyType.STOP_MODE_FORM.FirstName();
+                Question.FilterExclude += eStudyType.STOP_STUDY.FirstName();
+                Question.FilterExclude += eStudyType.BP_FORM.FirstName();
             }
 
             if (QuestionU)
@@ -79,7 +80,7 @@ namespace lorsadex.dialogs
 
             if (QuestionV)
             {
-                Question.FilterExclude += eStudyType.VOID_FORM.ToString();
+                Question.FilterExclude += eStudyType.VOID_FORM.FirstName();
             }
         }
     }

@@ -1,4 +1,5 @@
 using System.Windows;
+using drabetia.share.utils;
 using System.Windows.Controls;
 using lorsadex.controls;
 using lorsadex.data.study;
@@ -62,7 +63,7 @@ namespace lorsadex.dialogs
             //  Get the region description with its location attribute.
             CRegion region = (TestCtlRoot.Site != null) ? TestCtlRoot.Site.Region : null;
             eRegionAttribute regionAttribute = (region != null) ? region.LocationAttribute : eRegionAttribute.Undefined;
-            var vmaDeviceDescription = (regionAttribute == eRegionAttribute.Undefined) ? "" : string.Format(" ({0})", regionAttribute.ToString());
+            var vmaDeviceDescription = (regionAttribute == eRegionAttribute.Undefined) ? "" : string.Format(" ({0})", regionAttribute.FirstName());
             var description = (region != null) ? string.Format("{0}{1}", region.Description, vmaDeviceDescription) : "";
 
             //  Set the Button text

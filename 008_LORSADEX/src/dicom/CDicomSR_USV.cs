@@ -1,5 +1,6 @@
 using System;
 using drabetia.share.dicom.SR;
+using drabetia.share.utils;
 using lorsadex.data;
 using lorsadex.data.export;
 using lorsadex.data.scope.wave;
@@ -214,7 +215,7 @@ namespace lorsadex.dicom
             // region location is the meaning.
             var cformal = mapLocation == default(CCodedEntryDictionary.eBodyMap) ? null : CCodedEntryDictionary.GetCodedEntry(mapLocation);
             if (cformal == null)
-                cformal = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A168, mapLocation.ToString(), "99VIP", SiteData.Region.Location.ToString());
+                cformal = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A168, mapLocation.FirstName(), "99VIP", SiteData.Region.Location.FirstName());
             SR.StructuredReporting.AddSiteTags(pc, cformal, SideCode(SiteData), SelectionCode(SiteData), CNode.eRelationshipType.has_properties);
         }
 

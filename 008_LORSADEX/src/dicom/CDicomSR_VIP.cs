@@ -509,7 +509,7 @@ namespace lorsadex.dicom
             CCodedEntry bodyCode = bodyMap == CCodedEntryDictionary.eBodyMap.None ? null : CCodedEntryDictionary.GetCodedEntry(bodyMap);
             if (bodyCode == null)
             {
-                bodyCode = new CCodedEntry(TagId.eGroupElement.Generic, bodyMap.ToString(), "99VIP", SiteData.Region.Location.ToString());
+                bodyCode = new CCodedEntry(TagId.eGroupElement.Generic, bodyMap.FirstName(), "99VIP", SiteData.Region.Location.FirstName());
             }
 
             return StructuredReporting.AddSite(bodyCode, SideCode(SiteData));

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -30,13 +31,13 @@ namespace lorsadex.dicom
          this.Owner = Owner;
          this.Server = Server;
          FileFormatsSR = new List<drabetia.share.dicom.SR.CCodedEntryDictionary.FileFormatType>();
-         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.SR.CCodedEntryDictionary.FileFormatType)))
+         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.SR.CCodedEntryDictionary.FileFormatType)).Cast<object>().Distinct())
          {
             FileFormatsSR.Add((drabetia.share.dicom.SR.CCodedEntryDictionary.FileFormatType)o);
          }
          // Two members of eSupportedSOPClass are kept out of the image send list.
          SendTypeImage = new List<drabetia.share.dicom.DicomUid.eSupportedSOPClass>();
-         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.DicomUid.eSupportedSOPClass)))
+         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.DicomUid.eSupportedSOPClass)).Cast<object>().Distinct())
          {
             switch ((drabetia.share.dicom.DicomUid.eSupportedSOPClass)o)
             {

@@ -211,7 +211,7 @@ namespace lorsadex.data.config
             // The passed list is emptied in place, so anything bound to it sees the reset rather
             // than a new list.
             QuestionList.Clear();
-            QuestionList.Add(new CQuestion() { Question = "Edema",              AnswerList = cveNoneRightLeftBoth, FilterInclude = eStudyType.V.ToString() });
+            QuestionList.Add(new CQuestion() { Question = "Edema",              AnswerList = cveNoneRightLeftBoth, FilterInclude = eStudyType.V.FirstName() });
             QuestionList.Add(new CQuestion() { Question = "Exer Limb Pain",     AnswerList = cveNoneRightLeftBoth, FilterInclude = eStudyType.U.ToString() });
             QuestionList.Add(new CQuestion() { Question = "Claudication",       AnswerList = cveNoneRightLeftBoth, FilterExclude = eStudyType.U.ToString() });
             QuestionList.Add(new CQuestion() { Question = "Rest Pain",          AnswerList = cveNoneRightLeftBoth });

@@ -147,6 +147,10 @@ namespace lorsadex.data.filer
 			{
 				jObject.Add(name, value == null ? JValue.CreateNull() : JToken.FromObject(value, serializer));
 			}
+			// Tests are keyed by the first declared name of their test type, not by an alias of it.
+			if (jObject.SelectToken(nameof(CStudy.Tests) + "." + nameof(CTests.Tests)) is JObject tests)
+				foreach (JProperty test in tests.Properties().ToList())
+					test.Replace(new JProperty(Enum.Parse<eTestType>(test.Name).FirstName(), test.Value));
 			return jObject.ToString(formatting);
 		}
 

@@ -1,4 +1,5 @@
 using System;
+using drabetia.share.utils;
 using lorsadex.data.common;
 
 namespace lorsadex.data.study
@@ -51,7 +52,7 @@ namespace lorsadex.data.study
 		/// </summary>
 		public bool IsFiltered(eStudyType StudyType)
 		{
-			string name = StudyType.ToString();
+			string name = StudyType.FirstName();
 			if (!string.IsNullOrEmpty(FilterExclude) && FilterExclude.Contains(name))
 			{
 				return true;

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using System.Reflection;
+using drabetia.share.utils;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 
@@ -51,9 +51,7 @@ namespace lorsadex.data.study
 		/// </summary>
 		public static string LocationName(eRegionLocation Location)
 		{
-			FieldInfo field = typeof(eRegionLocation).GetFields(BindingFlags.Public | BindingFlags.Static)
-				.FirstOrDefault(f => (eRegionLocation)f.GetValue(null) == Location);
-			return field?.Name ?? Location.ToString();
+			return Location.FirstName();
 		}
 
 		/// <summary>

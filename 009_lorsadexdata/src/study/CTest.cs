@@ -874,7 +874,7 @@ namespace lorsadex.data.study
 				case eTestType.vReflux: return "Venous Reflux";
 				case eTestType.NotDefined: return "";
 			}
-			return TestType.ToString();
+			return TestType.FirstName();
 		}
 
 		#endregion
