@@ -757,7 +757,7 @@ namespace lorsadex.scope {
 
         public static string eModalityLongName(eModule modality) {
             switch (modality) {
-                default: return modality.ToString();
+                default: return modality.FirstName();
 
                 case eModule.DopHi: return "Doppler Hi";
                 case eModule.DopLo: return "Doppler Lo";
@@ -768,7 +768,7 @@ namespace lorsadex.scope {
 
         public static string eModalityMormalName(eModule modality) {
             switch (modality) {
-                default: return modality.ToString();
+                default: return modality.FirstName();
 
                 case eModule.DopHi: return "Doppler Hi";
                 case eModule.DopLo: return "Doppler Lo";
