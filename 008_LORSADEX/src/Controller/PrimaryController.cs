@@ -202,6 +202,7 @@ namespace lorsadex.Controller
             vm.AddInputBindings(vm.InputBindingsList);
 
             lorsadex.View.StudyView view = new lorsadex.View.StudyView();
+            vm.OTS_View = new lorsadex.View.OTS_View();
             // The view model must be set here because the menu builders add bindings through
             // owner.ViewModel.
             view.ViewModel = vm;
@@ -209,7 +210,6 @@ namespace lorsadex.Controller
             vm.MenuMainView = CreateMenuMainView(view);
             vm.MenuStudyCommonView = CreateMenuStudyCommonView(view);
             vm.MenuStudyTestView = CreateMenuStudyTestView();
-            vm.OTS_View = new lorsadex.View.OTS_View();
 
             return view;
         }

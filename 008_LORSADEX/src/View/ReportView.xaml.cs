@@ -40,7 +40,7 @@ namespace lorsadex.View
         /// Static, so the last print job outlives this view, and a later view can still offer its
         /// status through LastPrintJobStatusAvailable.
         /// </summary>
-        public static CReport.PrintJob? PrintJob = null;
+        public static CReport.PrintJob? PrintJob { get => lorsadex.Controller.ReportController.PrintJob; set => lorsadex.Controller.ReportController.PrintJob = value; }
 
         public ReportVM? ViewModel
         {
