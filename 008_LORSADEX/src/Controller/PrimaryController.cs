@@ -122,6 +122,7 @@ namespace lorsadex.Controller
             this.DataController.SetActiveViewData((eTestType)0);
             this.PrimaryVM.ActiveView = this.PrimaryVM.StudyView;
             this.MainWindow.ViewModel = this.PrimaryVM;
+            SetDefaultFocus();
         }
 
         public void SetActiveViewData(eTestType TestType)
