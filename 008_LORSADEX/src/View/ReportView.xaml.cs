@@ -181,6 +181,7 @@ namespace lorsadex.View
         }
         private void ExitCommand(object? param)
         {
+            this.ViewModel?.cmdExit.OnExecute?.Invoke(param);
         }
         private void Print_Using_PrintDialog()
         {
