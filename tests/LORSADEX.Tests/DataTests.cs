@@ -47,6 +47,7 @@ namespace LORSADEX.Tests
             study.Clinic.ReadBy1 = "Dr. Who";
 
             CTest test = study.Tests.GetTest(eTestType.lABI, true);
+            Assert.Null(study.Tests.GetTest(eTestType.Patient, true));
             test.Notes.NoteData = "test note";
             test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, "120");
             test.SaveManualPressure(study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, "108");

@@ -22,7 +22,8 @@ namespace lorsadex.data.study
 
 		/// <summary>
 		/// With forceExist a missing test is created as a copy of the configured test, or the
-		/// default test when there is no config.
+		/// default test when there is no config. Pages that are no test (patient, history, photos)
+		/// get none.
 		/// </summary>
 		public CTest GetTest(eTestType TestType, bool forceExist = false)
 		{
@@ -30,7 +31,7 @@ namespace lorsadex.data.study
 			{
 				Tests = new Dictionary<eTestType, CTest>();
 			}
-			if (!Tests.TryGetValue(TestType, out CTest tTest) && forceExist)
+			if (!Tests.TryGetValue(TestType, out CTest tTest) && forceExist && CTest.GetStudyType(TestType) != eStudyType.NotDefined)
 			{
 				CTest tConfig = CConfigSettings.ConfigSettings?.ConfigTests?.ConfigTest(TestType);
 				tTest = tConfig != null ? JsonConvert.DeserializeObject<CTest>(JsonConvert.SerializeObject(tConfig)) : CTest.CreateDefaultTest(TestType);
