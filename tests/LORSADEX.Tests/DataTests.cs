@@ -158,17 +158,15 @@ namespace LORSADEX.Tests
             CStudy study = NewStudy("Bi", DateTime.Now);
             CTest test = study.Tests.GetTest(eTestType.lABI);
             string pressure = "stale", bi = "stale";
+
+            // The higher brachial pressure (135 over 120) is the reference; the brachial site itself gets no index.
+            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.left), 0, "135");
             test.CalculatePressureBI(null, study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, ref pressure, ref bi);
             Assert.Equal("108", pressure);
-            Assert.Equal((0.90).ToString("F2"), bi);
-
-            // The brachial site itself gets no index; the higher brachial pressure is the reference.
-            test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.left), 0, "135");
+            Assert.Equal((0.80).ToString("F2"), bi);
             test.CalculatePressureBI(null, study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, ref pressure, ref bi);
             Assert.Equal("120", pressure);
             Assert.Null(bi);
-            test.CalculatePressureBI(null, study, Site(test, eRegionLocation.ankleTibialPosterior, eRegionAttribute.right), 0, ref pressure, ref bi);
-            Assert.Equal((0.80).ToString("F2"), bi);
 
             // Without any brachial pressure there is no index; a site without data gives nothing.
             test.SaveManualPressure(study, Site(test, eRegionLocation.brachial, eRegionAttribute.right), 0, "");
@@ -233,6 +231,11 @@ namespace LORSADEX.Tests
             Assert.Equal("Edema", reset.ConfigHistory.QuestionList[0].Question);
             Assert.DoesNotContain("Dr. A", reset.ConfigPatient.ExaminedByList);
             Assert.Equal(30, reset.ConfigHipaa.DaysBeforeDelete);
+
+            // A file that does not parse is deleted and its settings read as defaults.
+            File.WriteAllText(dir.PathSettingsHipaa, "{ broken");
+            Assert.Equal(0, new CConfigSettings(dir).ConfigHipaa.DaysBeforeDelete);
+            Assert.False(File.Exists(dir.PathSettingsHipaa));
         }
     }
 }

@@ -1,11 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using drabetia.share.dicom;
 using drabetia.share.dicom.SR;
 using drabetia.share.utils;
@@ -19,55 +15,22 @@ namespace LORSADEX.Tests
     public class DicomTests : IDisposable
     {
         private readonly string dir = Directory.CreateTempSubdirectory("dicomtest").FullName;
-        private readonly List<Process> peers = new List<Process>();
+        private readonly Peers peers = new Peers();
 
         public void Dispose()
         {
-            foreach (var p in peers)
-            {
-                if (!p.HasExited) { p.Kill(); p.WaitForExit(5000); }
-                p.Dispose();
-            }
+            peers.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
-        }
-
-        /// <summary>
-        /// Starts a dcmtk tool and waits (5 s at most) until its port accepts connections.
-        /// </summary>
-        private int StartPeer(string exe, string args)
-        {
-            int port = FreePort();
-            var p = Process.Start(new ProcessStartInfo(exe, $"{args} {port}") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            peers.Add(p);
-            p.OutputDataReceived += (s, e) => { };
-            p.ErrorDataReceived += (s, e) => { };
-            p.BeginOutputReadLine();
-            p.BeginErrorReadLine();
-            var sw = Stopwatch.StartNew();
-            while (sw.ElapsedMilliseconds < 5000)
-            {
-                try { using (var c = new TcpClient()) { c.Connect(IPAddress.Loopback, port); return port; } }
-                catch (SocketException) { System.Threading.Thread.Sleep(50); }
-            }
-            throw new TimeoutException(exe + " did not start");
         }
 
         private static string Run(string exe, string args)
         {
             using var p = Process.Start(new ProcessStartInfo(exe, args) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
-            string output = p.StandardOutput.ReadToEnd() + p.StandardError.ReadToEnd();
-            Assert.True(p.WaitForExit(10000), exe + " hung");
-            Assert.True(p.ExitCode == 0, exe + " failed: " + output);
-            return output;
+            var output = p.StandardOutput.ReadToEndAsync();
+            var error = p.StandardError.ReadToEndAsync();
+            if (!p.WaitForExit(10000)) { p.Kill(); Assert.Fail(exe + " hung"); }
+            Assert.True(p.ExitCode == 0, exe + " failed: " + output.Result + error.Result);
+            return output.Result + error.Result;
         }
 
         private static CServerDicomMwl Server(string calledAE, int port, params CTransferSyntax.eTransferSyntax[] syntaxes)
@@ -106,7 +69,7 @@ namespace LORSADEX.Tests
         private string StoreOne(DicomUid.eSupportedSOPClass sendType, string announced, CTransaction tx, params CTransferSyntax.eTransferSyntax[] syntaxes)
         {
             string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
-            tx.server = Server("STORESCP", StartPeer("storescp", $"-od {outDir}"), syntaxes);
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), syntaxes);
             CDicomHelper.sendDicom(tx, sendType);
             string file = Assert.Single(Directory.GetFiles(outDir));
             Assert.StartsWith(announced + ".", Path.GetFileName(file));
@@ -116,14 +79,14 @@ namespace LORSADEX.Tests
         [Fact]
         public void Echo_AgainstStorescp_Succeeds()
         {
-            var server = Server("STORESCP", StartPeer("storescp", ""), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            var server = Server("STORESCP", peers.Start("storescp", "{port}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
             CEcho.sendCEcho(server, "1.2.826.0.1.3680043.9.7777", "LORSADEX_T");
         }
 
         [Fact]
         public void Echo_NothingListening_ThrowsDicomException()
         {
-            var server = Server("STORESCP", FreePort());
+            var server = Server("STORESCP", Peers.FreePort());
             var sw = Stopwatch.StartNew();
             Assert.Throws<DicomException>(() => CEcho.sendCEcho(server, "1.2.826.0.1.3680043.9.7777", "LORSADEX_T"));
             Assert.True(sw.ElapsedMilliseconds < 5000);
@@ -210,7 +173,7 @@ namespace LORSADEX.Tests
             File.WriteAllText(Path.Combine(aeDir, "lockfile"), "");
             WriteWorklist(aeDir, "a", "Doe^John", "PID-1");
             WriteWorklist(aeDir, "bb", "Roe^Jane", "PID-2");
-            var server = Server("WLMSCP", StartPeer("wlmscpfs", $"-dfp {Path.Combine(dir, "wl")}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            var server = Server("WLMSCP", peers.Start("wlmscpfs", $"-dfp {Path.Combine(dir, "wl")} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
             string capture = Path.Combine(dir, "capture.bin");
 
             var all = MWLHelper.GetMWL(server, new MWLQueryParameters(), "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", capture);
@@ -226,12 +189,11 @@ namespace LORSADEX.Tests
             Assert.Empty(none);
         }
 
-        [Theory]
-        [InlineData("1990-05-20", "2024-06-01", "034Y")]
-        [InlineData("2023-01-20", "2024-03-10", "013M")]
-        public void GenerateAge_DayOfMonthBeforeBirthday_CountsCompletedUnits(string dob, string study, string age)
+        // Years (034Y) come through every stored file above; a month age counts completed months.
+        [Fact]
+        public void GenerateAge_DayOfMonthBeforeBirthday_CountsCompletedMonths()
         {
-            Assert.Equal(age, CDicomHelper.GenerateAge(DateTime.Parse(study), DateTime.Parse(dob)));
+            Assert.Equal("013M", CDicomHelper.GenerateAge(new DateTime(2024, 3, 10), new DateTime(2023, 1, 20)));
         }
     }
 }

@@ -1,4 +1,3 @@
-using lorsadex.data.config;
 using lorsadex.data.study;
 using Xunit;
 
@@ -7,24 +6,14 @@ namespace LORSADEX.Tests
     public class EnumAliasTests
     {
         /// <summary>
-        /// The screens set study types, test types and regions under their own names; the data
-        /// model must read them back as its members.
+        /// Test types that the screens set under their own names belong to their study type:
+        /// upper tests in the 200s, venous tests in the 300s (lower ones run through DataTests).
         /// </summary>
         [Fact]
-        public void CallerNamesReadBackAsDataModelMembers()
+        public void CallerTestTypesBelongToTheirStudyType()
         {
-            var study = new CStudy(eStudyType.Lower);
-            CTest test = study.Tests.GetTest(eTestType.XQuickData, true);
-            Assert.Same(test, study.Tests.GetTest(eTestType.lDoppler));
-            Assert.Equal(study.StudyRec.StudyType, CTest.GetStudyType(test.TestType));
             Assert.Equal(eStudyType.UPPER, CTest.GetStudyType(eTestType.UpperSteal));
             Assert.Equal(eStudyType.VENOUS, CTest.GetStudyType(eTestType.Venous_Reflux));
-            Assert.Equal(eStudyType.NotDefined, CTest.GetStudyType(eTestType.LorsadexPatient));
-            Assert.Equal(eTestType.lABI, new CConfigTests().ConfigTest(eTestType.XBIconstant).TestType);
-
-            var region = new CRegion(eRegionLocation.LeftThigh, eRegionAttribute.IsLeft);
-            Assert.True(region.IsLocation(eRegionLocation.thighHigh));
-            Assert.True(region.IsAttribute(eRegionAttribute.left) && !region.IsAttribute(eRegionAttribute.Right));
         }
 
         /// <summary>

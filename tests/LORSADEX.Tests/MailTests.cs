@@ -1,12 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Mail;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using drabetia.share.email;
 using Xunit;
 
@@ -15,28 +12,14 @@ namespace LORSADEX.Tests
     public class MailTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "lorsadex-mail-" + Guid.NewGuid().ToString("N"));
-        private Process server;
+        private readonly Peers peers = new Peers();
 
         public MailTests() { Directory.CreateDirectory(dir); }
 
         public void Dispose()
         {
-            if (server != null && !server.HasExited)
-            {
-                server.Kill();
-                server.WaitForExit(5000);
-            }
-            server?.Dispose();
+            peers.Dispose();
             Directory.Delete(dir, true);
-        }
-
-        private static int FreePort()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return port;
         }
 
         // Sends the way the program's CEmail does: To, InitClient, InitMessage, Attachments, Send(false).
@@ -56,17 +39,8 @@ namespace LORSADEX.Tests
         [Fact]
         public void SendDeliversSubjectBodyAndAttachment()
         {
-            int port = FreePort();
             string mailbox = Path.Combine(dir, "mailbox");
-            server = Process.Start(new ProcessStartInfo("/usr/bin/python3",
-                $"-m aiosmtpd -n -l 127.0.0.1:{port} -c aiosmtpd.handlers.Mailbox {mailbox}")
-            { UseShellExecute = false });
-            var until = DateTime.UtcNow.AddSeconds(10);
-            while (true)
-            {
-                try { using (new TcpClient("127.0.0.1", port)) break; }
-                catch (SocketException) when (DateTime.UtcNow < until) { Thread.Sleep(100); }
-            }
+            int port = peers.Start("/usr/bin/python3", $"-m aiosmtpd -n -l 127.0.0.1:{{port}} -c aiosmtpd.handlers.Mailbox {mailbox}");
 
             var csmtp = new CSMTP();
             Send(csmtp, port);
@@ -84,7 +58,7 @@ namespace LORSADEX.Tests
         public void SendToClosedPortReportsError()
         {
             var csmtp = new CSMTP();
-            Assert.Throws<SmtpException>(() => Send(csmtp, FreePort()));
+            Assert.Throws<SmtpException>(() => Send(csmtp, Peers.FreePort()));
             Assert.Equal(CSMTP.eMailStatus.SentError, csmtp.MailStatus);
             Assert.Contains("SmtpException", csmtp.MailStatusMsg);
             csmtp.DisposeTodo();

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using drabetia.share.devstream;
 using lorsadex.data.study;
@@ -15,9 +13,13 @@ using Xunit;
 
 namespace LORSADEX.Tests
 {
-    public class ScopeTests
+    public class ScopeTests : IDisposable
     {
-        const int TimeoutMS = 5000;
+        readonly Peers peers = new Peers();
+
+        public void Dispose() { peers.Dispose(); }
+
+        const int TimeoutMS = Peers.TimeoutMS;
 
         // One 64-byte VL4000 frame: length byte (63), command, payload, zero padding.
         static byte[] VLFrame(CSyncStreamVL.eCommand cmd, params byte[] payload)
@@ -63,24 +65,6 @@ namespace LORSADEX.Tests
             fifo.CreatePort("");
             fifo.OpenExistingPort();
             return fifo;
-        }
-
-        static Dictionary<string, string> TcpConfig(TcpListener listener)
-        {
-            return new Dictionary<string, string>
-            {
-                [CDevStream.keyDevStream] = CDevTCP.devName,
-                [CDevTCP.FormatKeyName(CDevTCP.paramIP)] = "127.0.0.1",
-                [CDevTCP.FormatKeyName(CDevTCP.paramPort)] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(),
-            };
-        }
-
-        // The device thread connects on its own; a device that never does fails the test.
-        static TcpClient Accept(TcpListener listener)
-        {
-            var accept = listener.AcceptTcpClientAsync();
-            Assert.True(accept.Wait(TimeoutMS), "the device did not connect");
-            return accept.Result;
         }
 
         [Fact]
@@ -137,96 +121,84 @@ namespace LORSADEX.Tests
         [Fact]
         public void VL4000_DopplerFramesOverTcpGiveSpectrumEnvelope()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            var listener = peers.Listen();
+            var devStream = CDevStream.OpenDevStream(Peers.TcpConfig(listener), out string err);
+            Assert.Null(err);
+            using var peer = Peers.Accept(listener);
+            var syncStream = new CSyncStreamVL(devStream);
+            var doppler = new CModDoppler(new mdVL4000(), syncStream, false);
+
+            // A tone on I and Q; frames carry a sequence byte, a size byte and ten pairs.
+            int k = 0;
+            for (byte seq = 1; seq <= 200; seq++)
             {
-                var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
-                Assert.Null(err);
-                using var peer = Accept(listener);
-                var syncStream = new CSyncStreamVL(devStream);
-                var doppler = new CModDoppler(new mdVL4000(), syncStream, false);
-
-                // A tone on I and Q; frames carry a sequence byte, a size byte and ten pairs.
-                int k = 0;
-                for (byte seq = 1; seq <= 200; seq++)
-                {
-                    var payload = new List<byte> { seq, 30 };
-                    for (int i = 0; i < 10; i++, k++)
-                        payload.AddRange(AdcPair((int)(100000 * Math.Cos(k * 0.5)), (int)(100000 * Math.Sin(k * 0.5))));
-                    peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDataDop, payload.ToArray()));
-                }
-                peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdStatusResp, 1, 0, (byte)'H', (byte)'1', 0));
-
-                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
-                while (doppler.DopRomHi == null && DateTime.Now < until) Pump(syncStream, doppler);
-
-                Assert.Equal("H1", doppler.DopRomHi);
-                Assert.True(doppler.GetWave(0).TotalSamples() > 0);
-                devStream.Close();
+                var payload = new List<byte> { seq, 30 };
+                for (int i = 0; i < 10; i++, k++)
+                    payload.AddRange(AdcPair((int)(100000 * Math.Cos(k * 0.5)), (int)(100000 * Math.Sin(k * 0.5))));
+                peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDataDop, payload.ToArray()));
             }
-            finally { listener.Stop(); }
+            peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdStatusResp, 1, 0, (byte)'H', (byte)'1', 0));
+
+            var until = DateTime.Now.AddMilliseconds(TimeoutMS);
+            while (doppler.DopRomHi == null && DateTime.Now < until) Pump(syncStream, doppler);
+
+            Assert.Equal("H1", doppler.DopRomHi);
+            Assert.True(doppler.GetWave(0).TotalSamples() > 0);
+            devStream.Close();
         }
 
         [Fact]
         public void FirmwareCrc_DeviceReplyDecidesRunOrErase()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
+            var listener = peers.Listen();
+            var devStream = CDevStream.OpenDevStream(Peers.TcpConfig(listener), out string err);
+            using var peer = Peers.Accept(listener);
+            var syncStream = new CSyncStreamVL(devStream);
+            var dfu = syncStream.CmdDfu;
+            // CRC-32 check value of "123456789" is 0xCBF43926.
+            dfu.SetFirmware(Encoding.ASCII.GetBytes("123456789"), 0x3400);
+
+            byte[] Received()
             {
-                var devStream = CDevStream.OpenDevStream(TcpConfig(listener), out string err);
-                using var peer = Accept(listener);
-                peer.ReceiveTimeout = TimeoutMS;
-                var syncStream = new CSyncStreamVL(devStream);
-                var dfu = syncStream.CmdDfu;
-                // CRC-32 check value of "123456789" is 0xCBF43926.
-                dfu.SetFirmware(Encoding.ASCII.GetBytes("123456789"), 0x3400);
-
-                byte[] Received()
-                {
-                    var f = new byte[64];
-                    for (int n = 0; n < 64; ) n += peer.GetStream().Read(f, n, 64 - n);
-                    return f.Skip(1).Take(11).ToArray();
-                }
-                CSyncStreamVL.tCmdDfu.EStateDFU Answer(uint crc)
-                {
-                    peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDfuResp,
-                        new byte[] { 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 }.Concat(BitConverter.GetBytes(crc)).ToArray()));
-                    var state = dfu.StateDFU;
-                    var until = DateTime.Now.AddMilliseconds(TimeoutMS);
-                    while (dfu.StateDFU == state && DateTime.Now < until) dfu.dfuStartupAsync(syncStream);
-                    return dfu.StateDFU;
-                }
-                // CmdDfu, CRC request, 0, address 0x3400, count 9.
-                var crcRequest = new byte[] { 0x06, 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 };
-
-                dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
-                dfu.dfuStartupAsync(syncStream);
-                Assert.Equal(crcRequest, Received());
-                Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.EraseStart, Answer(0x12345678));
-
-                dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
-                dfu.dfuStartupAsync(syncStream);
-                Assert.Equal(crcRequest, Received());
-                Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.CompleteVerified, Answer(0xCBF43926));
-                // The device is told to run the code at the firmware address.
-                Assert.Equal(new byte[] { 0x06, 2, 0, 0, 0x34, 0, 0, 0, 0, 0, 0 }, Received());
-                devStream.Close();
+                var f = new byte[64];
+                peer.GetStream().ReadExactly(f);
+                return f.Skip(1).Take(11).ToArray();
             }
-            finally { listener.Stop(); }
+            CSyncStreamVL.tCmdDfu.EStateDFU Answer(uint crc)
+            {
+                peer.GetStream().Write(VLFrame(CSyncStreamVL.eCommand.CmdDfuResp,
+                    new byte[] { 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 }.Concat(BitConverter.GetBytes(crc)).ToArray()));
+                var state = dfu.StateDFU;
+                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
+                while (dfu.StateDFU == state && DateTime.Now < until) dfu.dfuStartupAsync(syncStream);
+                return dfu.StateDFU;
+            }
+            // CmdDfu, CRC request, 0, address 0x3400, count 9.
+            var crcRequest = new byte[] { 0x06, 1, 0, 0, 0x34, 0, 0, 9, 0, 0, 0 };
+
+            dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
+            dfu.dfuStartupAsync(syncStream);
+            Assert.Equal(crcRequest, Received());
+            Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.EraseStart, Answer(0x12345678));
+
+            dfu.StateDFU = CSyncStreamVL.tCmdDfu.EStateDFU.RequestDFU;
+            dfu.dfuStartupAsync(syncStream);
+            Assert.Equal(crcRequest, Received());
+            Assert.Equal(CSyncStreamVL.tCmdDfu.EStateDFU.CompleteVerified, Answer(0xCBF43926));
+            // The device is told to run the code at the firmware address.
+            Assert.Equal(new byte[] { 0x06, 2, 0, 0, 0x34, 0, 0, 0, 0, 0, 0 }, Received());
+            devStream.Close();
         }
 
         [Fact]
         public void Nonin_RegisteredDeviceReadsFramesOverTcpAndResyncs()
         {
             var nonin = CMedDevices.MedDevices.Single(d => d.deviceNameUnique == "lorsadex.scope.devices.nonin.mdNonin");
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
+            var listener = peers.Listen();
             try
             {
-                nonin.Open(TcpConfig(listener));
-                using var peer = Accept(listener);
+                nonin.Open(Peers.TcpConfig(listener));
+                using var peer = Peers.Accept(listener);
                 // A stray byte, a frame with a bad checksum, then two good frames.
                 var bad = NoninFrame(0x8000 + 7);
                 bad[4]++;
@@ -237,7 +209,7 @@ namespace LORSADEX.Tests
                 while (wave.TotalSamples() < 2 && DateTime.Now < until) System.Threading.Thread.Sleep(20);
                 Assert.Equal(new float[] { 100, -100 }, wave.ToArray());
             }
-            finally { nonin.Close(); listener.Stop(); }
+            finally { nonin.Close(); }
         }
 
         [Fact]
@@ -264,12 +236,11 @@ namespace LORSADEX.Tests
             CRemote.RemoteEventHandler handler = (s, a) => events.Add(a);
             CMedDevices.Remote.EventAddDataEnqueued(handler);
             var remote = new mdRemote();
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
+            var listener = peers.Listen();
             try
             {
-                remote.Open(TcpConfig(listener));
-                using var peer = Accept(listener);
+                remote.Open(Peers.TcpConfig(listener));
+                using var peer = Peers.Accept(listener);
 
                 // NEC frame from the UIR2 remote (address 0x6E), key 0.
                 peer.GetStream().Write(Encoding.ASCII.GetBytes("N6E0000\r\n"));

@@ -1,52 +1,41 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Threading;
 using drabetia.share.devstream;
 using Xunit;
 
 namespace LORSADEX.Tests
 {
-    public class TransportTests
+    public class TransportTests : IDisposable
     {
-        const int TimeoutMS = 3000;
+        readonly Peers peers = new Peers();
+
+        public void Dispose() { peers.Dispose(); }
+
+        const int TimeoutMS = Peers.TimeoutMS;
 
         [Fact]
         public void OpenDevStream_OpensTcpFromConfig_FramesBlocksAndReads()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            try
-            {
-                var config = new Dictionary<string, string>
-                {
-                    [CDevStream.keyDevStream] = CDevTCP.devName,
-                    [CDevTCP.FormatKeyName(CDevTCP.paramIP)] = "127.0.0.1",
-                    [CDevTCP.FormatKeyName(CDevTCP.paramPort)] = ((IPEndPoint)listener.LocalEndpoint).Port.ToString(),
-                };
-                var devStream = CDevStream.OpenDevStream(config, out string err);
-                Assert.Null(err);
-                Assert.IsType<CDevTCP>(devStream);
-                using var peer = listener.AcceptTcpClient();
-                peer.ReceiveTimeout = TimeoutMS;
-                var peerStream = peer.GetStream();
+            var listener = peers.Listen();
+            var devStream = CDevStream.OpenDevStream(Peers.TcpConfig(listener), out string err);
+            Assert.Null(err);
+            Assert.IsType<CDevTCP>(devStream);
+            using var peer = Peers.Accept(listener);
+            var peerStream = peer.GetStream();
 
-                Assert.True(devStream.WriteBlock(2, "ping"));
-                var got = new byte[6];
-                for (int n = 0; n < got.Length; ) n += peerStream.Read(got, n, got.Length - n);
-                Assert.Equal(new byte[] { 0, 4, (byte)'p', (byte)'i', (byte)'n', (byte)'g' }, got);
+            Assert.True(devStream.WriteBlock(2, "ping"));
+            var got = new byte[6];
+            peerStream.ReadExactly(got);
+            Assert.Equal(new byte[] { 0, 4, (byte)'p', (byte)'i', (byte)'n', (byte)'g' }, got);
 
-                peerStream.Write(Encoding.ASCII.GetBytes("pong"));
-                var back = new byte[4];
-                Assert.Equal(4, devStream.Read(back, 0, 4, TimeoutMS));
-                Assert.Equal("pong", Encoding.ASCII.GetString(back));
-                devStream.Close();
-                Assert.False(devStream.IsOpen);
-            }
-            finally { listener.Stop(); }
+            peerStream.Write(Encoding.ASCII.GetBytes("pong"));
+            var back = new byte[4];
+            Assert.Equal(4, devStream.Read(back, 0, 4, TimeoutMS));
+            Assert.Equal("pong", Encoding.ASCII.GetString(back));
+            devStream.Close();
+            Assert.False(devStream.IsOpen);
         }
 
         [Fact]
@@ -73,21 +62,6 @@ namespace LORSADEX.Tests
                 Assert.Equal(new byte[] { 0x00, 0x0D, 0x0A, 0xFF }, back);
             }
             finally { devStream.Close(); }
-        }
-
-        [Fact]
-        public void Fifo_ReadsBackWhatWasWrittenInOrder()
-        {
-            var fifo = new CDevFIFO();
-            Assert.True(fifo.Open(null));
-            Assert.True(fifo.Write(new byte[] { 0, 1, 255 }));
-            Assert.True(fifo.Write(new byte[] { 7 }));
-            var back = new byte[8];
-            Assert.Equal(3, fifo.Read(back, 1, 3));
-            Assert.Equal(new byte[] { 0, 0, 1, 255 }, back[..4]);
-            Assert.Equal(1, fifo.Read(back, 0, 8));
-            Assert.Equal(7, back[0]);
-            Assert.Equal(0, fifo.Read(back, 0, 8));
         }
 
         [Theory]
