@@ -48,7 +48,7 @@ namespace lorsadex.report
         /// </summary>
         public static void FixedDocument2Pdf(PrintQueue queue, IDocumentPaginatorSource source, string pdfFileName, string title)
         {
-            string xpsFileName = Path.Combine(CGlobalsLORSADEX.DirLORSADEX.DirTmp, Guid.NewGuid().ToString() + ".xps");
+            string xpsFileName = lorsadex.data.filer.CFiler.GetTempFileNameXps(CGlobalsLORSADEX.DirLORSADEX);
             try
             {
                 using (var xps = new XpsDocument(xpsFileName, FileAccess.ReadWrite, CompressionOption.Normal))
