@@ -12,8 +12,7 @@ namespace lorsadex.report.visuals
 	{
 		public rptHistory(CDocument doc)
 		{
-			this.doc = doc;
-			CHistory history = doc?.Study?.History;
+			CHistory history = doc.Study.History;
 
 			Grid grid = new Grid { Margin = new Thickness(0, 4, 0, 4) };
 			grid.ColumnDefinitions.Add(new ColumnDefinition { Width = GridLength.Auto });
@@ -21,8 +20,6 @@ namespace lorsadex.report.visuals
 			Content = grid;
 
 			AddRow(grid, "History", null);
-			if (history == null)
-				return;
 			if (history.HasDataPrimaryIndication())
 				AddRow(grid, "Primary Indication:", history.PrimaryIndication.Answer);
 			if (history.HasDataQuestions())
@@ -33,11 +30,9 @@ namespace lorsadex.report.visuals
 						AddRow(grid, q.Question, q.Answer);
 				}
 			}
-			if (history.Notes != null && history.Notes.HasData())
+			if (history.HasDataNotes())
 				AddRow(grid, "Notes:", history.Notes.NoteData);
 		}
-
-		public CDocument doc { get; set; }
 
 		private static void AddRow(Grid grid, string label, string text)
 		{
