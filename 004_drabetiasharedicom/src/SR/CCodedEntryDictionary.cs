@@ -751,9 +751,8 @@ namespace drabetia.share.dicom.SR
 
             // The code meaning is the enum member's name, so renaming a member such as Right
             // changes the CodeMeaning written into reports. NotDefined and members with no case
-            // here, such as Extra_articular or Marginal, return null. Right and Left are spelt out
-            // because the aliases right and left share their values.
-            var codeMeaning = Laterality == eLaterality.Right ? "Right" : Laterality == eLaterality.Left ? "Left" : Laterality.ToString();
+            // here, such as Extra_articular or Marginal, return null.
+            var codeMeaning = Laterality.FirstName();
 
             return new CCodedEntry(TagId.eGroupElement.ConceptCodeSequence, codeValue, SRT, codeMeaning);
         }
