@@ -12,7 +12,7 @@ namespace drabetia.share.dicom
             var implicitVr = dcm.implicitVr;
             var bigEndian = dcm.UseBigEndian;
             CDataElement.WriteTag(myBuf, implicitVr, bigEndian, TagId.eGroupElement.DocumentTitle, dcm.StudyDescription, false, false);
-            CDataElement.WriteTag(myBuf, implicitVr, bigEndian, TagId.eGroupElement.EncapsulatedDocument, dcm.EncapsulatedDocument?.ToBytes() ?? new byte[0]);
+            CDataElement.WriteTag(myBuf, implicitVr, bigEndian, TagId.eGroupElement.EncapsulatedDocument, dcm.EncapsulatedDocument?.ToBytes());
             CDataElement.WriteTag(myBuf, implicitVr, bigEndian, TagId.eGroupElement.MIME_Type,
                 string.IsNullOrWhiteSpace(dcm.EncapsulatedDocumentMIME) ? "application/pdf" : dcm.EncapsulatedDocumentMIME);
         }
