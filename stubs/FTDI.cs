@@ -11,26 +11,19 @@ namespace drabetia.share.devstream
         public enum FT_STATUS
         {
             FT_OK,
-            FT_INVALID_HANDLE,
             FT_DEVICE_NOT_FOUND,
             FT_DEVICE_NOT_OPENED,
-            FT_IO_ERROR,
             FT_OTHER_ERROR
         }
 
-        public bool IsOpen { get; private set; }
+        public bool IsOpen => false;
 
         // The wrapper object itself is usable; only the device is missing.
         public bool IsOpenDll() => true;
 
         public FT_STATUS OpenByDescription(string description) => FT_STATUS.FT_DEVICE_NOT_FOUND;
 
-        public FT_STATUS Close()
-        {
-            if (!IsOpen) { return FT_STATUS.FT_DEVICE_NOT_OPENED; }
-            IsOpen = false;
-            return FT_STATUS.FT_OK;
-        }
+        public FT_STATUS Close() => FT_STATUS.FT_DEVICE_NOT_OPENED;
 
         public void Dispose() => Close();
 
