@@ -10,9 +10,6 @@ namespace MadWizard.WinUSBNet.API
 {
     internal static class DeviceManagement
     {
-        // Where the driver would be asked for device paths; it finds none here.
-        internal static string[] FindDevicePaths() => Array.Empty<string>();
-
         internal static IOException NotOpen(string what) => new IOException("WinUSB device not found or not open: " + what);
     }
 }
@@ -24,27 +21,15 @@ namespace MadWizard.WinUSBNet
     public class USBDeviceInfo
     {
         public string DevicePath { get; }
-
-        internal USBDeviceInfo(string devicePath) { DevicePath = devicePath; }
     }
 
     public class USBDevice : IDisposable
     {
-        public USBDevice(string devicePath)
-        {
-            if (Array.IndexOf(DeviceManagement.FindDevicePaths(), devicePath) < 0) { throw DeviceManagement.NotOpen(devicePath); }
-        }
+        public USBDevice(string devicePath) => throw DeviceManagement.NotOpen(devicePath);
 
-        public static USBDeviceInfo[] GetDevices(ushort vid, ushort pid)
-        {
-            return Array.ConvertAll(DeviceManagement.FindDevicePaths(), path => new USBDeviceInfo(path));
-        }
+        public static USBDeviceInfo[] GetDevices(ushort vid, ushort pid) => Array.Empty<USBDeviceInfo>();
 
-        public static USBDevice GetSingleDevice(Guid guid)
-        {
-            string[] paths = DeviceManagement.FindDevicePaths();
-            return paths.Length == 0 ? null : new USBDevice(paths[0]);
-        }
+        public static USBDevice GetSingleDevice(Guid guid) => null;
 
         public IEnumerable<USBInterface> Interfaces { get; } = new List<USBInterface>();
 
