@@ -11,12 +11,12 @@ namespace drabetia.share.utils
   {
     public static byte[] GetBytes(string value)
     {
-      return Encoding.UTF8.GetBytes(value ?? "");
+      return Encoding.UTF8.GetBytes(value);
     }
 
     public static string GetString(byte[] value)
     {
-      return value == null ? "" : Encoding.UTF8.GetString(value);
+      return Encoding.UTF8.GetString(value);
     }
 
     public static byte[] Protect_LocalMachine(byte[] data)
