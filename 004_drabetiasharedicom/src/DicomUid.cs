@@ -14,8 +14,9 @@ namespace drabetia.share.dicom
 			SecondaryCaptureImageStorage = 200,
 			ComprehensiveSR = 300,
 			EncapsulatedPDFStorage = 400,
-			CTImageStorage = 500, eUID_ExplicitVRBigEndian = 600, eUID_JPEGLosslessSV1 = 700,
-			Unknown = Default, BasicTextSR = ComprehensiveSR, EncapsulatedDocument = EncapsulatedPDFStorage
+			eUID_ExplicitVRBigEndian = 600, eUID_JPEGLosslessSV1 = 700,
+			Unknown = Default, BasicTextSR = ComprehensiveSR, EncapsulatedDocument = EncapsulatedPDFStorage,
+			CTImageStorage = SecondaryCaptureImageStorage
 
 		}
 

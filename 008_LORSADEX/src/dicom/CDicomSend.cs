@@ -472,7 +472,7 @@ public class CDicomSend
                         InvertImages(Transaction);
                         Transaction.dcmObj.images = Transaction.images;
                         var sopClass = Transaction.server.SendTypeImage;
-                        // A server with no image SOP class set sends as CT Image Storage.
+                        // A server with no image SOP class set sends the default image class, Secondary Capture.
                         if (sopClass == DicomUid.eSupportedSOPClass.Unknown) sopClass = DicomUid.eSupportedSOPClass.CTImageStorage; // Default SOP Class
                         CDicomHelper.sendDicom(Transaction, sopClass);
                     }
