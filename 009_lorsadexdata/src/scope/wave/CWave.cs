@@ -74,15 +74,6 @@ namespace lorsadex.data.scope.wave
 			DC = 0;
 		}
 
-		public void SampleRateChange(decimal sampleRate)
-		{
-			if (sampleRate > 0 && sampleRate != SampleRate)
-			{
-				SampleRate = sampleRate;
-				Init(BufSizeSeconds);
-			}
-		}
-
 		#endregion
 
 		#region Properties
@@ -115,7 +106,6 @@ namespace lorsadex.data.scope.wave
 		public double Scale { get; set; } = 1;
 		public double ScaleADC { get; set; } = 1;
 		public int Position { get; set; }
-		public int NeedResetDisplay { get; set; }
 
 		public CSpectral Spectral
 		{
