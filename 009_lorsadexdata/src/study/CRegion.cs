@@ -37,21 +37,12 @@ namespace lorsadex.data.study
 		{
 			get
 			{
-				string name = LocationName(Location);
+				string name = Location.FirstName();
 				name = Regex.Replace(name, "^(df|dt)([1-5])$", m => (m.Groups[1].Value == "df" ? "Digit Finger " : "Digit Toe ") + m.Groups[2].Value);
 				name = Regex.Replace(name, "(?<=[a-z])(?=[A-Z])", " ");
 				int n = NAttribute();
 				return char.ToUpper(name[0]) + name.Substring(1) + (n > 0 ? " " + n : "");
 			}
-		}
-
-		/// <summary>
-		/// The first declared name of the location; names declared later for the same value
-		/// (aliases) are not used, while ToString could return any of them.
-		/// </summary>
-		public static string LocationName(eRegionLocation Location)
-		{
-			return Location.FirstName();
 		}
 
 		/// <summary>
