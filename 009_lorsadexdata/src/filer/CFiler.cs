@@ -40,7 +40,7 @@ namespace lorsadex.data.filer
 		{
 			Study.StudyRec.StudyDateTimeModified = DateTime.Now;
 			string xps = File.Exists(Study.xpsDocumentArchiveTo) ? Study.xpsDocumentArchiveTo : null;
-			Write(Study, Path.Combine(DirLORSADEX.DirArchives, StudyPathRelative(Study)), xps);
+			Write(ToJson(Study, Formatting.None), Path.Combine(DirLORSADEX.DirArchives, StudyPathRelative(Study)), xps);
 			Study.IsDataDirty = false;
 			CFilerQuick.DeleteQuick(DirLORSADEX);
 		}
@@ -50,7 +50,7 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public static void StudyWriteAbsolute(CStudy Study, CDirLORSADEX DirLORSADEX, bool withReport, string pathFileName)
 		{
-			Write(Study, pathFileName, withReport ? ReportXps(Study, DirLORSADEX) : null);
+			Write(ToJson(Study, Formatting.None), pathFileName, withReport ? ReportXps(Study, DirLORSADEX) : null);
 		}
 
 		/// <summary>
@@ -68,9 +68,8 @@ namespace lorsadex.data.filer
 			return document != null && CMyXpsDocument.ConvertToXpsFile(document, xps) ? xps : null;
 		}
 
-		internal static void Write(CStudy Study, string pathFileName, string xpsFile)
+		internal static void Write(string json, string pathFileName, string xpsFile)
 		{
-			string json = ToJson(Study, Formatting.None);
 			CBaseDir.VerifyPathExist(Path.GetDirectoryName(pathFileName));
 			using (ZipFile zipFile = new ZipFile())
 			{

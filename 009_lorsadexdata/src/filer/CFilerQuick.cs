@@ -23,13 +23,13 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public static Task StudyWriteQuickAsync(CStudy Study, CDirLORSADEX DirLORSADEX)
 		{
-			CStudy copy = CFiler.FromJson(CFiler.ToJson(Study, Formatting.None), out int errors);
+			string json = CFiler.ToJson(Study, Formatting.None);
 			string path = PathQuick(DirLORSADEX);
 			return Task.Run(() =>
 			{
 				lock (typeof(CFilerQuick))
 				{
-					CFiler.Write(copy, path, null);
+					CFiler.Write(json, path, null);
 				}
 			});
 		}
