@@ -70,7 +70,6 @@ namespace lorsadex.data.filer
 
 		internal static void Write(string json, string pathFileName, string xpsFile)
 		{
-			CBaseDir.VerifyPathExist(Path.GetDirectoryName(pathFileName));
 			using (ZipFile zipFile = new ZipFile())
 			{
 				zipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
@@ -187,7 +186,6 @@ namespace lorsadex.data.filer
 
 		static string GetTempFileName(CDirLORSADEX DirLORSADEX, string extension)
 		{
-			CBaseDir.VerifyPathExist(DirLORSADEX.DirTmp);
 			return Path.Combine(DirLORSADEX.DirTmp, Guid.NewGuid().ToString("N") + "." + extension);
 		}
 

@@ -46,7 +46,6 @@ namespace lorsadex.data.filer
 
 		public void SaveIndex()
 		{
-			CBaseDir.VerifyPathExist(DirLORSADEX.DirArchives);
 			CSerialize.SaveObject(PathIndex, StudyRecs.ToList());
 		}
 
