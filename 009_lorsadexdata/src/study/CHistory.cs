@@ -91,15 +91,11 @@ namespace lorsadex.data.study
 
 		/// <summary>
 		/// Brings the study's questions into the config's order: config questions missing here are
-		/// added unanswered; answers and questions only the study has are kept.
+		/// added unanswered; answers and questions only the study has are kept. Called after
+		/// VerifyData and IsMergeQuestionsNeeded, which checks the config's list.
 		/// </summary>
 		public void MergeQuestions(CConfigHistory ConfigHistory)
 		{
-			VerifyData();
-			if (ConfigHistory?.QuestionList == null)
-			{
-				return;
-			}
 			ObservableCollection<CQuestion> tList = new ObservableCollection<CQuestion>();
 			foreach (CQuestion tConfig in ConfigHistory.QuestionList.Where(q => q != null))
 			{
