@@ -18,7 +18,7 @@ namespace lorsadex.data.config
 
 		public CConfigReport(CDirLORSADEX DirLORSADEX)
 		{
-			CConfigReport_Serializable.Load(DirLORSADEX?.PathSettingsReport, OnVerify);
+			CConfigReport_Serializable.Load(DirLORSADEX.PathSettingsReport, OnVerify);
 		}
 
 		public void Save(CDirLORSADEX DirLORSADEX)
@@ -94,13 +94,8 @@ namespace lorsadex.data.config
 		/// </summary>
 		public static IEnumerable<string> GetValidHeaderNames(CDirLORSADEX DirLORSADEX)
 		{
-			string tDir = DirLORSADEX?.DirSettingsReportHeaders;
-			if (string.IsNullOrEmpty(tDir) || !Directory.Exists(tDir))
-			{
-				return new List<string>();
-			}
 			string[] tExt = { ".xaml", ".bin", ".json" };
-			return Directory.GetFiles(tDir).Where(f => tExt.Contains(Path.GetExtension(f).ToLowerInvariant()))
+			return Directory.GetFiles(DirLORSADEX.DirSettingsReportHeaders).Where(f => tExt.Contains(Path.GetExtension(f).ToLowerInvariant()))
 				.Select(Path.GetFileName).OrderBy(f => f).ToList();
 		}
 

@@ -271,7 +271,7 @@ namespace lorsadex.data.config
 		public static CConfigScope Create(CDirLORSADEX DirLORSADEX)
 		{
 			CConfigScope tConfig = new CConfigScope();
-			tConfig.Load(DirLORSADEX?.PathSettingsScope);
+			tConfig.Load(DirLORSADEX.PathSettingsScope);
 			return tConfig;
 		}
 

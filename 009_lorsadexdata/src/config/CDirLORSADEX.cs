@@ -66,10 +66,6 @@ namespace lorsadex.data.config
 		/// </summary>
 		public static void WipeDir(string dir)
 		{
-			if (string.IsNullOrEmpty(dir) || !Directory.Exists(dir))
-			{
-				return;
-			}
 			DirectoryInfo info = new DirectoryInfo(dir);
 			foreach (FileInfo file in info.GetFiles())
 			{
