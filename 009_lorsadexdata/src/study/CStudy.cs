@@ -56,7 +56,6 @@ namespace lorsadex.data.study
 
         CStudyRec _StudyRec;
 
-        [JsonProperty]
         public CStudyRec StudyRec
         {
             get { return _StudyRec; }
@@ -65,7 +64,6 @@ namespace lorsadex.data.study
 
         CPatient _Patient;
 
-        [JsonProperty]
         public CPatient Patient
         {
             get { return _Patient; }
@@ -74,7 +72,6 @@ namespace lorsadex.data.study
 
         CClinic _Clinic;
 
-        [JsonProperty]
         public CClinic Clinic
         {
             get { return _Clinic; }
@@ -83,7 +80,6 @@ namespace lorsadex.data.study
 
         CHistory _History;
 
-        [JsonProperty]
         public CHistory History
         {
             get { return _History; }
@@ -92,7 +88,6 @@ namespace lorsadex.data.study
 
         CSummary _Summary;
 
-        [JsonProperty]
         public CSummary Summary
         {
             get { return _Summary; }
@@ -101,7 +96,6 @@ namespace lorsadex.data.study
 
         CTests _Tests;
 
-        [JsonProperty]
         public CTests Tests
         {
             get { return _Tests; }
