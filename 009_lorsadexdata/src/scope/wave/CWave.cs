@@ -127,11 +127,6 @@ namespace lorsadex.data.scope.wave
 			return Scale * ScaleADC;
 		}
 
-		public double ScaleYabs()
-		{
-			return Math.Abs(ScaleY());
-		}
-
 		#endregion
 
 		#region Samples
@@ -286,7 +281,7 @@ namespace lorsadex.data.scope.wave
 			{
 				return 0;
 			}
-			return (decimal)((max - min) * ScaleYabs());
+			return (decimal)((max - min) * Math.Abs(ScaleY()));
 		}
 
 		/// <summary>
