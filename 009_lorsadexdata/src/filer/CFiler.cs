@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Documents;
 using drabetia.share.utils;
 using Ionic.Zip;
@@ -56,7 +55,6 @@ namespace lorsadex.data.filer
 		/// <summary>
 		/// The archived report, or the study's current report written to a temporary XPS file.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static string ReportXps(CStudy Study, CDirLORSADEX DirLORSADEX)
 		{
 			if (File.Exists(Study.xpsDocumentArchiveTo))
