@@ -258,8 +258,6 @@ namespace lorsadex.data.config
 
 namespace lorsadex.data.config
 {
-	using common;
-
 	/// <summary>
 	/// Scope settings: channel filters, pressure limits, grade lists and behaviour flags. Reads and
 	/// writes go through to CConfigScope_Serializable, like the other settings classes.
