@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Windows.Documents;
 using drabetia.share.utils;
 using Ionic.Zip;
@@ -40,7 +39,7 @@ namespace lorsadex.data.filer
 		{
 			Study.StudyRec.StudyDateTimeModified = DateTime.Now;
 			string xps = File.Exists(Study.xpsDocumentArchiveTo) ? Study.xpsDocumentArchiveTo : null;
-			Write(Study, Path.Combine(DirLORSADEX.DirArchives, StudyPathRelative(Study)), xps);
+			Write(ToJson(Study, Formatting.None), Path.Combine(DirLORSADEX.DirArchives, StudyPathRelative(Study)), xps);
 			Study.IsDataDirty = false;
 			CFilerQuick.DeleteQuick(DirLORSADEX);
 		}
@@ -50,13 +49,12 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public static void StudyWriteAbsolute(CStudy Study, CDirLORSADEX DirLORSADEX, bool withReport, string pathFileName)
 		{
-			Write(Study, pathFileName, withReport ? ReportXps(Study, DirLORSADEX) : null);
+			Write(ToJson(Study, Formatting.None), pathFileName, withReport ? ReportXps(Study, DirLORSADEX) : null);
 		}
 
 		/// <summary>
 		/// The archived report, or the study's current report written to a temporary XPS file.
 		/// </summary>
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		static string ReportXps(CStudy Study, CDirLORSADEX DirLORSADEX)
 		{
 			if (File.Exists(Study.xpsDocumentArchiveTo))
@@ -68,10 +66,8 @@ namespace lorsadex.data.filer
 			return document != null && CMyXpsDocument.ConvertToXpsFile(document, xps) ? xps : null;
 		}
 
-		internal static void Write(CStudy Study, string pathFileName, string xpsFile)
+		internal static void Write(string json, string pathFileName, string xpsFile)
 		{
-			string json = ToJson(Study, Formatting.None);
-			CBaseDir.VerifyPathExist(Path.GetDirectoryName(pathFileName));
 			using (ZipFile zipFile = new ZipFile())
 			{
 				zipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
@@ -188,7 +184,6 @@ namespace lorsadex.data.filer
 
 		static string GetTempFileName(CDirLORSADEX DirLORSADEX, string extension)
 		{
-			CBaseDir.VerifyPathExist(DirLORSADEX.DirTmp);
 			return Path.Combine(DirLORSADEX.DirTmp, Guid.NewGuid().ToString("N") + "." + extension);
 		}
 

@@ -74,15 +74,6 @@ namespace lorsadex.data.scope.wave
 			DC = 0;
 		}
 
-		public void SampleRateChange(decimal sampleRate)
-		{
-			if (sampleRate > 0 && sampleRate != SampleRate)
-			{
-				SampleRate = sampleRate;
-				Init(BufSizeSeconds);
-			}
-		}
-
 		#endregion
 
 		#region Properties
@@ -115,7 +106,6 @@ namespace lorsadex.data.scope.wave
 		public double Scale { get; set; } = 1;
 		public double ScaleADC { get; set; } = 1;
 		public int Position { get; set; }
-		public int NeedResetDisplay { get; set; }
 
 		public CSpectral Spectral
 		{
@@ -135,11 +125,6 @@ namespace lorsadex.data.scope.wave
 		public double ScaleY()
 		{
 			return Scale * ScaleADC;
-		}
-
-		public double ScaleYabs()
-		{
-			return Math.Abs(ScaleY());
 		}
 
 		#endregion
@@ -296,7 +281,7 @@ namespace lorsadex.data.scope.wave
 			{
 				return 0;
 			}
-			return (decimal)((max - min) * ScaleYabs());
+			return (decimal)((max - min) * Math.Abs(ScaleY()));
 		}
 
 		/// <summary>
