@@ -3,6 +3,7 @@ using System.Windows;
 using lorsadex.Common;
 using lorsadex.Controller;
 using lorsadex.View;
+using lorsadex.util;
 using lorsadex.data.config;
 using lorsadex.dialogs;
 using lorsadex.data;
