@@ -135,6 +135,50 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void StudiesImportedFromDriveOnceEach()
+        {
+            // Export's folder on a drive, with a study in a subfolder and its JSON copy beside it.
+            string export = Path.Combine(root, "drive", "LORSADEX_export");
+            CStudy a = NewStudy("DriveA", DateTime.Now), b = NewStudy("DriveB", DateTime.Now);
+            Directory.CreateDirectory(Path.Combine(export, "JSON"));
+            CFiler.StudyWriteAbsolute(a, dir, false, Path.Combine(export, Path.GetFileName(CFiler.StudyPathRelative(a))));
+            CFiler.StudyWriteAbsolute(b, dir, false, Path.Combine(export, "JSON", Path.GetFileName(CFiler.StudyPathRelative(b))));
+            File.WriteAllText(Path.Combine(export, "JSON", "rec00000001.json"), CFilerJson.ConvertToJson(b));
+
+            CFilerIndex index = new CFilerIndex(dir);
+            Assert.Equal(2, index.WalkImport(export));
+            Assert.Equal("DriveB", CFiler.StudyRead(dir, index.StudyRecs.Single(r => r.NameLast == "DriveB")).Patient.PatientNameLast);
+
+            // Importing again copies both files over their archive copies; the index keeps one record each.
+            Assert.Equal(2, index.WalkImport(export));
+            CFilerIndex reloaded = new CFilerIndex(dir);
+            reloaded.LoadIndex();
+            Assert.Equal(new[] { "DriveA", "DriveB" }, reloaded.StudyRecs.Select(r => r.NameLast).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void TestsOfferedForStudyTypeAndSettings()
+        {
+            // As PrimaryController.OnCanExecuteTest decides for the study menus.
+            CStudy study = NewStudy("Menu", DateTime.Now);
+            CConfigTests configTests = new CConfigSettings(dir).ConfigTests;
+            bool Offered(eTestType t) => study.Tests.HasData(t) ||
+                (CTest.IsTestTypeValidForStudyType(t, study.StudyRec.StudyType) && configTests.IsTestVisible(t));
+
+            Assert.True(Offered(eTestType.lPVR));
+            Assert.False(Offered(eTestType.uPVR));
+            Assert.False(Offered(eTestType.vReflux));
+
+            // Hidden in the test settings: not offered, unless the study already has its data; reset shows it again.
+            configTests.ConfigTest(eTestType.lPVR).Hide = true;
+            configTests.ConfigTest(eTestType.lABI).Hide = true;
+            Assert.False(Offered(eTestType.lPVR));
+            Assert.True(Offered(eTestType.lABI));
+            CConfigTests.CreateDefaultTestList(configTests.ConfigTestList);
+            Assert.True(Offered(eTestType.lPVR));
+        }
+
+        [Fact]
         public void StudyExportedAsJsonAndXml()
         {
             CStudy study = NewStudy("Jones", DateTime.Now);
