@@ -130,13 +130,13 @@ namespace drabetia.share.dicom
                 case eVRTypes.AE:
                     return 32;
                 case eVRTypes.AS:
-                    return 0;
+                    return 32;
                 case eVRTypes.AT:
                     return 0;
                 case eVRTypes.CS:
                     return 32;
                 case eVRTypes.DA:
-                    return 0;
+                    return 32;
                 case eVRTypes.DL:
                     return 0;
                 case eVRTypes.DS:

@@ -159,7 +159,7 @@ namespace LORSADEX.Tests
                 "(0010,0020) LO [" + id + "]", "(0010,0030) DA [19630629]", "(0010,0040) CS [M]",
                 "(0020,000d) UI [1.2.826.0.1.3680043.9.7777.3." + name.Length + "]", "(0032,1060) LO [US Lower Art]",
                 "(0040,0100) SQ (Sequence with undefined length #=1)", "(fffe,e000) na (Item with undefined length #=6)",
-                "(0008,0060) CS [US]", "(0040,0001) AE [LORSADEX]", "(0040,0002) DA [20240601]", "(0040,0003) TM [0900]",
+                "(0008,0060) CS [US]", "(0040,0001) AE [LORSADEX]", "(0040,0002) DA [" + DateTime.Today.ToString("yyyyMMdd") + "]", "(0040,0003) TM [0900]",
                 "(0040,0007) LO [Lower arterial]", "(0040,0009) SH [SPS-" + id + "]",
                 "(fffe,e00d) na (ItemDelimitationItem)", "(fffe,e0dd) na (SequenceDelimitationItem)",
                 "(0040,1001) SH [RP-" + id + "]") + "\n");
@@ -176,7 +176,9 @@ namespace LORSADEX.Tests
             var server = Server("WLMSCP", peers.Start("wlmscpfs", $"-dfp {Path.Combine(dir, "wl")} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
             string capture = Path.Combine(dir, "capture.bin");
 
-            var all = MWLHelper.GetMWL(server, new MWLQueryParameters(), "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", capture);
+            // The date range of a server made by Settings > DICOM "Add", as the worklist dialog queries it.
+            server.InitMWL(true, true, -1, 1, "US", "", true, "", "");
+            var all = MWLHelper.GetMWL(server, new MWLQueryParameters(server), "1.2.826.0.1.3680043.9.7777", "LORSADEX_T", capture);
             Assert.Equal(new[] { "Doe John PID-1", "Roe Jane PID-2" },
                 all.Select(r => $"{r.PatientNameLast} {r.PatientNameFirst} {r.PatientID}").OrderBy(s => s));
 
