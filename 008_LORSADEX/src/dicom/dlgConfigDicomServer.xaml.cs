@@ -49,6 +49,16 @@ namespace lorsadex.dicom
                   break;
             }
          }
+         ServerTypes = new List<drabetia.share.dicom.CServerDicomMwl.eServerType>();
+         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.CServerDicomMwl.eServerType)).Cast<object>().Distinct())
+         {
+            ServerTypes.Add((drabetia.share.dicom.CServerDicomMwl.eServerType)o);
+         }
+         TransportTypes = new List<drabetia.share.dicom.CServerDicomMwl.eTransportType>();
+         foreach (object o in Enum.GetValues(typeof(drabetia.share.dicom.CServerDicomMwl.eTransportType)).Cast<object>().Distinct())
+         {
+            TransportTypes.Add((drabetia.share.dicom.CServerDicomMwl.eTransportType)o);
+         }
       }
       public CServerDicomMwl Server
       {
@@ -82,6 +92,16 @@ namespace lorsadex.dicom
          private set;
       }
       public List<drabetia.share.dicom.DicomUid.eSupportedSOPClass> SendTypeImage
+      {
+         get;
+         private set;
+      }
+      public List<drabetia.share.dicom.CServerDicomMwl.eServerType> ServerTypes
+      {
+         get;
+         private set;
+      }
+      public List<drabetia.share.dicom.CServerDicomMwl.eTransportType> TransportTypes
       {
          get;
          private set;
