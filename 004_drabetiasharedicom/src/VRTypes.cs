@@ -130,7 +130,7 @@ namespace drabetia.share.dicom
                 case eVRTypes.AE:
                     return 32;
                 case eVRTypes.AS:
-                    return 32;
+                    return 0;
                 case eVRTypes.AT:
                     return 0;
                 case eVRTypes.CS:
