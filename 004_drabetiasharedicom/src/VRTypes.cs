@@ -136,7 +136,7 @@ namespace drabetia.share.dicom
                 case eVRTypes.CS:
                     return 32;
                 case eVRTypes.DA:
-                    return 0;
+                    return 32;
                 case eVRTypes.DL:
                     return 0;
                 case eVRTypes.DS:
