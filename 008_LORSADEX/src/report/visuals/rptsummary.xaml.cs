@@ -63,6 +63,8 @@ namespace lorsadex.report.visuals
         public PhotoCache SignaturePhotoCache { get; set; }
 
         public string SignatureDateTime { get; set; }
+
+        public Visibility ImpressionsVisibility { get { return doc?.Study?.Summary?.HasDataNotes() == true ? Visibility.Visible : Visibility.Collapsed; } }
         #endregion
     }   // class rptSummary
 }   // namespace lorsadex.report.visuals
