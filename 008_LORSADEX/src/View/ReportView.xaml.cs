@@ -394,6 +394,7 @@ namespace lorsadex.View
 
         private void CommandBinding_ExecutedEmail(object sender, ExecutedRoutedEventArgs e)
         {
+            btnEmail_Click(sender, e);
             e.Handled = true;
         }
 
