@@ -149,11 +149,26 @@ namespace LORSADEX.Tests
             Assert.Equal(2, index.WalkImport(export));
             Assert.Equal("DriveB", CFiler.StudyRead(dir, index.StudyRecs.Single(r => r.NameLast == "DriveB")).Patient.PatientNameLast);
 
-            // Importing again copies both files over their archive copies; the index keeps one record each.
-            Assert.Equal(2, index.WalkImport(export));
+            // Importing again skips both, which the archive now holds; the index keeps one record each.
+            Assert.Equal(0, index.WalkImport(export));
             CFilerIndex reloaded = new CFilerIndex(dir);
             reloaded.LoadIndex();
             Assert.Equal(new[] { "DriveA", "DriveB" }, reloaded.StudyRecs.Select(r => r.NameLast).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void ImportKeepsStudyArchiveHolds()
+        {
+            // An export without patient data, of a study the archive holds, has the same file name.
+            CStudy study = NewStudy("Local", DateTime.Now);
+            CFiler.StudyWrite(study, dir);
+            string export = Path.Combine(root, "drive", "LORSADEX_export");
+            Directory.CreateDirectory(export);
+            study.Patient = new CPatient();
+            CFiler.StudyWriteAbsolute(study, dir, false, Path.Combine(export, Path.GetFileName(CFiler.StudyPathRelative(study))));
+
+            Assert.Equal(0, new CFilerIndex(dir).WalkImport(export));
+            Assert.Equal("Local", CFiler.StudyRead(dir, new CFilerIndexRec { PathRelative = CFiler.StudyPathRelative(study) }).Patient.PatientNameLast);
         }
 
         [Fact]

@@ -122,8 +122,8 @@ namespace lorsadex.data.filer
 		}
 
 		/// <summary>
-		/// Copies the study files found under folder into the archive and indexes them; returns
-		/// how many were imported.
+		/// Copies the study files found under folder that the archive does not hold yet into the
+		/// archive and indexes them; returns how many were imported.
 		/// </summary>
 		public int WalkImport(string folder)
 		{
@@ -131,7 +131,7 @@ namespace lorsadex.data.filer
 			foreach (string file in StudyFiles(folder))
 			{
 				CStudy study = ReadOrLog(file);
-				if (study != null)
+				if (study != null && !File.Exists(Path.Combine(DirLORSADEX.DirArchives, CFiler.StudyPathRelative(study))))
 				{
 					File.Copy(file, Path.Combine(DirLORSADEX.DirArchives, CFiler.StudyPathRelative(study)), true);
 					AddFileToIndexGuiThread(CFilerIndexRec.Create(study));
