@@ -172,6 +172,19 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void DeletedStudyGoneAfterReload()
+        {
+            CStudy study = NewStudy("Gone", DateTime.Now);
+            CFiler.StudyWrite(study, dir);
+            CFilerIndex index = new CFilerIndex(dir);
+            index.SaveStudyIndex(study);
+
+            index.DeleteStudy(index.StudyRecs.Single());
+            index.LoadIndex();
+            Assert.Empty(index.StudyRecs);
+        }
+
+        [Fact]
         public void TestsOfferedForStudyTypeAndSettings()
         {
             // As PrimaryController.OnCanExecuteTest decides for the study menus.

@@ -79,6 +79,7 @@ namespace lorsadex.data.filer
 			}
 			File.Delete(Path.Combine(DirLORSADEX.DirArchives, rec.PathRelative));
 			StudyRecs.Remove(rec);
+			SaveIndex();
 		}
 
 		/// <summary>
@@ -92,7 +93,6 @@ namespace lorsadex.data.filer
 			{
 				DeleteStudy(rec);
 			}
-			SaveIndex();
 			return old.Count;
 		}
 
