@@ -49,6 +49,8 @@ namespace lorsadex.dialogs
             // The index is loaded before the view's filter and sort are set, since the view wraps
             // its record collection.
             ViewModel.FilerIndex.LoadIndex();
+            // The DICOM send changes the index from its worker, under StudyRecs' lock (CFilerIndex).
+            BindingOperations.EnableCollectionSynchronization(ViewModel.StudyRecs, ViewModel.StudyRecs);
 
             ViewModel.ExpPreviewIsExpanded = true;
 

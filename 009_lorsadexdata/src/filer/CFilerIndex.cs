@@ -54,7 +54,12 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public void SaveStudyIndex(CStudy Study)
 		{
-			AddFileToIndexGuiThread(CFilerIndexRec.Create(Study));
+			// Changes that may come from another thread (the DICOM send) hold StudyRecs' lock,
+			// which dlgOpen registers with WPF for its view of the list.
+			lock (StudyRecs)
+			{
+				AddFileToIndexGuiThread(CFilerIndexRec.Create(Study));
+			}
 			SaveIndex();
 		}
 
@@ -91,7 +96,10 @@ namespace lorsadex.data.filer
 			List<CFilerIndexRec> old = StudyRecs.Where(r => r.StudyDateTimeCreated < limit).ToList();
 			foreach (CFilerIndexRec rec in old)
 			{
-				DeleteStudy(rec);
+				lock (StudyRecs)
+				{
+					DeleteStudy(rec);
+				}
 			}
 			return old.Count;
 		}
