@@ -692,14 +692,22 @@ namespace lorsadex.dialogs
             OnPropertyChanged("AcquireModePreferredTemperature");
 
             // ModalityWave
-            OnPropertyChanged("ModalityModeAvailableDopplerHi");
-            OnPropertyChanged("ModalityModeAvailableDopplerLo");
-            OnPropertyChanged("ModalityModeAvailablePpg");
-            OnPropertyChanged("ModalityModeAvailablePvr");
-            OnPropertyChanged("ModalityModePreferredDopplerHi");
-            OnPropertyChanged("ModalityModePreferredDopplerLo");
-            OnPropertyChanged("ModalityModePreferredPpg");
-            OnPropertyChanged("ModalityModePreferredPvr");
+            OnPropertyChanged("ModalityAvailableWaveDopplerHi");
+            OnPropertyChanged("ModalityAvailableWaveDopplerLo");
+            OnPropertyChanged("ModalityAvailableWavePpg");
+            OnPropertyChanged("ModalityAvailableWavePvr");
+            OnPropertyChanged("ModalityWaveDopplerHi");
+            OnPropertyChanged("ModalityWaveDopplerLo");
+            OnPropertyChanged("ModalityWavePpg");
+            OnPropertyChanged("ModalityWavePvr");
+
+            // ModalityPressure
+            OnPropertyChanged("ModalityAvailablePressureDopplerHi");
+            OnPropertyChanged("ModalityAvailablePressureDopplerLo");
+            OnPropertyChanged("ModalityAvailablePressurePpg");
+            OnPropertyChanged("ModalityPressureDopplerHi");
+            OnPropertyChanged("ModalityPressureDopplerLo");
+            OnPropertyChanged("ModalityPressurePpg");
 
             // ViewType
             OnPropertyChanged("HideRestingAvailable");
