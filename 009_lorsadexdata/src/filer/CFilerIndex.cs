@@ -54,7 +54,12 @@ namespace lorsadex.data.filer
 		/// </summary>
 		public void SaveStudyIndex(CStudy Study)
 		{
-			AddFileToIndexGuiThread(CFilerIndexRec.Create(Study));
+			// Changes that may come from another thread (the DICOM send) hold StudyRecs' lock,
+			// which dlgOpen registers with WPF for its view of the list.
+			lock (StudyRecs)
+			{
+				AddFileToIndexGuiThread(CFilerIndexRec.Create(Study));
+			}
 			SaveIndex();
 		}
 
@@ -79,6 +84,7 @@ namespace lorsadex.data.filer
 			}
 			File.Delete(Path.Combine(DirLORSADEX.DirArchives, rec.PathRelative));
 			StudyRecs.Remove(rec);
+			SaveIndex();
 		}
 
 		/// <summary>
@@ -90,9 +96,11 @@ namespace lorsadex.data.filer
 			List<CFilerIndexRec> old = StudyRecs.Where(r => r.StudyDateTimeCreated < limit).ToList();
 			foreach (CFilerIndexRec rec in old)
 			{
-				DeleteStudy(rec);
+				lock (StudyRecs)
+				{
+					DeleteStudy(rec);
+				}
 			}
-			SaveIndex();
 			return old.Count;
 		}
 
@@ -122,8 +130,8 @@ namespace lorsadex.data.filer
 		}
 
 		/// <summary>
-		/// Copies the study files found under folder into the archive and indexes them; returns
-		/// how many were imported.
+		/// Copies the study files found under folder that the archive does not hold yet into the
+		/// archive and indexes them; returns how many were imported.
 		/// </summary>
 		public int WalkImport(string folder)
 		{
@@ -131,7 +139,7 @@ namespace lorsadex.data.filer
 			foreach (string file in StudyFiles(folder))
 			{
 				CStudy study = ReadOrLog(file);
-				if (study != null)
+				if (study != null && !File.Exists(Path.Combine(DirLORSADEX.DirArchives, CFiler.StudyPathRelative(study))))
 				{
 					File.Copy(file, Path.Combine(DirLORSADEX.DirArchives, CFiler.StudyPathRelative(study)), true);
 					AddFileToIndexGuiThread(CFilerIndexRec.Create(study));
