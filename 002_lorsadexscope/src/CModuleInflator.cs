@@ -386,6 +386,7 @@ namespace lorsadex.scope
             switch (region.Location)
             {
                 case lorsadex.data.study.eRegionLocation.LeftArm:
+                case lorsadex.data.study.eRegionLocation.brachial:
                     port = ePortMask.UpperArm;
                     break;
 
@@ -420,11 +421,15 @@ namespace lorsadex.scope
                     break;
 
                 case lorsadex.data.study.eRegionLocation.Ankle:
+                case lorsadex.data.study.eRegionLocation.ankleTibialPosterior:
+                case lorsadex.data.study.eRegionLocation.anklePedisDorsalis:
                 case lorsadex.data.study.eRegionLocation.LeftMidCalf:
                     port = ePortMask.Ankle;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftWrist:
+                case lorsadex.data.study.eRegionLocation.wristRadial:
+                case lorsadex.data.study.eRegionLocation.wristUlnar:
                 case lorsadex.data.study.eRegionLocation.RightFingers:
                     port = ePortMask.Digit;
                     break;
@@ -489,6 +494,7 @@ namespace lorsadex.scope
             switch (region.Location)
             {
                 case lorsadex.data.study.eRegionLocation.LeftArm:
+                case lorsadex.data.study.eRegionLocation.brachial:
                     cuff = eCuffMask.UpperArm;
                     break;
 
@@ -519,11 +525,15 @@ namespace lorsadex.scope
                     break;
 
                 case lorsadex.data.study.eRegionLocation.Ankle:
+                case lorsadex.data.study.eRegionLocation.ankleTibialPosterior:
+                case lorsadex.data.study.eRegionLocation.anklePedisDorsalis:
                 case lorsadex.data.study.eRegionLocation.LeftMidCalf:
                     cuff = eCuffMask.Ankle;
                     break;
 
                 case lorsadex.data.study.eRegionLocation.LeftWrist:
+                case lorsadex.data.study.eRegionLocation.wristRadial:
+                case lorsadex.data.study.eRegionLocation.wristUlnar:
                 case lorsadex.data.study.eRegionLocation.RightFingers:
                     cuff = eCuffMask.Wrist;
                     break;

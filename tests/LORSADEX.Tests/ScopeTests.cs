@@ -284,6 +284,16 @@ namespace LORSADEX.Tests
             CModuleInflator.MapRegionToPortMask(0, right, null, out portRight, out portLeft);
             Assert.Equal(CModuleInflator.ePortMask.LowThigh, portRight);
             Assert.Equal(CModuleInflator.ePortMask.Off, portLeft);
+
+            // Every default site of the cuff tests reaches a cuff and a port.
+            foreach (var type in new[] { eTestType.lABI, eTestType.uWBI, eTestType.lPVR, eTestType.uPVR })
+                foreach (var site in CTest.CreateDefaultTest(type).Sites)
+                {
+                    CModuleInflator.MapRegionToPortMask(0, site.Region, null, out portRight, out portLeft);
+                    CModuleInflator.MapRegionToCuffMask(site.Region, null, out cuffRight, out cuffLeft);
+                    // A left site drives the left port and cuff.
+                    Assert.True((portRight | portLeft) != CModuleInflator.ePortMask.Off && (cuffRight | cuffLeft) != CModuleInflator.eCuffMask.Off, type + " " + site.Name);
+                }
         }
     }
 }

@@ -688,8 +688,8 @@ namespace lorsadex.data.study
 			{
 				case eTestType.lABI: tLocations = new[] { eRegionLocation.brachial, eRegionLocation.ankleTibialPosterior, eRegionLocation.anklePedisDorsalis }; break;
 				case eTestType.lPulses:
-				case eTestType.lDoppler:
-				case eTestType.lPVR: tLocations = SitesLowerWave; break;
+				case eTestType.lDoppler: tLocations = SitesLowerWave; break;
+				case eTestType.lPVR:
 				case eTestType.lSegPressures:
 				case eTestType.lComplete: tLocations = SitesLowerSeg; break;
 				case eTestType.lExercise:
@@ -701,8 +701,8 @@ namespace lorsadex.data.study
 				case eTestType.lPoplitealEntrapment: tLocations = new[] { eRegionLocation.popliteal, eRegionLocation.tibialPosterior, eRegionLocation.pedisDorsalis }; break;
 				case eTestType.uWBI: tLocations = new[] { eRegionLocation.brachial, eRegionLocation.wristRadial, eRegionLocation.wristUlnar }; break;
 				case eTestType.uPulses:
-				case eTestType.uDoppler:
-				case eTestType.uPVR: tLocations = SitesUpperWave; break;
+				case eTestType.uDoppler: tLocations = SitesUpperWave; break;
+				case eTestType.uPVR:
 				case eTestType.uSegPressures:
 				case eTestType.uComplete: tLocations = SitesUpperSeg; break;
 				case eTestType.uExercise:
