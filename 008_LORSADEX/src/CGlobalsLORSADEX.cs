@@ -58,10 +58,12 @@ namespace lorsadex
         public static void DevicesOpen()
         {
             CMedDevices.Open();
+            ScopeWindow.SetMedDevices(true);
         }
 
         public static void DevicesClose()
         {
+            ScopeWindow.SetMedDevices(false);
             CMedDevices.Close();
         }
 
