@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using drabetia.share.devstream;
+using lorsadex.data.scope.wave;
 using lorsadex.data.study;
 using lorsadex.scope;
 using lorsadex.scope.devices.exergenLXTA;
@@ -294,6 +295,18 @@ namespace LORSADEX.Tests
                     // A left site drives the left port and cuff.
                     Assert.True((portRight | portLeft) != CModuleInflator.ePortMask.Off && (cuffRight | cuffLeft) != CModuleInflator.eCuffMask.Off, type + " " + site.Name);
                 }
+        }
+
+        [Fact]
+        public void Waves_DefaultPressureMarkerReadsBackFromNewestSample()
+        {
+            var wave = new CWave(100, 0, 1000, eModality.Pressure_mmHg);
+            for (int i = 0; i < 300; i++) wave.Enqueue(i);
+            var waves = new CWaves(wave);
+            waves.VerifyDefaultMarkers();
+
+            // The marker sits 0.2 s, 20 samples, before the newest sample (299).
+            Assert.Equal(279, waves.GetPressure());
         }
     }
 }

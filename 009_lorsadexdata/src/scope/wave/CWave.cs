@@ -210,7 +210,7 @@ namespace lorsadex.data.scope.wave
 		}
 
 		/// <summary>
-		/// The value at the marker, in seconds from the oldest sample; without a marker the newest.
+		/// The value at the marker, in seconds back from the newest sample; without a marker the newest.
 		/// </summary>
 		double ValueAt(CWaveMarker marker)
 		{
@@ -219,8 +219,8 @@ namespace lorsadex.data.scope.wave
 			{
 				return 0;
 			}
-			int index = marker == null ? count - 1 : Math.Min(Math.Max(IndexFromSeconds(marker.OffsetSeconds), 0), count - 1);
-			return DataFromIndexHead(count - 1 - index);
+			int index = marker == null ? 0 : Math.Min(Math.Max(IndexFromSeconds(marker.OffsetSeconds), 0), count - 1);
+			return DataFromIndexHead(index);
 		}
 
 		public double GetPressure(CWaveMarker marker)
@@ -253,8 +253,8 @@ namespace lorsadex.data.scope.wave
 		}
 
 		/// <summary>
-		/// Lowest and highest sample in seconds startSeconds..startSeconds+spanSeconds from the
-		/// oldest sample; false when the window holds no sample.
+		/// Lowest and highest sample in seconds startSeconds..startSeconds+spanSeconds back from the
+		/// newest sample; false when the window holds no sample.
 		/// </summary>
 		bool MinMax(decimal startSeconds, decimal spanSeconds, out float min, out float max)
 		{
@@ -265,7 +265,7 @@ namespace lorsadex.data.scope.wave
 			int end = Math.Min(count, start + Math.Max(1, IndexFromSeconds(spanSeconds)));
 			for (int i = start; i < end; i++)
 			{
-				float value = DataFromIndexHead(count - 1 - i);
+				float value = DataFromIndexHead(i);
 				min = Math.Min(min, value);
 				max = Math.Max(max, value);
 			}
