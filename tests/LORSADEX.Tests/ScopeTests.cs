@@ -308,5 +308,12 @@ namespace LORSADEX.Tests
             // The marker sits 0.2 s, 20 samples, before the newest sample (299).
             Assert.Equal(279, waves.GetPressure());
         }
+
+        [Fact]
+        public void Test_TemperatureCellUsesTemperatureModule()
+        {
+            CTest test = CTest.CreateDefaultTest(eTestType.lRaynauds);
+            Assert.Equal(eModule.Temperature, test.GetModality(eAcquireMode.Temperature, test.Sites[0]));
+        }
     }
 }

@@ -600,6 +600,10 @@ namespace lorsadex.data.study
 			{
 				return Site != null && Site.ModalityPressure != eModule.NotDefined ? Site.ModalityPressure : ModalityPressure;
 			}
+			if (AcquireModeContains(AcquireMode, eAcquireMode.Temperature))
+			{
+				return eModule.Temperature;
+			}
 			return GetModalityWave(Site);
 		}
 
