@@ -16,9 +16,11 @@ namespace lorsadex.data.study
 		{
 		}
 
-		public CSite(eRegionLocation Location, eRegionAttribute LocationAttribute)
+		public CSite(eRegionLocation Location, eRegionAttribute LocationAttribute, eModule ModalityAvailableWave, eModule ModalityAvailablePressure)
 		{
 			_Region = new CRegion(Location, LocationAttribute);
+			_ModalityAvailableWave = ModalityAvailableWave;
+			_ModalityAvailablePressure = ModalityAvailablePressure;
 		}
 
 		CRegion _Region;

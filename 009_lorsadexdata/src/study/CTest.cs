@@ -668,11 +668,11 @@ namespace lorsadex.data.study
 					| (GetStudyType(TestType) == eStudyType.U || location == eRegionLocation.brachial ? eRegionAttribute.upper : eRegionAttribute.lower);
 				if (location == eRegionLocation.penileArtery)
 				{
-					tTest.Sites.Add(new CSite(location, tAttribute));
+					tTest.Sites.Add(new CSite(location, tAttribute, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
 					continue;
 				}
-				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.right));
-				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.left));
+				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.right, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
+				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.left, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
 			}
 			return tTest;
 		}
