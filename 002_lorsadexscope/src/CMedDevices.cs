@@ -147,8 +147,7 @@ namespace lorsadex.scope {
                     #region Current configs i.e. current device active
                     // Builds a new map that holds only the devices currently in the list. A
                     // device's live config takes precedence over its stored one, and entries for
-                    // devices that are no longer in the list are dropped on save. When the stored
-                    // map is null, nothing is copied and an empty map is saved.
+                    // devices that are no longer in the list are dropped on save.
                     if (CMedDevices.medDevicesConfig != null && MedDevices != null) {
                         foreach (IMedDevice device in MedDevices) {
                             if (device != null) {
@@ -192,7 +191,7 @@ namespace lorsadex.scope {
         public static void Init(string pathGlobalSettings) {
             CMedDevices.pathGlobalSettings = pathGlobalSettings;
 
-            ConfigLoad();
+            MedDeviceConfigInit(pathGlobalSettings);
         }
 
         public static bool IsOpen {

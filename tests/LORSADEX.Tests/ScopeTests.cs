@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using drabetia.share.devstream;
@@ -314,6 +315,24 @@ namespace LORSADEX.Tests
         {
             CTest test = CTest.CreateDefaultTest(eTestType.lRaynauds);
             Assert.Equal(eModule.Temperature, test.GetModality(eAcquireMode.Temperature, test.Sites[0]));
+        }
+
+        [Fact]
+        public void MedDevices_ConfigSavedOnFreshInstallIsReadBack()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lorsadex-devices-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var remote = CMedDevices.MedDevices.OfType<mdRemote>().Single();
+            try
+            {
+                CMedDevices.Init(dir);
+                remote.Open(Peers.TcpConfig(peers.Listen()));
+                CMedDevices.ConfigSave();
+
+                var stored = CMedDevices_Serializable.Load(CMedDevices.ConfigPathFileName(dir), null).medDevicesConfig;
+                Assert.Equal(remote.config, stored[remote.deviceNameUnique]);
+            }
+            finally { remote.Close(); Directory.Delete(dir, true); }
         }
     }
 }
