@@ -24,9 +24,9 @@ namespace lorsadex.scope {
         public static readonly CRemote Remote;
 
         /// <summary>
-        /// The device list is fixed at type load, one instance each of mdVL4000, mdRemote, mdLXTA
-        /// and mdNonin, in that order. That order decides which device wins in the first-match
-        /// lookups below.
+        /// The device list is fixed at type load, one instance each of mdVL4000, mdRemote and
+        /// mdLXTA, in that order. That order decides which device wins in the first-match lookups
+        /// below.
         /// </summary>
         static CMedDevices() {
             Remote = new CRemote();
@@ -35,7 +35,6 @@ namespace lorsadex.scope {
             MedDevices.Add(new mdVL4000() as IMedDevice);
             MedDevices.Add(new mdRemote() as IMedDevice);
             MedDevices.Add(new mdLXTA() as IMedDevice);
-            MedDevices.Add(new devices.nonin.mdNonin() as IMedDevice);
         }
 
         public static Action<eMedDevicesChanged> OnMedDevicesChanged { get; set; }

@@ -193,28 +193,6 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
-        public void Nonin_RegisteredDeviceReadsFramesOverTcpAndResyncs()
-        {
-            var nonin = CMedDevices.MedDevices.Single(d => d.deviceNameUnique == "lorsadex.scope.devices.nonin.mdNonin");
-            var listener = peers.Listen();
-            try
-            {
-                nonin.Open(Peers.TcpConfig(listener));
-                using var peer = Peers.Accept(listener);
-                // A stray byte, a frame with a bad checksum, then two good frames.
-                var bad = NoninFrame(0x8000 + 7);
-                bad[4]++;
-                peer.GetStream().Write(new byte[] { 0x12 }.Concat(bad).Concat(NoninFrame(0x8000 + 100)).Concat(NoninFrame(0x8000 - 100)).ToArray());
-
-                var wave = ((CModule)nonin.GetModalities()[0]).GetWave(0);
-                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
-                while (wave.TotalSamples() < 2 && DateTime.Now < until) System.Threading.Thread.Sleep(20);
-                Assert.Equal(new float[] { 100, -100 }, wave.ToArray());
-            }
-            finally { nonin.Close(); }
-        }
-
-        [Fact]
         public void LXTA_StreamResyncsAndModuleConvertsToCelsius()
         {
             var fifo = Fifo();
