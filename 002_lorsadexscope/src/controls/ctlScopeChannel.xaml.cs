@@ -613,7 +613,7 @@ namespace lorsadex.scope.controls
         }
 
         /// <summary>
-        /// The pulse wave is preferred, with the temperature wave used when there is none. The module
+        /// The ECG II lead is preferred, with plain ECG used when it is not present. The module
         /// subscriptions must be set before SetWave so pressure and temperature are visible at
         /// once.
         /// </summary>
@@ -625,7 +625,7 @@ namespace lorsadex.scope.controls
             this.wave = waves == null ? null : waves.GetWave(eModality.ECG_II);
             if (this.wave == null)
             {
-                this.wave = waves == null ? null : waves.GetWave(eModality.Temperature);
+                this.wave = waves == null ? null : waves.GetWave(eModality.ECG);
             }
 
             ResetWave();

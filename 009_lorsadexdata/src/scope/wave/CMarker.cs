@@ -69,11 +69,11 @@ namespace lorsadex.data.scope.wave
 
 		// Names the callers use for the members above
 		DopplerIQ = Doppler_IQ, Dop = Doppler, Spectral = Doppler, Pwave = PPG, mod_plethysmogram = PPG, Twave = PVR, Pleth = PVR,
-		Celsius = Temperature_C, Temperature_c = Temperature_C, Fahrenheit = Temperature_F,
+		Celsius = Temperature_C, Temperature_c = Temperature_C, Fahrenheit = Temperature_F, ECG = Temperature,
 		mod_metric = Pressure_mmHg, PressureMode = Pressure_mmHg, NIBP = Pressure_mmHg, M = Pressure_mmHg,
 		Deflate = Pressure_mmHg,
 		ECG_II = Wave, CFM = Wave, Compound = Wave, Preferred = Wave, Waves = Wave, Artery = Wave, MatrixMode = Wave,
 		// Modalities the callers name that have no member above
-		ECG = 1024, Eeg = 2048,
+		Eeg = 2048,
 	}
 }
