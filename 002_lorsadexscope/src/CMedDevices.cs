@@ -24,9 +24,9 @@ namespace lorsadex.scope {
         public static readonly CRemote Remote;
 
         /// <summary>
-        /// The device list is fixed at type load, one instance each of mdVL4000, mdRemote, mdLXTA
-        /// and mdNonin, in that order. That order decides which device wins in the first-match
-        /// lookups below.
+        /// The device list is fixed at type load, one instance each of mdVL4000, mdRemote and
+        /// mdLXTA, in that order. That order decides which device wins in the first-match lookups
+        /// below.
         /// </summary>
         static CMedDevices() {
             Remote = new CRemote();
@@ -35,7 +35,6 @@ namespace lorsadex.scope {
             MedDevices.Add(new mdVL4000() as IMedDevice);
             MedDevices.Add(new mdRemote() as IMedDevice);
             MedDevices.Add(new mdLXTA() as IMedDevice);
-            MedDevices.Add(new devices.nonin.mdNonin() as IMedDevice);
         }
 
         public static Action<eMedDevicesChanged> OnMedDevicesChanged { get; set; }
@@ -147,8 +146,7 @@ namespace lorsadex.scope {
                     #region Current configs i.e. current device active
                     // Builds a new map that holds only the devices currently in the list. A
                     // device's live config takes precedence over its stored one, and entries for
-                    // devices that are no longer in the list are dropped on save. When the stored
-                    // map is null, nothing is copied and an empty map is saved.
+                    // devices that are no longer in the list are dropped on save.
                     if (CMedDevices.medDevicesConfig != null && MedDevices != null) {
                         foreach (IMedDevice device in MedDevices) {
                             if (device != null) {
@@ -192,7 +190,7 @@ namespace lorsadex.scope {
         public static void Init(string pathGlobalSettings) {
             CMedDevices.pathGlobalSettings = pathGlobalSettings;
 
-            ConfigLoad();
+            MedDeviceConfigInit(pathGlobalSettings);
         }
 
         public static bool IsOpen {

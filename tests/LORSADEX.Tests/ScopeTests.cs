@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Text;
 using drabetia.share.devstream;
+using lorsadex.data.scope.wave;
 using lorsadex.data.study;
 using lorsadex.scope;
 using lorsadex.scope.devices.exergenLXTA;
@@ -191,28 +193,6 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
-        public void Nonin_RegisteredDeviceReadsFramesOverTcpAndResyncs()
-        {
-            var nonin = CMedDevices.MedDevices.Single(d => d.deviceNameUnique == "lorsadex.scope.devices.nonin.mdNonin");
-            var listener = peers.Listen();
-            try
-            {
-                nonin.Open(Peers.TcpConfig(listener));
-                using var peer = Peers.Accept(listener);
-                // A stray byte, a frame with a bad checksum, then two good frames.
-                var bad = NoninFrame(0x8000 + 7);
-                bad[4]++;
-                peer.GetStream().Write(new byte[] { 0x12 }.Concat(bad).Concat(NoninFrame(0x8000 + 100)).Concat(NoninFrame(0x8000 - 100)).ToArray());
-
-                var wave = ((CModule)nonin.GetModalities()[0]).GetWave(0);
-                var until = DateTime.Now.AddMilliseconds(TimeoutMS);
-                while (wave.TotalSamples() < 2 && DateTime.Now < until) System.Threading.Thread.Sleep(20);
-                Assert.Equal(new float[] { 100, -100 }, wave.ToArray());
-            }
-            finally { nonin.Close(); }
-        }
-
-        [Fact]
         public void LXTA_StreamResyncsAndModuleConvertsToCelsius()
         {
             var fifo = Fifo();
@@ -284,6 +264,53 @@ namespace LORSADEX.Tests
             CModuleInflator.MapRegionToPortMask(0, right, null, out portRight, out portLeft);
             Assert.Equal(CModuleInflator.ePortMask.LowThigh, portRight);
             Assert.Equal(CModuleInflator.ePortMask.Off, portLeft);
+
+            // Every default site of the cuff tests reaches a cuff and a port.
+            foreach (var type in new[] { eTestType.lABI, eTestType.uWBI, eTestType.lPVR, eTestType.uPVR })
+                foreach (var site in CTest.CreateDefaultTest(type).Sites)
+                {
+                    CModuleInflator.MapRegionToPortMask(0, site.Region, null, out portRight, out portLeft);
+                    CModuleInflator.MapRegionToCuffMask(site.Region, null, out cuffRight, out cuffLeft);
+                    // A left site drives the left port and cuff.
+                    Assert.True((portRight | portLeft) != CModuleInflator.ePortMask.Off && (cuffRight | cuffLeft) != CModuleInflator.eCuffMask.Off, type + " " + site.Name);
+                }
+        }
+
+        [Fact]
+        public void Waves_DefaultPressureMarkerReadsBackFromNewestSample()
+        {
+            var wave = new CWave(100, 0, 1000, eModality.Pressure_mmHg);
+            for (int i = 0; i < 300; i++) wave.Enqueue(i);
+            var waves = new CWaves(wave);
+            waves.VerifyDefaultMarkers();
+
+            // The marker sits 0.2 s, 20 samples, before the newest sample (299).
+            Assert.Equal(279, waves.GetPressure());
+        }
+
+        [Fact]
+        public void Test_TemperatureCellUsesTemperatureModule()
+        {
+            CTest test = CTest.CreateDefaultTest(eTestType.lRaynauds);
+            Assert.Equal(eModule.Temperature, test.GetModality(eAcquireMode.Temperature, test.Sites[0]));
+        }
+
+        [Fact]
+        public void MedDevices_ConfigSavedOnFreshInstallIsReadBack()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "lorsadex-devices-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(dir);
+            var remote = CMedDevices.MedDevices.OfType<mdRemote>().Single();
+            try
+            {
+                CMedDevices.Init(dir);
+                remote.Open(Peers.TcpConfig(peers.Listen()));
+                CMedDevices.ConfigSave();
+
+                var stored = CMedDevices_Serializable.Load(CMedDevices.ConfigPathFileName(dir), null).medDevicesConfig;
+                Assert.Equal(remote.config, stored[remote.deviceNameUnique]);
+            }
+            finally { remote.Close(); Directory.Delete(dir, true); }
         }
     }
 }

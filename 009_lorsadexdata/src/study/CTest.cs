@@ -600,6 +600,10 @@ namespace lorsadex.data.study
 			{
 				return Site != null && Site.ModalityPressure != eModule.NotDefined ? Site.ModalityPressure : ModalityPressure;
 			}
+			if (AcquireModeContains(AcquireMode, eAcquireMode.Temperature))
+			{
+				return eModule.Temperature;
+			}
 			return GetModalityWave(Site);
 		}
 
@@ -664,11 +668,11 @@ namespace lorsadex.data.study
 					| (GetStudyType(TestType) == eStudyType.U || location == eRegionLocation.brachial ? eRegionAttribute.upper : eRegionAttribute.lower);
 				if (location == eRegionLocation.penileArtery)
 				{
-					tTest.Sites.Add(new CSite(location, tAttribute));
+					tTest.Sites.Add(new CSite(location, tAttribute, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
 					continue;
 				}
-				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.right));
-				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.left));
+				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.right, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
+				tTest.Sites.Add(new CSite(location, tAttribute | eRegionAttribute.left, tTest.ModalityAvailableWave, tTest.ModalityAvailablePressure));
 			}
 			return tTest;
 		}
@@ -688,8 +692,8 @@ namespace lorsadex.data.study
 			{
 				case eTestType.lABI: tLocations = new[] { eRegionLocation.brachial, eRegionLocation.ankleTibialPosterior, eRegionLocation.anklePedisDorsalis }; break;
 				case eTestType.lPulses:
-				case eTestType.lDoppler:
-				case eTestType.lPVR: tLocations = SitesLowerWave; break;
+				case eTestType.lDoppler: tLocations = SitesLowerWave; break;
+				case eTestType.lPVR:
 				case eTestType.lSegPressures:
 				case eTestType.lComplete: tLocations = SitesLowerSeg; break;
 				case eTestType.lExercise:
@@ -701,8 +705,8 @@ namespace lorsadex.data.study
 				case eTestType.lPoplitealEntrapment: tLocations = new[] { eRegionLocation.popliteal, eRegionLocation.tibialPosterior, eRegionLocation.pedisDorsalis }; break;
 				case eTestType.uWBI: tLocations = new[] { eRegionLocation.brachial, eRegionLocation.wristRadial, eRegionLocation.wristUlnar }; break;
 				case eTestType.uPulses:
-				case eTestType.uDoppler:
-				case eTestType.uPVR: tLocations = SitesUpperWave; break;
+				case eTestType.uDoppler: tLocations = SitesUpperWave; break;
+				case eTestType.uPVR:
 				case eTestType.uSegPressures:
 				case eTestType.uComplete: tLocations = SitesUpperSeg; break;
 				case eTestType.uExercise:
