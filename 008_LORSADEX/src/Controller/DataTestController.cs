@@ -617,6 +617,15 @@ namespace lorsadex.Controller {
     }
 
     private void SpectralCommand(object param) {
+      try {
+        if (CMedDevices.GetModule(vm.ScopeView.ViewModel.Modality) is IModDoppler doppler) {
+          doppler.SpectralIsOn = !doppler.SpectralIsOn;
+        }
+      }
+      catch (Exception ex) {
+        CLogger.Log.Error(ex);
+        NotifyError("Failed to toggle spectral.");
+      }
     }
 
     private void InvertCommand(object param) {

@@ -63,6 +63,12 @@ namespace lorsadex.dialogs
         {
             SetFocus();
         }
+
+        // However the dialog closes (X and Alt+F4 included), the remote keys return to the program.
+        private void Window_Closed(object sender, EventArgs e)
+        {
+            CMedDevices.Remote.CaptureKeysStop();
+        }
         
         /// <summary>
         /// Every non-empty list gets an index set, and the first one in this order gets its

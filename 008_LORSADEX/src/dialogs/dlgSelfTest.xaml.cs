@@ -170,7 +170,7 @@ namespace lorsadex.dialogs
 
         private void btnSendEmail_Click(object sender, RoutedEventArgs e)
         {
-
+            SendEmail();
         }
     }
 }
