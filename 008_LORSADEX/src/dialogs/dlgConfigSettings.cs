@@ -216,8 +216,7 @@ namespace lorsadex.dialogs
             if (dlg.ShowDialog() == true)
             {
                 ViewModel.ImportFileName = dlg.FileName;
-                // Saves the dialog's edits and stops key capture before closing, as the Close
-                // button does.
+                // Saves the dialog's edits before closing, as the Close button does.
                 PrepareForClose();
                 this.DialogResult = true;
             }
@@ -312,12 +311,11 @@ namespace lorsadex.dialogs
         }
 
         /// <summary>
-        /// Shared by the Close button and import, so both save and release the remote keys.
+        /// Shared by the Close button and import, so both save; Window_Closed releases the remote keys.
         /// </summary>
         private void PrepareForClose()
         {
             SaveSettings();
-            CMedDevices.Remote.CaptureKeysStop();    //relesease focus, return keys
             if (App.Controller.Model.Study != null)
             {
                 App.Controller.Model.Study.IsReportDirty = true;  // triggers save of current scope
