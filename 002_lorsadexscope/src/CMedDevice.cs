@@ -259,10 +259,14 @@ namespace lorsadex.scope
 
         public virtual void CloseDevStream()
         {
-            if (devStream != null)
+            CDevStream stream = devStream;
+            if (stream != null)
             {
-                devStream.Close();
-                devStream = null;
+                lock (stream)
+                {
+                    devStream = null;
+                    stream.Close();
+                }
             }
 
             // Battery and charger readings are cleared whenever the stream goes, so a disconnected
@@ -643,21 +647,23 @@ namespace lorsadex.scope
 
         public bool Write(params byte[] buffer)
         {
-            if (devStream != null && buffer != null)
+            CDevStream stream = devStream;
+            if (stream != null && buffer != null)
             {
                 // Writes are serialized on the stream object, so the worker thread and callers do
                 // not interleave bytes.
-                lock (devStream)
-                    return devStream.Write(buffer, 0, buffer.Length);
+                lock (stream)
+                    return stream.Write(buffer, 0, buffer.Length);
             }
             return false;
         }
         internal bool Write(string strBuffer)
         {
-            if (devStream != null)
+            CDevStream stream = devStream;
+            if (stream != null)
             {
-                lock (devStream)
-                    return devStream.Write(strBuffer);
+                lock (stream)
+                    return stream.Write(strBuffer);
             }
             return false;
         }
