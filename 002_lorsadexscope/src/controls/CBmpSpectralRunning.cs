@@ -284,7 +284,7 @@ namespace lorsadex.scope.controls
             r = (Byte)(v == 0 ? 0 : 255-aNewLine[ii]);
             g = v;
 
-            SetPixelFromArgb(this.IdxZeroBin, v, r, g, b);
+            SetPixelFromArgb(ii, v, r, g, b);
           }
           // Bins above the zero bin are drawn in red/yellow shades.
           for (int i = IdxZeroBin + 2; i < pixelHeight; ++i)
