@@ -196,9 +196,8 @@ namespace lorsadex.scope.controls
             scale *= 0.9;
 
             transformGroup = new TransformGroup();
-            // Translation is applied before scaling, so dividing by scale lands the centre at the
-            // scaled radius.
-            transformGroup.Children.Add(new TranslateTransform(radius / scale, radius / scale));
+            // Translation is applied before scaling, so the centre lands at the scaled radius.
+            transformGroup.Children.Add(new TranslateTransform(radius, radius));
             transformGroup.Children.Add(new ScaleTransform(scale, scale, 0, 0));
 
             DrawingArea.RenderTransform = transformGroup;
