@@ -225,9 +225,8 @@ namespace lorsadex.scope.controls
 
             if (this.translateTransformFrozenWave == null)
                 this.DrawingAreaWave.RenderTransform = this.translateTransformFrozenWave = new TranslateTransform();
-            // Scrolls the frozen wave by its window offset; this reads waves without a null check,
-            // so waves must be non-null whenever wave is.
-            if (wave != null)
+            // Scrolls the frozen wave by its window offset; without waves the offset stays at zero.
+            if (wave != null && waves != null)
                 this.translateTransformFrozenWave.X = (double)wave.OffsetMM(waves.WaveMarkers.WaveWindowSeconds());
         }
         /// <summary>
