@@ -143,7 +143,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                         // Data is read in groups of numchan bytes, one for each channel. A
                         // trailing partial group is ignored. Each channel takes no more bytes than
                         // its count in the header.
-                        while (!syncStream.IsParseDone(numchan))
+                        while (numchan > 0 && !syncStream.IsParseDone(numchan))
                         {
                             for (int chan = 0; chan < numchan; chan++)
                             {
