@@ -35,7 +35,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
         }
 
         /// <summary>
-        /// Only 1 starts a test, and a second 1 while a thread exists is ignored. Every other
+        /// Only 1 starts a test, and a second 1 while a test thread is still running is ignored. Every other
         /// value, including unknown ones, stops a running test.
         /// </summary>
         internal void RequestSelfTest(int request)
@@ -43,7 +43,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
             switch (request)
             {
                 case 1:
-                    if (_thread == null)
+                    if (_thread == null || !_thread.IsAlive)
                     {
                         CreateThread();
                     }
@@ -231,6 +231,11 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                 }
             }
 
+            if (percent < 0)
+            {
+                percent = 0;
+            }
+
             return (short)((modRaw.MaxDAC * percent)/10); 
         }
 
@@ -403,8 +408,10 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                 // Raises both side valve DACs together from 800 in steps of 16, up to MaxDAC/2. A
                 // side's crack point is the first DAC at which its pressure rises by more than 1
                 // above the baseline; that valve is then closed and no longer driven. The crack
-                // fields are never reset, so a value found by an earlier run stops the search for
-                // that side straight away.
+                // fields are reset before the search, so each run finds its own values.
+                dacCrackRt = 0;
+                dacCrackLt = 0;
+                dacCrackPp = 0;
                 while (byStart < (modRaw.MaxDAC/2) && (dacCrackRt == 0 || dacCrackLt == 0))
                 {
                     //-------------------
@@ -699,7 +706,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                 EventRaiseSelfTest(true,       "leak rate per 10 seconds left",  leftTest);
             }
 
-            if (KeepTesting())
+            // Closes the pump path and vents all chambers, even when a stop was requested.
             {
                 PortExpanderAnd(CModRaw.eIdxBits.pump);
                 OpenAllPumpChamberValves();
@@ -722,13 +729,15 @@ namespace lorsadex.scope.devices.lorsadexVL4000
         private void KillThread()
         {
             // Waits only one second for the thread to finish. The thread sees the stop only
-            // between steps, so it may still be running after _thread has been cleared, and a new
-            // request can then start a second thread.
+            // between steps, so it may still be running after that second; _thread is then kept
+            // so that a new request cannot start a second thread while it runs.
             if (_thread != null && _threadRunning)
             {
                 _threadRunning = false;
-                _thread.Join(1000);
-                _thread = null;
+                if (_thread.Join(1000))
+                {
+                    _thread = null;
+                }
             }
         }
 
