@@ -40,6 +40,12 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                     break; 
                 }
             }
+            // no sync byte in the frame: drop these bytes and wait for more data
+            if ((frameBuffer[0] & 0x80) == 0)
+            {
+                ClearFrameBuffer(frameSizeFixed);
+                return false;
+            }
             //------------------------------------------------
             // sum data bytes into check (last byte of the frame holds the checksum.)
             byte sumToCheck = 0;
