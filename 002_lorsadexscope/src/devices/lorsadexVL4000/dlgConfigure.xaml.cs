@@ -46,6 +46,10 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 				ViewModel.DopRomLo = medMod.DopRomLo;
 				}
 
+			var viewModel = ViewModel;
+			ViewModel = null;
+			ViewModel = viewModel;
+
 			Title = string.Format("Configure {0}", CMedDevice.ParseConfig_Name(config));
 			}
 		public void Save()
