@@ -307,12 +307,13 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 				uint vid = 7358;
 				uint pid = 328;
 				// The vid and pid match those written in dfuStartup. If the call throws, the field
-				// keeps its old value, which may be null, and the Wait in dfuStartupTI then fails.
+				// is set to a completed task with result -1, which dfuStartupTI treats as an error.
 				taskVerifyFirmwareTI = Task.Run(() => lmDFU.VerifyFirmware((ushort)vid, (ushort)pid, _syncStream.CmdDfu.Firmware));
 				}
 			catch (Exception e)
 				{
 				CLogger.Log.Error(e);
+				taskVerifyFirmwareTI = Task.FromResult(-1);
 				}
 			return taskVerifyFirmwareTI;
 			}
