@@ -16,6 +16,21 @@ namespace drabetia.share.devstream
             FT_OTHER_ERROR
         }
 
+        public static class FT_STOP_BITS
+        {
+            public const byte FT_STOP_BITS_1 = 0;
+            public const byte FT_STOP_BITS_2 = 2;
+        }
+
+        public static class FT_PARITY
+        {
+            public const byte FT_PARITY_NONE = 0;
+            public const byte FT_PARITY_ODD = 1;
+            public const byte FT_PARITY_EVEN = 2;
+            public const byte FT_PARITY_MARK = 3;
+            public const byte FT_PARITY_SPACE = 4;
+        }
+
         public bool IsOpen => false;
 
         // The wrapper object itself is usable; only the device is missing.
@@ -47,6 +62,8 @@ namespace drabetia.share.devstream
         public FT_STATUS SetFlowControl(ushort flowControl, byte xon, byte xoff) => FT_STATUS.FT_DEVICE_NOT_OPENED;
 
         public FT_STATUS SetBaudRate(uint baudRate) => FT_STATUS.FT_DEVICE_NOT_OPENED;
+
+        public FT_STATUS SetDataCharacteristics(byte dataBits, byte stopBits, byte parity) => FT_STATUS.FT_DEVICE_NOT_OPENED;
 
         public FT_STATUS GetRxBytesAvailable(ref uint rxQueue) => FT_STATUS.FT_DEVICE_NOT_OPENED;
 

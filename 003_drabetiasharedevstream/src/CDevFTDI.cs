@@ -173,9 +173,17 @@ namespace drabetia.share.devstream
                         _port.SetFlowControl(256, 0, 0); // RTS/CTS flow control
                     }
 
-                    // Of the parsed settings, only the baud rate and the handshake are applied to
-                    // the chip in this method.
+                    // The baud rate, the framing (data bits, stop bits, parity) and the handshake
+                    // are applied to the chip in this method.
                     _port.SetBaudRate((UInt32)this.BaudRate);
+
+                    byte ftStopBits = (this.StopBits == StopBits.Two) ? FTDI.FT_STOP_BITS.FT_STOP_BITS_2 : FTDI.FT_STOP_BITS.FT_STOP_BITS_1;
+                    byte ftParity = (this.Parity == Parity.Odd) ? FTDI.FT_PARITY.FT_PARITY_ODD
+                        : (this.Parity == Parity.Even) ? FTDI.FT_PARITY.FT_PARITY_EVEN
+                        : (this.Parity == Parity.Mark) ? FTDI.FT_PARITY.FT_PARITY_MARK
+                        : (this.Parity == Parity.Space) ? FTDI.FT_PARITY.FT_PARITY_SPACE
+                        : FTDI.FT_PARITY.FT_PARITY_NONE;
+                    _port.SetDataCharacteristics((byte)this.DataBits, ftStopBits, ftParity);
                 }
             }
             catch (Exception e)
