@@ -189,7 +189,7 @@ namespace drabetia.share.devstream
             // passed. Asking for 10 with 4 arriving before the timeout returns 4.
             while (nBytesRead < count && (ts = DateTime.Now - dtBegin).TotalMilliseconds < TimeoutMilliseconds)
             {
-                nBytesRead += this.Read(buffer, nBytesRead, count - nBytesRead);
+                nBytesRead += this.Read(buffer, offset + nBytesRead, count - nBytesRead);
             }
 
             return nBytesRead;
