@@ -177,6 +177,10 @@ namespace drabetia.share.devstream {
             catch (Exception exp) {
                 CLogger.LogEcho.Error(exp);
             }
+            writer = null;
+            writePipe = null;
+            readPipe = null;
+            IsDeviceFailing = false;
         }
 
         private void InitBuffers() {
@@ -476,7 +480,7 @@ namespace drabetia.share.devstream {
                         copyLength = data.Length - readBufferIndex;
                     }
                     if (copyLength > 0) {
-                        data.CopyTo(readBufferIndex, buffer, offset, (int)copyLength);
+                        data.CopyTo(readBufferIndex, buffer, offset + (int)bytesRead, (int)copyLength);
                         bytesRead += copyLength;
                     }
                     readBufferIndex += copyLength;
@@ -559,8 +563,8 @@ namespace drabetia.share.devstream {
                     writer.Dispose();
                     writer = null;
                 }
-                // Once set, IsOpen reports false. Only a failed write sets this flag, and nothing
-                // shown clears it.
+                // Once set, IsOpen reports false. Only a failed write sets this flag, and only
+                // Close clears it.
                 IsDeviceFailing = true;
             }
             return (int)bytesWritten;
