@@ -28,9 +28,9 @@ namespace drabetia.share.dicom
             
             tagVR = VRDict.GetVRType((TagId.eGroupElement)groupElement);
             
-            // A UN entry from the dictionary takes the same path as implicit VR, so no VR bytes
-            // are read even when the stream is explicit.
-            if ((tagVR == VRTypes.eVRTypes.UN) || implicitVr)
+            // Item and delimiter tags (group FFFE) carry no VR bytes even when the stream is
+            // explicit, so they take the same path as implicit VR.
+            if (implicitVr || (group == 0xFFFE))
             {
                 // Implicit value representation, VR is looked up from dictionary
                 EnsureAvailable(buffer, offset, size, 4);
