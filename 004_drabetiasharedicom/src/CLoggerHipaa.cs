@@ -40,11 +40,11 @@ namespace drabetia.share.dicom
                 logFile = null;
             }
         }
-        private async void AwaitLogTask()
+        private void AwaitLogTask()
         {
             if (logTask != null)
             {
-                await logTask.ConfigureAwait(false);
+                logTask.GetAwaiter().GetResult();
                 logTask = null;
             }
         }
@@ -63,10 +63,10 @@ namespace drabetia.share.dicom
 
             // Each line is comma-separated as date, time, event letter, message. Commas inside the
             // message are written as they are.
-            string logText = $"{DateTime.Now.ToString("yyyy-MM-dd,HH:mm:ss")},{logEvent},{msg}";
+            string logText = $"{DateTime.Now.ToString("yyyy-MM-dd,HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture)},{logEvent},{msg}";
 
-            // Only one pending write is tracked. The previous task is handed off before the next
-            // write replaces it.
+            // Only one pending write is tracked. The previous write is waited for before the next
+            // one replaces it.
             AwaitLogTask();
             logTask = logFile.WriteLineAsync(logText);
 
@@ -82,6 +82,7 @@ namespace drabetia.share.dicom
         public void WriteLogEndInfo()
         {
             Log(ELogEvent.None, "shutdown");
+            CloseLogFile();
         }
 
     }
