@@ -75,8 +75,8 @@ namespace drabetia.share.dicom.SR
         public string ContextIdentifier { get; set; }       // 0008,010F
 
         /// <summary>
-        /// Writes one sequence holding one item with value, designator and meaning in that order,
-        /// followed by the version when set.
+        /// Writes one sequence holding one item with value, designator, the version when set, and
+        /// meaning in that order.
         /// </summary>
         public void DumpAsBytes(CMyBuf myBuf, bool isExplicit)
         {
@@ -94,15 +94,15 @@ namespace drabetia.share.dicom.SR
 
                 CDataElement.WriteTag(myBuf, isReverse, isSmall, TagId.eGroupElement.CodeValue, CodeValue);               // 0008,0100
                 CDataElement.WriteTag(myBuf, isReverse, isSmall, TagId.eGroupElement.CodeSchemeDesignator, CodeSchemeDesignator); // 0008,0102
-                CDataElement.WriteTag(myBuf, isReverse, isSmall, TagId.eGroupElement.CodeMeaning, CodeMeaning);          // 0008,0104
-
                 // The scheme version is optional. Null, empty or whitespace omits the element
                 // entirely, which is what the four-argument constructor gives by passing null.
-                // When present it is written after the meaning.
+                // When present it is written before the meaning.
                 if (!string.IsNullOrWhiteSpace(CodeSchemeVersion))
                 {
                     CDataElement.WriteTag(myBuf, isReverse, isSmall, TagId.eGroupElement.CodeSchemeVersion, CodeSchemeVersion);     // 0008,0103
                 }
+
+                CDataElement.WriteTag(myBuf, isReverse, isSmall, TagId.eGroupElement.CodeMeaning, CodeMeaning);          // 0008,0104
 
                 // The item delimiter closes the single item and must come before the sequence
                 // delimiter that closes the sequence opened by WriteHeadSequence. Swapping them
@@ -631,7 +631,7 @@ namespace drabetia.share.dicom.SR
                 case eUnitsOfMeasure.degreesCelsius:
                     return new CCodedEntry(TagId.eGroupElement.MeasurementUnitCodeSequence, "Cel", UCUM, "degrees Celsius");
                 case eUnitsOfMeasure.degreesFahrenheit:
-                    return new CCodedEntry(TagId.eGroupElement.MeasurementUnitCodeSequence, "degF", UCUM, "degrees Fahrenheit");
+                    return new CCodedEntry(TagId.eGroupElement.MeasurementUnitCodeSequence, "[degF]", UCUM, "degrees Fahrenheit");
                 case eUnitsOfMeasure.hour:
                     return new CCodedEntry(TagId.eGroupElement.MeasurementUnitCodeSequence, "h", UCUM, "hour");
                 case eUnitsOfMeasure.kHz:
