@@ -38,10 +38,10 @@ namespace drabetia.share.dicom.SR
 		//--------------------------------------------------------------------------------
 		public void CreateStudyOldSchool_2020_05(string reportType, string reportName)
 		{
-			// The private overload already adds the GUID, report type and name, so each of these
-			// children appears twice under the root.
+			// The root is created directly here, and the GUID, report type and name children are
+			// added below, once each.
 			CCodedEntry ce = new CCodedEntry(TagId.eGroupElement.ConceptNameCodeSequence, "18760-9", "LN", "Ultrasound Report");
-			CreateStudy(reportType, reportName, ce);
+			container = new CNodeStudy(ce, false, null);
 
 			//Add in the Peripheral Report Guid Type
 			CNode nt = new CNodeText(CCodedEntryDictionaryVIP.GetCodedEntryName("GUID", "Peripheral Vascular Report"), "{98D8C047-5872-4F0B-9796-C7EE037B898B}");
@@ -222,7 +222,7 @@ namespace drabetia.share.dicom.SR
 			//add temperature
 			if (dataTemp > 0.0f)
 			{
-				CNodeNum nn = new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("temperature"), CCodedEntryDictionary.GetCodedEntry(degrees), dataTemp.ToString("F1"));
+				CNodeNum nn = new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("temperature"), CCodedEntryDictionary.GetCodedEntry(degrees), dataTemp.ToString("F1", System.Globalization.CultureInfo.InvariantCulture));
 				nodeReading.AddChild(nn);
 			}
 
@@ -280,7 +280,7 @@ namespace drabetia.share.dicom.SR
 			if (dataPresBI >= 0)
 			{
 				//add pressure index - not used by legacy code
-				CNodeNum nn = new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntryName("F-008ECBI", "SBP Brachial Index"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.ratio), dataPresBI.ToString("F2"));
+				CNodeNum nn = new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntryName("F-008ECBI", "SBP Brachial Index"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.ratio), dataPresBI.ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
 				pc.AddChild(nn);
 			}
 
@@ -297,10 +297,10 @@ namespace drabetia.share.dicom.SR
 			nodeParent.AddChild(nodeWave);
 
 			//frequency of the wave samples
-			nodeWave.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("WaveSampleRate"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.Hz), sampleRate.ToString()));
+			nodeWave.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("WaveSampleRate"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.Hz), sampleRate.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
 			// Velocity mm/sec, e.g., 300
-			nodeWave.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("WaveSweepSpeed"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.mms), sweepSpeed.ToString()));
+			nodeWave.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("WaveSweepSpeed"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.mms), sweepSpeed.ToString(System.Globalization.CultureInfo.InvariantCulture)));
 
 			// Position mm from x-axis.
 			nodeWave.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("WavePosition"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.mm), position.ToString()));
