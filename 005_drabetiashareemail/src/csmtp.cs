@@ -183,7 +183,7 @@ namespace drabetia.share.email
             // A null credential switches to default credentials; a non-null one disables them.
             // Credentials is assigned after this so the explicit value is kept.
             this.Client.UseDefaultCredentials = credential == null;
-            this.Client.Credentials = credential;
+            this.Client.Credentials = credential ?? CredentialCache.DefaultNetworkCredentials;
             this.Client.EnableSsl = useSSL;
             this.Client.DeliveryMethod = SmtpDeliveryMethod.Network;
             // Timeout is in milliseconds, so 10000 means 10 seconds, and it applies only to
@@ -258,8 +258,8 @@ namespace drabetia.share.email
                 return;
 
             // Status becomes Pending before the call. For async sends it stays Pending until
-            // SendCompletedCallback runs; for blocking sends it is replaced before return or
-            // rethrow.
+            // SendCompletedCallback runs, unless SendAsync throws; for blocking sends it is
+            // replaced before return or rethrow.
             this.MailStatus = eMailStatus.Pending;
 
             // async non-blocking call returns immediately
@@ -268,7 +268,16 @@ namespace drabetia.share.email
             {
                 // Passing this as the user token is what lets the static completion handler find
                 // this instance.
-                this.Client.SendAsync( this.message, this );
+                try
+                {
+                    this.Client.SendAsync( this.message, this );
+                }
+                catch (Exception ex)
+                {
+                    this.MailStatusMsg = ex.ToString();
+                    this.MailStatus = eMailStatus.SentError;
+                    throw;
+                }
             }
             else
             {
