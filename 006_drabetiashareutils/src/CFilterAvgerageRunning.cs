@@ -136,9 +136,13 @@ namespace drabetia.share.utils
 
       internal T OutCurrent()
       {
-        // Rounds to nearest before dividing: sum 10, avgOrder 4, xInBitKeep 1 gives (10+2)*1/4 =
-        // 3. The product can overflow T before the division.
-        return ((dynamic)filterAvg + avgOrder / 2) * xInBitKeep / avgOrder;
+        // For integer types, rounds half away from zero before dividing: sum 10, avgOrder 4,
+        // xInBitKeep 1 gives (10+2)*1/4 = 3, sum -10 gives -3. The product can overflow T before
+        // the division.
+        dynamic sum = filterAvg;
+        if (typeof(TT) == typeof(float) || typeof(TT) == typeof(double) || typeof(TT) == typeof(decimal))
+          return sum * xInBitKeep / avgOrder;
+        return (sum >= 0 ? sum + avgOrder / 2 : sum - avgOrder / 2) * xInBitKeep / avgOrder;
       }
 
       /// <summary>
