@@ -135,7 +135,7 @@ namespace drabetia.share.utils
       {
         // Rounded mean difference times xInBitKeep: sum 10, avgOrder 2, xInBitKeep 1 gives
         // (10+1)/2 = 5.
-        return ((filterAvg + avgOrder / 2) * xInBitKeep / avgOrder);
+        return ((filterAvg >= 0 ? filterAvg + avgOrder / 2 : filterAvg - avgOrder / 2) * xInBitKeep / avgOrder);
       }
     }
   }
