@@ -41,8 +41,8 @@ namespace drabetia.share.utils
         }
 
         /// <summary>
-        /// Multiplies coefficient i by samples starting from the newest and wrapping, so
-        /// coefficient 0 pairs with the latest input.
+        /// Multiplies coefficient i by samples stepping back from the newest and wrapping, so
+        /// coefficient i pairs with the input i steps before the latest.
         /// </summary>
         public int Out(int[] firCoef, int[] x)
         {
@@ -51,9 +51,9 @@ namespace drabetia.share.utils
             for (int i = 0; i < this._Ntap; i++)
             {
                 // Integer products can overflow silently for large coefficients or samples.
-                YnSum += (firCoef)[i] * (x)[index++];
-                if (index >= this._Ntap)
-                    index = 0;
+                YnSum += (firCoef)[i] * (x)[index--];
+                if (index < 0)
+                    index = this._Ntap - 1;
             }
             return YnSum;
         }
@@ -64,9 +64,9 @@ namespace drabetia.share.utils
             int index = this._xIndex;
             for (int i = 0; i < this._Ntap; i++)
             {
-                YnSum += (firCoef)[i] * (x)[index++];
-                if (index >= this._Ntap)
-                    index = 0;
+                YnSum += (firCoef)[i] * (x)[index--];
+                if (index < 0)
+                    index = this._Ntap - 1;
             }
             return YnSum;
         }
@@ -77,9 +77,9 @@ namespace drabetia.share.utils
             int index = this._xIndex;
             for (int i = 0; i < this._Ntap; i++)
             {
-                YnSum += (firCoef)[i] * (x)[index++];
-                if (index >= this._Ntap)
-                    index = 0;
+                YnSum += (firCoef)[i] * (x)[index--];
+                if (index < 0)
+                    index = this._Ntap - 1;
             }
             return YnSum;
         }
