@@ -121,10 +121,10 @@ namespace drabetia.share.utils
                         SpectrallyInvert(h, N);
                         return;
                     case eFilterType.BandStop:
-                        // Band-stop here is the low-pass at Fc2 plus the high-pass at Fc1, both N
+                        // Band-stop here is the low-pass at Fc1 plus the high-pass at Fc2, both N
                         // taps long.
-                        CreateFirFilterCoef(out h1, N, FilterWindowType, Fc1, Fc2, Fs, Att, eFilterType.LowPass);
-                        CreateFirFilterCoef(out h2, N, FilterWindowType, Fc1, Fc2, Fs, Att, eFilterType.HighPass);
+                        CreateFirFilterCoef(out h1, N, FilterWindowType, Fc2, Fc1, Fs, Att, eFilterType.LowPass);
+                        CreateFirFilterCoef(out h2, N, FilterWindowType, Fc2, Fc1, Fs, Att, eFilterType.HighPass);
                         firFilterCoefSum(out h, h1, h2);
                         return;
                     case eFilterType.BandPass:
