@@ -638,7 +638,7 @@ namespace drabetia.share.utils
         /// specified algorithm: GZip, Deflate.
         /// </param>
         /// <returns>
-        /// 0 if success, or -1 if the CompressType is invalid.
+        /// 0 if success, or -1 if the CompressType or the data is invalid.
         /// </returns>
         public int Decompress(eCompressType CompressType)
         {
@@ -667,8 +667,20 @@ namespace drabetia.share.utils
                     return -1;
             }
 
-            Write(dstream);
-            dstream.Dispose();
+            try
+            {
+                transfer(dstream, sharedStreamCurrent);
+            }
+            catch (Exception)
+            {
+                Dispose_Buf();
+                _Buf = (MemoryStream)slin;
+                return -1;
+            }
+            finally
+            {
+                dstream.Dispose();
+            }
 
             return 0;
         }
@@ -805,20 +817,22 @@ namespace drabetia.share.utils
                     Line = new System.Text.StringBuilder();
                 }
 
+                System.Collections.Generic.List<byte> bytes = new System.Collections.Generic.List<byte>();
                 while (-1 != (b = st.ReadByte()))
                 {
                     if (b == '\n')
                     {
-                        if (Line.Length > 0 && Line[Line.Length - 1] == '\r')
+                        if (bytes.Count > 0 && bytes[bytes.Count - 1] == '\r')
                         {
-                            Line.Length--;
+                            bytes.RemoveAt(bytes.Count - 1);
                         }
                         b = 1;//LF
                         break;
                     }
 
-                    Line.Append((char)b);
+                    bytes.Add((byte)b);
                 }
+                Line.Append(System.Text.Encoding.UTF8.GetString(bytes.ToArray()));
                 r = b;
             }
             catch
