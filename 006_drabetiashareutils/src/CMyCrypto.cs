@@ -722,7 +722,9 @@ namespace drabetia.share.utils
                 {
                     case eCryptoType.Rijndael:
                     case eCryptoType.TripleDES:
-                        iCT = this.ICT_encrypt;
+                        iCT = cryptoType == _cryptoType ? this.ICT_encrypt
+                            : (_passwordHashed == null ? null
+                                : CMyCrypto.CreateEncryptor(cryptoType, _passwordHashed));
                         break;
 
                     case eCryptoType.RSA:
@@ -826,9 +828,16 @@ namespace drabetia.share.utils
                 CMyStreamSplitter css = new CMyStreamSplitter(sin);
                 if (css != null)
                 {
-                    using (CryptoStream csin = new CryptoStream(css, iCT, CryptoStreamMode.Read))
+                    try
                     {
-                        CMyBuf.transfer(csin, sout);
+                        using (CryptoStream csin = new CryptoStream(css, iCT, CryptoStreamMode.Read))
+                        {
+                            CMyBuf.transfer(csin, sout);
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        return -1;
                     }
                     css.Detach();
                 }
