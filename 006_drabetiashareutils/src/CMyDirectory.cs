@@ -27,6 +27,10 @@ namespace drabetia.share.utils
                 {
                     Delete(path, recursive, true);
                 }
+                else
+                {
+                    throw;
+                }
             }
         }
 
