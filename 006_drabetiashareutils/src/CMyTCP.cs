@@ -301,13 +301,13 @@ namespace drabetia.share.utils
                     client!.ReceiveTimeout = timeoutMS;
                 else
                     client!.ReceiveTimeout = 1;
-                // The prefix gets at most four read attempts. An incomplete prefix returns null
-                // without closing.
-                for (int iWhile = SizeBuffer.Length; iWhile > 0; iWhile--)
+                // The prefix gets at most four read attempts while none of it has arrived. Once
+                // part of it has arrived, the rest is read with a blocking wait.
+                for (int iWhile = SizeBuffer.Length; iWhile > 0 || Total > 0; iWhile--)
                 {
                     if (!this.IsOpen || done)
                         return null;
-                    len = Read(SizeBuffer, Total, SizeBuffer.Length - Total);
+                    len = Total == 0 ? Read(SizeBuffer, Total, SizeBuffer.Length - Total) : ReadPending(SizeBuffer, Total, SizeBuffer.Length - Total);
                     Total += len;
                     if (SizeBuffer.Length == Total)
                         break;
@@ -343,7 +343,7 @@ namespace drabetia.share.utils
                     if (Total == Data.Length)
                         Array.Resize(ref Data, (int)Math.Min((long)iSize, (long)Data.Length * 2));
                     int FaltaPorRecibir = Data.Length - Total;
-                    len = Read(Data, Total, (FaltaPorRecibir));
+                    len = ReadPending(Data, Total, (FaltaPorRecibir));
                     Total += len;
                     // A read that gets no bytes abandons the frame and returns null.
                     if (len == 0)
@@ -356,6 +356,20 @@ namespace drabetia.share.utils
                 Close();
                 return null;
             }
+        }
+
+        /// <summary>
+        /// Blocking read of the rest of a frame, waiting up to timeoutMS. Errors propagate to the caller.
+        /// </summary>
+        private int ReadPending(byte[] buffer, int offset, int size)
+        {
+            if (!IsOpen)
+                return 0;
+            client!.ReceiveTimeout = timeoutMS;
+            int res = stream!.Read(buffer, offset, size);
+            if (res == 0)
+                Close();
+            return res;
         }
 
     }
