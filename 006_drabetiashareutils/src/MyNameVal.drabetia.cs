@@ -251,8 +251,10 @@ namespace drabetia.share.utils {
         public string GetValString(string Line, string Default)
         {
             string Name, Value;
+            int idx;
             this.ParseLine(Line, out Name, out Value);
-            if (Value == null){
+            this.ParseLine(Line, out idx);
+            if (Value == null || idx <= 0){
                 return Default;
             }else{
                 return Value;
