@@ -492,6 +492,9 @@ namespace drabetia.share.winusb {
 						System.Threading.Thread.Sleep((int)status.bwPollTimeout[0] + ((int)status.bwPollTimeout[1] << 8) + ((int)status.bwPollTimeout[2] << 16));
 					}
 					else {
+						if (status.bStatus != (byte)ClmDFU.tDFUStatus.STATUS_OK || status.bState == (byte)ClmDFU.tDFUState.STATE_ERROR) {
+							return ClmDFU.tLMDFUErr.DFU_ERR_DNLOAD_FAIL;
+						}
 						flag = false;
 					}
 				}
