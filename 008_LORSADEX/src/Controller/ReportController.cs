@@ -143,7 +143,7 @@ namespace lorsadex.Controller
       {
         foreach (var drive in drives)
         {
-          if (drive != null)
+          if (drive != null && GetStudyName() != null)
           {
             var fn = Path.Combine(drive.RootDirectory.ToString(), "LORSADEX_report", GetStudyName());
             fn = Path.ChangeExtension(fn, "pdf");
@@ -298,10 +298,15 @@ namespace lorsadex.Controller
         vm.Study.Patient = null;
         vm.Study.Clinic = null;
 
-        docNoPHI2 = CReport.GenerateFixedDocumentPageRange(vm.Study, pageRange);
-
-        vm.Study.Patient = patientBU; //restore PHI
-        vm.Study.Clinic = clinicBU;
+        try
+        {
+          docNoPHI2 = CReport.GenerateFixedDocumentPageRange(vm.Study, pageRange);
+        }
+        finally
+        {
+          vm.Study.Patient = patientBU; //restore PHI
+          vm.Study.Clinic = clinicBU;
+        }
       }
       else if (pageRange != CDocument.DefaultPageRange)
       {
@@ -436,22 +441,22 @@ namespace lorsadex.Controller
     }
     private bool OnCanExecuteDicom(object? obj) => OnCanExecutePrint(obj);
 
-    private bool OnCanExecuteRptIncreaseZoom(object? obj) => (bool)(Viewer?.CanIncreaseZoom);
-    private bool OnCanExecuteRptDecreaseZoom(object? obj) => (bool)(Viewer?.CanDecreaseZoom);
+    private bool OnCanExecuteRptIncreaseZoom(object? obj) => Viewer?.CanIncreaseZoom == true;
+    private bool OnCanExecuteRptDecreaseZoom(object? obj) => Viewer?.CanDecreaseZoom == true;
     /// <summary>
     /// Fit and thumbnail commands are enabled once page 1 can be shown, that is, when a document is
     /// loaded.
     /// </summary>
-    private bool OnCanExecuteRptFitToWidth(object? obj) => (bool)(Viewer?.CanGoToPage(1));
+    private bool OnCanExecuteRptFitToWidth(object? obj) => Viewer?.CanGoToPage(1) == true;
     private bool OnCanExecuteRptFitToHeight(object? obj) => OnCanExecuteRptFitToWidth(obj);
     private bool OnCanExecuteRptViewThumbnails(object? obj) => OnCanExecuteRptFitToWidth(obj);
     /// <summary>
     /// First page reuses the previous-page test and last page reuses the next-page test.
     /// </summary>
-    private bool OnCanExecuteRptFirstPage(object? obj) => (bool)(Viewer?.CanGoToPreviousPage);
-    private bool OnCanExecuteRptPreviousPage(object? obj) => (bool)(Viewer?.CanGoToPreviousPage);
-    private bool OnCanExecuteRptNextPage(object? obj) => (bool)(Viewer?.CanGoToNextPage);
-    private bool OnCanExecuteRptLastPage(object? obj) => (bool)(Viewer?.CanGoToNextPage);
+    private bool OnCanExecuteRptFirstPage(object? obj) => Viewer?.CanGoToPreviousPage == true;
+    private bool OnCanExecuteRptPreviousPage(object? obj) => Viewer?.CanGoToPreviousPage == true;
+    private bool OnCanExecuteRptNextPage(object? obj) => Viewer?.CanGoToNextPage == true;
+    private bool OnCanExecuteRptLastPage(object? obj) => Viewer?.CanGoToNextPage == true;
 
 
     private void ExitCommand()
