@@ -138,7 +138,7 @@ namespace lorsadex.View
             {
                 foreach (var lstItem in lst)
                 {
-                    if (lstItem != null)
+                    if (lstItem != null && GetStudyName() != null)
                     {
                         // Gives <drive root>\LORSADEX_report\<study name>.pdf. The name has no dot, so
                         // ChangeExtension appends ".pdf".
@@ -235,11 +235,17 @@ namespace lorsadex.View
                 // generate without patient and clinic data, then restore them
                 CPatient? patient = this.ViewModel.Study.Patient;
                 CClinic? clinic = this.ViewModel.Study.Clinic;
-                this.ViewModel.Study.Patient = null;
-                this.ViewModel.Study.Clinic = null;
-                source = CReport.GenerateFixedDocumentPageRange(this.ViewModel.Study, pageRange);
-                this.ViewModel.Study.Patient = patient;
-                this.ViewModel.Study.Clinic = clinic;
+                try
+                {
+                    this.ViewModel.Study.Patient = null;
+                    this.ViewModel.Study.Clinic = null;
+                    source = CReport.GenerateFixedDocumentPageRange(this.ViewModel.Study, pageRange);
+                }
+                finally
+                {
+                    this.ViewModel.Study.Patient = patient;
+                    this.ViewModel.Study.Clinic = clinic;
+                }
             }
             else if (pageRange != CDocument.DefaultPageRange)
             {
