@@ -26,6 +26,7 @@ namespace lorsadex.ViewModel
         /// it.
         /// </summary>
         private ctlCameraPreview.D3DCameraPreview _previewSink;
+        private int previewGeneration;
         private string lastCameraError;
         private int photoLock;
         private ObservableCollection<PhotoCache> availablePhotos;
@@ -103,11 +104,19 @@ namespace lorsadex.ViewModel
 
             // Callers return before the sink is assigned. Until BeginPreview completes,
             // CapturePhoto sees null and does nothing.
-            _previewSink = await ctlCameraPreview.D3DCameraPreview.BeginPreview(this._previewImage);
+            int generation = previewGeneration;
+            var sink = await ctlCameraPreview.D3DCameraPreview.BeginPreview(this._previewImage);
+            if (generation != previewGeneration)
+            {
+                sink?.Dispose();
+                return;
+            }
+            _previewSink = sink;
         }
 
         public void StopPreview()
         {
+            previewGeneration++;
             _previewSink?.Dispose();
             _previewSink = null;
         }
