@@ -122,7 +122,7 @@ namespace lorsadex.controls
             if ((Study != null) && (Test != null) && (TestCtlRoot != null))
             {
                 CDragDropWave dragDropWave = e.Data.GetData(typeof(CDragDropWave)) as CDragDropWave;
-                if ((dragDropWave != null) && (dragDropWave.src != null) && (dragDropWave.src != null) && (dragDropWave.src != this) && (dragDropWave.src.AcquireModeSupported == this.AcquireModeSupported))
+                if ((dragDropWave != null) && (dragDropWave.src != null) && (dragDropWave.src != null) && (dragDropWave.src != this) && (dragDropWave.src.AcquireModeSupported == this.AcquireModeSupported) && (!this.IsReadOnly))
                 {
                     e.Effects = DragDropEffects.Move;
                 }
@@ -139,7 +139,7 @@ namespace lorsadex.controls
             if ((Study != null) && (Test != null) && (TestCtlRoot != null))
             {
                 CDragDropWave dragDropWave = e.Data.GetData(typeof(CDragDropWave)) as CDragDropWave;
-                if ((dragDropWave != null) && (dragDropWave.src != null) && (dragDropWave.src != null) && (dragDropWave.src != this) && (dragDropWave.src.AcquireModeSupported == this.AcquireModeSupported))
+                if ((dragDropWave != null) && (dragDropWave.src != null) && (dragDropWave.src != null) && (dragDropWave.src != this) && (dragDropWave.src.AcquireModeSupported == this.AcquireModeSupported) && (!this.IsReadOnly))
                 {
                     CSiteData siteData = Test.GetSiteData(Study, TestCtlRoot.Site, save: true);
                     if (siteData != null)
