@@ -81,10 +81,11 @@ namespace lorsadex.controls
         //------------------------------------------------------
         public override void ClearSelectedDecoration()
         {
-            // This calls the base SetSelected directly, skipping this class's override, so only
-            // the base decoration is reset here.
+            // This calls the base SetSelected directly, skipping this class's override, so the
+            // grid background and value text colour are restored here.
             base.SetSelected(Brushes.Transparent, Brushes.Black);
             ctlGrid.Background = Brushes.White;
+            ctlData.ClearValue(TextBlock.ForegroundProperty);
         }
 
         //------------------------------------------------------
