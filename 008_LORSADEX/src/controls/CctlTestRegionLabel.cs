@@ -110,7 +110,7 @@ namespace lorsadex.controls
                 // Only a pressure site or a site-level MPI wave is mapped to ports. When only the
                 // test prefers MPI, the marker stays visible but transparent, so the column keeps
                 // its width.
-                if ((SiteAcquireMode() & eAcquireMode.Pressure) == eAcquireMode.Pressure || SiteModalityWave() == eModule.MPI)
+                if (Site != null && ((SiteAcquireMode() & eAcquireMode.Pressure) == eAcquireMode.Pressure || SiteModalityWave() == eModule.MPI))
                 {
                     CModuleInflator.ePortMask port, port2;
                     CModuleInflator.MapRegionToPortMask(CGlobalsLORSADEX.ConfigSettings.ConfigScope.MpiEnabledFlags, Site.Region, null, out port, out port2);
