@@ -149,7 +149,10 @@ namespace lorsadex.controls
             this.Test = Test;
             ResetSiteRows();
             if (Test == null)
+            {
+                this.Visibility = prevVisibility;
                 return;
+            }
 
             // ensure all columns have a header
             if (Test.HeadersMax > 0)
@@ -469,7 +472,7 @@ namespace lorsadex.controls
                 for (int ih = 0; ih < Test.Headers1.Count; ih++)
                 {
                     string? header = Test.Headers1[ih];
-                    ColumnDefinitionData(ctlTest, ColGridUnitType, 0, ih);
+                    ColumnDefinitionData(ctlTest, ColGridUnitType, TestCount, ih);
 
                     // Bit ih of HideColumnAllowRL decides whether the header is a clickable toggle
                     // or a plain label. A ulong shift count is taken modulo 64, so header 64 would
@@ -533,10 +536,11 @@ namespace lorsadex.controls
 
             AddHeaderLabel(ctlTest, 1, k++, (side == 0) ? "Right" : "Left", background);
 
-            if (Test.Headers0 != null && Test.Headers0.Count > 0)
+            if (Test.Headers0 != null && Test.Headers0.Count > 0 && Test.Headers1.Count > 1)
             {
                 // The group label starts at the second data column and spans N - 1 columns, so it
-                // covers every data column but the first.
+                // covers every data column but the first. With one data column there is none to
+                // cover, so no label is added.
                 Grid.SetColumnSpan(AddHeaderLabel(ctlTest, 0, k + 1, Test.Headers0[0], (side == 0) ? Brushes.Pink : Brushes.LemonChiffon), Test.Headers1.Count - 1);
             }
 
