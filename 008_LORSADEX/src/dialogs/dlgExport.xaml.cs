@@ -79,7 +79,7 @@ namespace lorsadex.dialogs
 
             // For example, root "E:\" with "Tests\A" gives "E:\Tests\A". A rooted DstPath replaces
             // the drive root entirely.
-            root = Path.Combine(root, this.ViewModel.DstPath);
+            root = Path.Combine(root, this.ViewModel.DstPath ?? string.Empty);
             return root;
         }
 
