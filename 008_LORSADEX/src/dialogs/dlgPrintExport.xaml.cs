@@ -189,7 +189,7 @@ namespace lorsadex.dialogs
                 {
                     foreach (System.IO.DriveInfo driveInfo in list)
                     {
-                        if (driveInfo != null)
+                        if (driveInfo != null && GetStudyName() != null)
                         {
                             string tmp = System.IO.Path.Combine(driveInfo.RootDirectory.ToString(), dlgPrintExportVM.pathUSB, GetStudyName());
                             tmp = System.IO.Path.ChangeExtension(tmp, "pdf");
@@ -228,8 +228,24 @@ namespace lorsadex.dialogs
                 PrintDialog printDialog = new PrintDialog();
                 printDialog.PageRangeSelection = PageRangeSelection.AllPages;
                 printDialog.UserPageRangeEnabled = true;
+                printDialog.MaxPage = (uint)Math.Max(1, ViewModel.MaxPage);
+                printDialog.PageRange = ViewModel.PageRange;
                 if (printDialog.ShowDialog() == true)
                 {
+                    if (printDialog.PageRangeSelection == PageRangeSelection.UserPages)
+                    {
+                        ViewModel.PageRangeFrom = Math.Max(1, printDialog.PageRange.PageFrom);
+                        ViewModel.PageRangeTo = Math.Min(ViewModel.MaxPage, printDialog.PageRange.PageTo);
+                    }
+                    else
+                    {
+                        ViewModel.PageRangeFrom = 1;
+                        ViewModel.PageRangeTo = ViewModel.MaxPage;
+                    }
+                    if (printDialog.PrintTicket?.CopyCount != null)
+                    {
+                        ViewModel.CopyCount = printDialog.PrintTicket.CopyCount.Value;
+                    }
                     PrintExport(printDialog.PrintQueue);
                 }
             }
@@ -281,9 +297,15 @@ namespace lorsadex.dialogs
                 // back right after, leaving the study as the caller had it.
                 ViewModel.study.Patient = null;
                 ViewModel.study.Clinic = null;
-                document = documentCreater.CreateDocument(ViewModel.study, ViewModel.PageRange);
-                ViewModel.study.Patient = patient;
-                ViewModel.study.Clinic = clinic;
+                try
+                {
+                    document = documentCreater.CreateDocument(ViewModel.study, ViewModel.PageRange);
+                }
+                finally
+                {
+                    ViewModel.study.Patient = patient;
+                    ViewModel.study.Clinic = clinic;
+                }
             }
             else if (ViewModel.PageRange.PageFrom != 1 || ViewModel.PageRange.PageTo != ViewModel.MaxPage)
             {
