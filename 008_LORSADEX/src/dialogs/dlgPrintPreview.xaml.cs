@@ -127,7 +127,7 @@ namespace lorsadex.dialogs
             {
                 foreach(var d in drives)
                 {
-                    if (d != null)
+                    if (d != null && GetStudyName() != null)
                     {
                         // For example, a drive root of E:\ gives
                         // E:\LORSADEX_report\<timestamp>_<GUID>.pdf. The study name holds no dot, so
@@ -241,10 +241,15 @@ namespace lorsadex.dialogs
                 ViewModel.Study.Patient = null;
                 ViewModel.Study.Clinic = null;
 
-                paginator = lorsadex.report.CReport.GenerateFixedDocumentPageRange(ViewModel.Study, pageRange);
-
-                ViewModel.Study.Patient = Patient;
-                ViewModel.Study.Clinic = Clinic;
+                try
+                {
+                    paginator = lorsadex.report.CReport.GenerateFixedDocumentPageRange(ViewModel.Study, pageRange);
+                }
+                finally
+                {
+                    ViewModel.Study.Patient = Patient;
+                    ViewModel.Study.Clinic = Clinic;
+                }
             }
             else if (pageRange != CDocument.DefaultPageRange)
             {
