@@ -186,12 +186,13 @@ namespace lorsadex.dialogs
             try
             {
                 Process p = new Process();
-                var frameworkPath = System.Runtime.InteropServices.RuntimeEnvironment.GetRuntimeDirectory();
+                var frameworkPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Windows), "Microsoft.NET", Environment.Is64BitOperatingSystem ? "Framework64" : "Framework", "v4.0.30319");
                 var ngenExePath = Path.Combine(frameworkPath, "ngen.exe");
                 p.StartInfo.FileName = ngenExePath;
                 p.StartInfo.Arguments = "update";
                 p.StartInfo.CreateNoWindow = false;
                 p.StartInfo.WindowStyle = ProcessWindowStyle.Normal;
+                p.StartInfo.UseShellExecute = true;
                 p.StartInfo.Verb = "runas"; // run as administrator
                 p.Start();
             }
@@ -302,10 +303,19 @@ namespace lorsadex.dialogs
             {
                 FileName = "C:\\Windows\\System32\\WindowsPowerShell\\v1.0\\powershell.exe",
                 Arguments = "-NoExit pnputil -i -a \"'C:\\Program Files\\Vendor\\VendorVL4000.inf'\"",
+                UseShellExecute = true,
                 Verb = "runas"
             };
             Process? pro = new() { StartInfo = pInfo };
-            pro.Start();
+            try
+            {
+                pro.Start();
+            }
+            catch (Exception ex)
+            {
+                // Declining the elevation prompt throws here.
+                CLogger.Log.Error(ex);
+            }
         }
 
     }
