@@ -157,11 +157,13 @@ namespace lorsadex.dialogs
 
         private void btnSign_Click(object sender, RoutedEventArgs e)
         {
+            var oldSignatureName = Study.Summary.SignatureName;
+            var oldSignatureImage = Study.Summary.SignatureImage;
+            var oldSignatureDateTime = Study.Summary.SignatureDateTime;
             try
             {
-                // Any earlier signature is cleared before the file is read. A wrong password or
-                // unreadable file therefore leaves the study without a signature, while the time
-                // stamp is still updated.
+                // Any earlier signature is cleared before the file is read. If reading fails, the
+                // earlier signature and time stamp are put back in the catch below.
                 this.ClearSignature();
                 Study.Summary.SignatureDateTime = DateTime.Now;
                 this.SaveAsFileName = this.ctlFileNames.SelectedItem as string;
@@ -187,6 +189,9 @@ namespace lorsadex.dialogs
             {
                 CLogger.Log.Error(ex);
                 this.Study.CountFileReadErrors++;
+                Study.Summary.SignatureName = oldSignatureName;
+                Study.Summary.SignatureImage = oldSignatureImage;
+                Study.Summary.SignatureDateTime = oldSignatureDateTime;
             }
         }
 
