@@ -12,9 +12,10 @@ namespace lorsadex.dicom
             StructuredReporting sr = new StructuredReporting();
 
             // This must run before BuildPressures, which adds its children to sr.container. When
-            // Study is null, the report comes back with no container and no readings.
+            // Study or its study record is null, the report comes back with no container and no
+            // readings.
             CreateStudy(sr, Study);
-            if(Study != null)
+            if(Study != null && sr.container != null)
             {
                 BuildPressures(Transaction, sr, Study);
             }
