@@ -13,8 +13,8 @@ namespace lorsadex.dicom
     {
         /// <summary>
         /// Builds the whole report for one study. A null transaction or missing server falls back
-        /// to file format _13. A null study returns a report with no study container and no
-        /// content.
+        /// to file format _13. A null study, or one without a study record, returns a report with
+        /// no study container and no content.
         /// </summary>
         public static SR.StructuredReporting CreateSR(drabetia.share.dicom.CTransaction Transaction, CStudy Study)
         {
@@ -22,7 +22,7 @@ namespace lorsadex.dicom
             // The study container must exist before the other sections, because they are added to
             // the report after it.
             CreateStudy(Transaction?.server?.FileFormatSR ?? CCodedEntryDictionary.FileFormatType._13, sr, Study);
-            if (Study != null)
+            if (Study != null && sr.container != null)
             {
                 BuildPatientCharacteristics(sr, Study);
                 BuildHistory(sr, Study);
@@ -301,8 +301,8 @@ namespace lorsadex.dicom
                         temperatureGrade = siteData.GetGrade(i);
                         wave = siteData.GetWaves(eAcquireMode.Scope2x2, i);
                         // Grades are dropped along with waves when the server excludes waves from
-                        // the report. Transaction and its server must be non-null here.
-                        fAddGrade = Transaction.server.IncludeWavesInSR && (!string.IsNullOrWhiteSpace(temperatureGrade) || (wave != null));
+                        // the report. A missing transaction or server counts as excluding waves.
+                        fAddGrade = (Transaction?.server?.IncludeWavesInSR ?? false) && (!string.IsNullOrWhiteSpace(temperatureGrade) || (wave != null));
                         break;
 
                     case "13":
@@ -571,7 +571,7 @@ namespace lorsadex.dicom
                 {
                     if (strWaveData.Length > 0)
                         strWaveData.Append(",");
-                    strWaveData.Append(sampleOut.ToString("F2"));
+                    strWaveData.Append(sampleOut.ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
