@@ -27,7 +27,7 @@ namespace lorsadex.dicom
             StructuredReporting sr = new StructuredReporting();
             CreateStudy(sr, Study);
 
-            if (Study != null)
+            if (Study != null && sr.container != null)
             {
                 // Sections are appended in this order: patient characteristics, history, summary,
                 // then the findings from the tests.
@@ -192,8 +192,7 @@ namespace lorsadex.dicom
         // ************************************
         private static void CreateStudy(StructuredReporting sr, CStudy Study)
         {
-            // Without a study record no study node is written, but the rest of the report is still
-            // built.
+            // Without a study record no study node is written, so CreateSR adds nothing else.
             if (Study == null || Study.StudyRec == null)
             {
                 return;
@@ -698,7 +697,7 @@ namespace lorsadex.dicom
                     }
                     // Each value is written with two decimals, separated by commas with no
                     // trailing separator.
-                    result.Append(tempValue.ToString("F2"));
+                    result.Append(tempValue.ToString("F2", System.Globalization.CultureInfo.InvariantCulture));
                 }
             }
 
