@@ -164,6 +164,7 @@ public class CDicomSend
     private void ConvertRenderTargetBitmaps(DicomSendTransaction transaction)
     {
         transaction.images = new List<Bitmap>();
+        transaction.imagesInverted = false;
         transaction.imageFormatDicom = transaction.server.ImageFormatDicom;
         ConvertRenderTargetBitmaps(transaction.imagesRTB, transaction.images, transaction.imageFormatDicom);
     }
@@ -243,7 +244,8 @@ public class CDicomSend
             }
 
             encoder.Frames.Add(BitmapFrame.Create(rtb));
-            using var stream = new MemoryStream();
+            // The stream stays open for the bitmap's lifetime, as GDI+ reads from it later.
+            var stream = new MemoryStream();
             encoder.Save(stream);
 
             var bmp = new Bitmap(stream);
