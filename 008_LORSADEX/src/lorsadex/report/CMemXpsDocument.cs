@@ -225,9 +225,9 @@ namespace lorsadex.report {
             FixedDocument res = null;
             try {
                 if (File.Exists(pathFileName)) {
-                    using (XpsDocument doc = new XpsDocument(pathFileName, FileAccess.Read)) {
-                        res = doc.GetFixedDocumentSequence().References.First().GetDocument(false);
-                    }
+                    // The document stays open because page content is loaded from it on demand.
+                    XpsDocument doc = new XpsDocument(pathFileName, FileAccess.Read);
+                    res = doc.GetFixedDocumentSequence().References.First().GetDocument(false);
                 }
             } catch (Exception e) {
                 CLogger.Log.Error(e);
