@@ -53,8 +53,8 @@ namespace lorsadex.report
             // Convert the System.Drawing.Bitmap to a MemoryStream
             using (MemoryStream memoryStream = new MemoryStream())
             {
-                // Save the bitmap to the memory stream in its original format
-                image.Save(memoryStream, image.RawFormat);
+                // Save the bitmap to the memory stream in PNG format
+                image.Save(memoryStream, System.Drawing.Imaging.ImageFormat.Png);
 
                 // Create an XImage from the MemoryStream
                 XImage xImage = XImage.FromStream(memoryStream);
