@@ -309,7 +309,7 @@ namespace lorsadex.report
             PageImageHeight = PageHeight - MarginTop - MarginBottom;
             MarginRect = new Rect(MarginLeft, MarginTop, PageImageWidth, PageImageHeight);
 
-            AlwaysPrintTextSegPressures = st.AlwaysPrintTextSegPressures;
+            AlwaysPrintTextSegPressures = st != null && st.AlwaysPrintTextSegPressures;
         }
 
         private void CreateFixedPage(out FixedPage fixedPage, out bool EmptyPage)
