@@ -209,6 +209,7 @@ namespace lorsadex.report {
             TextRange tr = new(richTextBox.Document.ContentStart, richTextBox.Document.ContentEnd);
             MemoryStream memoryStream = new();
             tr.Save(memoryStream, DataFormats.Xaml);
+            memoryStream.Position = 0;
 
             FlowDocument progressDocument = new();
             TextRange textRange = new(progressDocument.ContentStart, progressDocument.ContentEnd);
