@@ -348,7 +348,7 @@ namespace lorsadex.report.visuals
 					// in columns 2 to 7 and the left data in columns 12 to 17.
 					columnStart = 4 + Test.Headers1.Count * 2;
 				}
-				AddSiteRowT1Sn(grid, ls[i], row++, columnStart + 2, 2, columnStart, ":");
+				AddSiteRowT1Sn(grid, ls[i], row++, columnStart + 2, 2, columnStart + 1, ":");
 			}
 		}
 
@@ -422,7 +422,7 @@ namespace lorsadex.report.visuals
 
 				AddHeadersT1Sn(ctlTest, j);
 			}
-			Row = 2;
+			Row = 3;
 		}
 		private void AddHeadersT1Sn(Grid ctlTest, int side)
 		{
@@ -438,7 +438,7 @@ namespace lorsadex.report.visuals
 			Grid.SetColumnSpan(t, Test.Headers1.Count * 2);
 			t.TextAlignment = TextAlignment.Right;
 			if (Test.Headers0 != null && Test.Headers0.Count > 0)
-				Grid.SetColumnSpan(rptHelpers.AddHeaderLabel(ctlTest, 1, column, 0, Test.Headers0[0], side == 0 ? Brushes.Transparent : Brushes.Transparent, 0, thickDataCol), (Test.Headers1.Count - 1) * 2);
+				Grid.SetColumnSpan(rptHelpers.AddHeaderLabel(ctlTest, 1, column, 0, Test.Headers0[0], side == 0 ? Brushes.Transparent : Brushes.Transparent, 0, thickDataCol), Math.Max(1, (Test.Headers1.Count - 1) * 2));
 			foreach (string s in Test.Headers1)
 			{
 				TextBlock txt = rptHelpers.AddHeaderLabel(ctlTest, 2, column, 0, s, bs, 0, thickDataCol);
