@@ -33,7 +33,7 @@ namespace lorsadex.report.visuals {
 
 			ctlWave.SetTextTopRight(sens);
 
-			if(CWave.ModalityToTopFamily(Wave.Modality) != eModality.M) {
+			if(Wave != null && CWave.ModalityToTopFamily(Wave.Modality) != eModality.M) {
 				decimal ss = Waves.WaveMarkers.WaveWindowSeconds();
 				// Example: 25 mm/S gives 4 and 50 gives 2. A speed of zero or below falls back to
 				// 4.
