@@ -386,12 +386,12 @@ namespace lorsadex.report.visuals
 						break;
 					case eRegionLocation.PoplitealRtLt:
 						y = 300;
-						Abreviation = "AT";
+						Abreviation = "Pop";
 						CompareABI(BIProx, BIDist);
 						break;
 					case eRegionLocation.AntTibRtLt:
 						y = 315;
-						Abreviation = "PT";
+						Abreviation = "AT";
 						CompareABI(BIProx, BIDist);
 						break;
 					case eRegionLocation.DorsalisPedisRtLt:
@@ -401,7 +401,7 @@ namespace lorsadex.report.visuals
 						break;
 					case eRegionLocation.PostTibRtLt:
 						y = 345;
-						Abreviation = "Per";
+						Abreviation = "PT";
 						CompareABI(BIProx, BIDist);
 						break;
 					case eRegionLocation.BifibularRtLt:
