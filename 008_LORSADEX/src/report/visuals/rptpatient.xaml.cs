@@ -110,7 +110,7 @@ namespace lorsadex.report.visuals
         {
             get
             {
-                if (IsNullPatient == false)
+                if (IsNullPatient == false && IsNullStudyRec == false)
                     return lorsadex.data.study.CPatient.CalculateAge(doc.Study.Patient.PatientDOB, doc.Study.StudyRec.StudyDate);
 
                 return "";
