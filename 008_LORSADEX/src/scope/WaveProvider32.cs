@@ -71,7 +71,7 @@ namespace lorsadex.scope
             }
             int sampleCount = count / waveFormat.BlockAlign;
             // The byte offset becomes a sample index. With BlockAlign 4, byte offset 8 becomes 2.
-            return ReadBuffer(waveBuffer.ByteBuffer, offset / waveFormat.BlockAlign, count);
+            return ReadBuffer(waveBuffer.ByteBuffer, offset / waveFormat.BlockAlign, sampleCount) * waveFormat.BlockAlign;
         }
 
         /// <summary>
