@@ -310,15 +310,15 @@ namespace lorsadex.scope.controls
                     byte R = A; // BGRA, MPI uses GRA, not so MvaxST and PM7000
                     byte B = G;
 
-                    SetPixelFromArgb(IdxZeroBin, A, R, G, B);
+                    SetPixelFromArgb(i, A, R, G, B);
                 }
                 // Bins after center - show in red
                 for (int y = IdxZeroBin + 2; y < pixelHeight; y++)
                 {
                     byte A = sbyteSpectral[y] == 0 ? (byte)0x00 : (byte)0xFF;
                     byte G = (byte)(A == 0 ? 0x00 : 0xFF - sbyteSpectral[y]);
-                    byte R = G;
-                    byte B = A;
+                    byte R = A;
+                    byte B = G;
 
                     SetPixelFromArgb(y, A, R, G, B);
                 }
