@@ -237,7 +237,7 @@ namespace lorsadex.scope.controls
             }
 
             //Create the bmp
-            if (this.bmpSpectralRunning == null)
+            if (this.bmpSpectralRunning == null && wave != null)
             {
 				// The spectral object is built only once and only if a Doppler module exists. Its
 				// images take the grid height current at that moment.
@@ -292,6 +292,7 @@ namespace lorsadex.scope.controls
                 // new one. SetWaveRunning(null) only detaches, which is how going frozen stops
                 // live drawing.
                 this.waveRunning.EventDelDataEnqueued(new System.EventHandler(this.EventHandlerDataEnqueued));
+                this.waveRunning.EventDelSizePosChange(new System.EventHandler(this.EventHandlerSizePosChange));
             }
             this.waveRunning = wave;
             if (this.waveRunning != null)
