@@ -217,7 +217,7 @@
       public void OnPropertyChangedModality() => OnPropertyChanged(() => Modality);
 
 
-      public bool SavedWaves { get => _SavedWaves; set => SetProperty(ref _SavedWaves, value); }
+      public bool SavedWaves { get => _SavedWaves; set { SetProperty(ref _SavedWaves, value); UpdateSmartKeyText(); } }
       private bool _SavedWaves;
 
       /// <summary>
