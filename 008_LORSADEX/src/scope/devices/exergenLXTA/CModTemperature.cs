@@ -1,4 +1,5 @@
 using lorsadex.data.scope.wave;
+using System.Globalization;
 using System.Text;
 
 namespace lorsadex.scope.devices.exergenLXTA
@@ -38,8 +39,8 @@ namespace lorsadex.scope.devices.exergenLXTA
                 _temperatureBuffer.Append((char)frameBuffer[bufByteI++]);       // Used to call base.IntByteFromASCII
             }
 
-            // Parsed with the current culture's number format. If parsing fails, temp is 0.
-            float.TryParse(_temperatureBuffer.ToString(), out float temp);
+            // Parsed with the invariant culture's number format. If parsing fails, temp is 0.
+            float.TryParse(_temperatureBuffer.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float temp);
 
             // Extract Excursion - Not Sure What This Is
             _temperatureBuffer.Length = 0;
