@@ -149,6 +149,7 @@ namespace lorsadex.scope.devices.lorsadexRemote
                 // new-ID field so Save writes it.
                 CMedDevice.CopyConfig(ViewModel.MedDeviceParent.ConfigDefault(), ViewModel.Config);
                 ViewModel.ProtocolIDnew = ParseProtocolFilter().ToString();
+                ViewModel.RemoteModel = ParseRemoteModel();
                 ViewModel.ProtocolIDforeground = Brushes.Black;
             }
         }
