@@ -310,7 +310,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                         // at most its count; any surplus bytes are dropped.
                         while (true)
                         {
-                            if (syncStream.IsParseDone(numChannels))
+                            if (numChannels <= 0 || syncStream.IsParseDone(numChannels))
                                 break;
 
                             // read data
