@@ -31,8 +31,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
         private int pumpTableIdxMax;
         public float BleedPressure { get; private set; }
         /// <summary>
-        /// A crack value of 0 means not found. Nothing here resets these, so the crack sweep skips
-        /// any side that already has a nonzero value.
+        /// A crack value of 0 means not found. The crack sweep resets them before it starts.
         /// </summary>
         public short dacCrackRt { get; private set; }
         public short dacCrackLt { get; private set; }
@@ -66,15 +65,14 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
         /*==============================================================================*/
 
         internal void RequestSelfTest(int request) {
-            // A request of 1 starts a run only when no thread exists, and every other value stops
-            // it. A run that ends on its own leaves _thread set, so a new start needs a stop
-            // request first.
+            // A request of 1 starts a run only when no test thread is still running, and every
+            // other value stops it.
             switch (request) {
                 case 1:
                     // isActive is not available here due to pre-initialization
                     // is there a real device?
 
-                    if (_thread == null) {
+                    if (_thread == null || !_thread.IsAlive) {
                         CreateThread();
                     }
                     break;
@@ -219,6 +217,10 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
                     i++;
                     break;
                 }
+            }
+
+            if (i < 0) {
+                i = 0;
             }
 
             return (short)(modRaw.MaxDAC * i / 10);
@@ -383,6 +385,8 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
                 float priorLeft = modINF.PressureRawLeft;
                 float pump = modINF.PressureRawPump;
 
+                dacCrackRt = 0;
+                dacCrackLt = 0;
                 // Sweeps 800, 816, 832 and so on while below MaxDAC / 2, ending early once both
                 // sides are found. Each step waits 200 ms for each side still being searched.
                 for (short i = 800, delta = 16; i < (short)(modRaw.MaxDAC / 2) && (dacCrackRt == 0 || dacCrackLt == 0); i += delta) {
@@ -635,7 +639,8 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
                 EventRaiseSelfTest((true), "leak rate per 10 seconds left", leftDelta);
             }
 
-            if (KeepTesting()) {
+            // Closes the pump path and vents all chambers, even when a stop was requested.
+            {
                 PortExpanderAnd(CModRaw.eIdxBits.pump);
                 OpenAllPumpChamberValves(rawDelayMin);
                 ThreadSleep(5000);
@@ -656,15 +661,16 @@ namespace lorsadex.scope.devices.lorsadexVL4000 {
 
         /// <summary>
         /// Clears the flag the worker reads in KeepTesting and ThreadSleep, then waits at most 1 s.
-        /// The thread may still be running when _thread is dropped.
+        /// A thread still running then keeps _thread, so a new start cannot run a second thread.
         /// </summary>
         private void KillThread() {
             if (_thread == null) { return; }
             if (!_threadRunning) { return; }
 
             _threadRunning = false;
-            _thread.Join(1000);
-            _thread = null;
+            if (_thread.Join(1000)) {
+                _thread = null;
+            }
         }
 
         /// <summary>
