@@ -35,6 +35,11 @@ namespace lorsadex.scope.devices.lorsadexVL4000
                 }
             }
 
+            if ((frameBuffer[0] & 0x80) == 0) {
+                ClearFrameBuffer(1);
+                return false;
+            }
+
             // The checksum is the sum of bytes 0-3 wrapped to 8 bits. For example, 0x81, 0x10,
             // 0x20 and 0x05 sum to 0xB6, which byte 4 must equal.
             byte chk = 0;
