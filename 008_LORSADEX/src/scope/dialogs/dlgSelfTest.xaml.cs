@@ -132,6 +132,15 @@ namespace lorsadex.scope.dialogs
             }
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            if (medDeviceActive != null)
+            {
+                medDeviceActive.SelfTestStop(SelfTestEventHandler);
+            }
+            base.OnClosed(e);
+        }
+
         void MsgBoxSendOK()
         {
             MessageBox.Show("Email Sent OK");
