@@ -290,7 +290,7 @@ namespace LORSADEX.scope.devices.lorsadexVL4000 {
 
             syncStream.ParseUInt8(); //frame sequence
             syncStream.ParseUInt8(); //frame command
-            while (!syncStream.IsParseDone(4 * 5)) {
+            while (!syncStream.IsParseDone(4 * 6)) {
                 int remoteIndex = syncStream.ParseInt32();
                 int mSecClk = syncStream.ParseInt32();
                 uint address = syncStream.ParseUInt32();
