@@ -1,5 +1,6 @@
 using System;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 
 using lorsadex.data.common;
 using drabetia.share.utils;
@@ -98,6 +99,11 @@ namespace lorsadex.data.config
 
 		public bool IsDirty { get; private set; }
 
+		private void OnConfigTestListChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			IsDirty = true;
+		}
+
 		public void SaveOnlyIfDirty(CDirLORSADEX DirLORSADEX)
 		{
 			if (IsDirty)
@@ -169,12 +175,23 @@ namespace lorsadex.data.config
 			}
 
 			VerifyData();
+			ConfigTestList.CollectionChanged -= OnConfigTestListChanged;
+			ConfigTestList.CollectionChanged += OnConfigTestListChanged;
 		}
 
 		public ObservableCollection<CTest> ConfigTestList
 		{
 			get { return thisSerializable.ConfigTestList; }
-			set { thisSerializable.ConfigTestList = value; }
+			set
+			{
+				thisSerializable.ConfigTestList = value;
+				if (value != null)
+				{
+					value.CollectionChanged -= OnConfigTestListChanged;
+					value.CollectionChanged += OnConfigTestListChanged;
+				}
+				IsDirty = true;
+			}
 		}
 
 		public CTest ConfigTest(CTest Test)
