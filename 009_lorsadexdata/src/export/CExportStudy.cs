@@ -2,6 +2,7 @@ using lorsadex.data.config;
 using lorsadex.data.filer;
 using lorsadex.data.study;
 using lorsadex.dicom;
+using System.Globalization;
 using System.IO;
 using System.Xml;
 using System.Xml.Serialization;
@@ -43,7 +44,7 @@ namespace lorsadex.data.export
             AppendElementXML(xmlDoc, sectionNode, "Gender", study.Patient.PatientGender);
             // Date formats are fixed here, not taken from the current culture. A birth date of 5
             // March 1970 is written as "1970/03/05".
-            AppendElementXML(xmlDoc, sectionNode, "DateOfBirth", study.Patient.PatientDOB.ToString("yyyy/MM/dd"));
+            AppendElementXML(xmlDoc, sectionNode, "DateOfBirth", study.Patient.PatientDOB.ToString("yyyy/MM/dd", CultureInfo.InvariantCulture));
             AppendElementXML(xmlDoc, sectionNode, "InfoFromMWL", study.StudyRec.StudyCreatedFromMWL.ToString());
             AppendElementXML(xmlDoc, sectionNode, "MWLStudyName", study.Clinic.StudyDescription);
             AppendElementXML(xmlDoc, sectionNode, "MWLStudyUID", study.StudyRec.StudyID);
@@ -66,7 +67,7 @@ namespace lorsadex.data.export
             // Unlike the other members, Clinic and Notes may be null here; AppendElementXML
             // accepts a null text and still writes the element.
             AppendElementXML(xmlDoc, sectionNode, "ClinicNotes", study?.Clinic?.Notes?.NoteData);
-            AppendElementXML(xmlDoc, sectionNode, "StudyDateTime", study.StudyRec.StudyDateTimeCreated.ToString("yyyy/MM/dd HH:mm:ss"));
+            AppendElementXML(xmlDoc, sectionNode, "StudyDateTime", study.StudyRec.StudyDateTimeCreated.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture));
 
             AppendElementXML(xmlDoc, sectionNode, "ImpressionsRTF", study.Summary.Notes?.NoteData);
 
