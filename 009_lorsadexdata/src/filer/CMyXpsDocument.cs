@@ -212,13 +212,11 @@ namespace lorsadex.data.filer
                 // caught.
                 if (File.Exists(pathFileName))
                 {
-                    using (XpsDocument doc =
-                                new XpsDocument(pathFileName, FileAccess.Read)
-                          )
-                    {
-                        // Only the first document of the sequence is read.
-                        document = doc.GetFixedDocumentSequence().References.First().GetDocument(false);
-                    }
+                    // The package stays open because the returned pages are read from it lazily.
+                    XpsDocument doc =
+                                new XpsDocument(pathFileName, FileAccess.Read);
+                    // Only the first document of the sequence is read.
+                    document = doc.GetFixedDocumentSequence().References.First().GetDocument(false);
                 }
             }
             catch (Exception e)
