@@ -203,7 +203,7 @@ namespace lorsadex.data.scope.wave
 		{
 			minSeconds = decimal.MaxValue;
 			maxSeconds = decimal.MinValue;
-			foreach (CWaveMarker wm in WaveMarkers)
+			foreach (CWaveMarker wm in WaveMarkers ?? Enumerable.Empty<CWaveMarker>())
 			{
 				if (wm == null)
 				{
@@ -233,7 +233,7 @@ namespace lorsadex.data.scope.wave
 		/// </summary>
 		public void AdjustWaveMarkers(decimal adjustSeconds)
 		{
-			foreach (CWaveMarker wm in WaveMarkers)
+			foreach (CWaveMarker wm in WaveMarkers ?? Enumerable.Empty<CWaveMarker>())
 			{
 				if (wm == null)
 				{
