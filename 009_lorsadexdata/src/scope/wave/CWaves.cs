@@ -54,6 +54,7 @@ namespace lorsadex.data.scope.wave
 			{
 				dst.AddWave(Wave.CloneDeep(true));
 			}
+			dst.BrachialIndex = src.BrachialIndex;
 			dst.ManualPressure = src.ManualPressure;
 			dst.ManualTemperature = src.ManualTemperature;
 			dst.Grade = src.Grade;
