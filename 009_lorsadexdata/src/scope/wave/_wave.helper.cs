@@ -149,7 +149,7 @@ namespace lorsadex.data.scope.wave
             // Shifts so that 0 refers to the newest sample, one slot behind the head.
             index++;
             int head = IndexFromHead(ref index);
-            if (head <= 0)
+            if (head < 0 || index <= 0)
             {
                 return null;
             }
