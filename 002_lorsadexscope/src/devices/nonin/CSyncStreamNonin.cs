@@ -34,6 +34,13 @@ namespace lorsadex.scope.devices.nonin
                 }
             }
 
+            // no sync byte in the frame: drop these bytes and wait for more data
+            if ((frameBuffer[0] & 0x80) == 0)
+            {
+                ClearFrameBuffer(frameSizeFixed);
+                return false;
+            }
+
             int checksum = 0;
             for (int inx = 0; inx < frameSizeFixed - 1; inx++)
                 checksum += frameBuffer[inx];
