@@ -34,6 +34,13 @@ namespace lorsadex.scope.devices.nonin
                 }
             }
 
+            // no sync byte in the frame: drop these bytes and wait for more data
+            if ((frameBuffer[0] & 0x80) == 0)
+            {
+                ClearFrameBuffer(frameSizeFixed);
+                return false;
+            }
+
             // The checksum is the sum of bytes 0 to 3, wrapped to a byte. Example:
             // 0x81+0x12+0x34+0x05 gives 0xCC.
             for (i = 0; i < frameSizeFixed - 1; i++) csum = (byte)(csum + frameBuffer[i]);
