@@ -148,10 +148,11 @@ namespace lorsadex.scope.devices.lorsadexRemote
         private void btnDefault_Click( object sender, RoutedEventArgs e )
         {
             if (ViewModel.MedDeviceParent != null) {
-                // Defaults are copied into the shared Config dictionary right away, but only the
-                // protocol field is refreshed here.
+                // Defaults are copied into the shared Config dictionary right away, and the
+                // protocol and remote model fields are refreshed from it.
                 CMedDevice.CopyConfig(ViewModel.MedDeviceParent.ConfigDefault(), ViewModel.Config);
                 ViewModel.ProtocolIDnew = ParseProtocolFilter().ToString();
+                ViewModel.RemoteModel = ParseRemoteModel();
                 ViewModel.ProtocolIDforeground = Brushes.Black;
             }
         }
