@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO.Ports;
 using System.Windows;
 using drabetia.share.devstream;
@@ -41,7 +42,7 @@ namespace lorsadex.scope.devices.exergenLXTA
       for (; i < 8; _temperatureBuffer.Append((char)frameBuffer[i++])) { }
       float temperature;
       // On a failed parse temperature stays 0 and is still passed on.
-      Single.TryParse(_temperatureBuffer.ToString(), out temperature);
+      Single.TryParse(_temperatureBuffer.ToString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out temperature);
 
       // append decimal point
       _temperatureBuffer.Length = 0;
