@@ -136,6 +136,15 @@ namespace lorsadex.scope.dialogs
             }
         }
 
+        protected override void OnClosed(EventArgs e)
+        {
+            if (medDeviceActive != null)
+            {
+                medDeviceActive.SelfTestStop(SelfTestEventHandler);
+            }
+            base.OnClosed(e);
+        }
+
         int countFail;
 
         private void MsgBoxSendOK()
