@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading.Tasks;
 using drabetia.share.devstream;
 using lorsadex.data.scope.wave;
 using lorsadex.data.study;
@@ -121,6 +123,44 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public async Task VL4000_PpgFrameWithoutChannelsIsSkipped()
+        {
+            var fifo = Fifo();
+            var syncStream = new CSyncStreamVL(fifo);
+            var ppg = new CModPPG(new mdVL4000(), syncStream);
+            // Sequence and zero channels; the reserved bytes and the padding follow.
+            fifo.Write(VLFrame(CSyncStreamVL.eCommand.CmdDataPpg, 1, 0));
+
+            var pump = Task.Run(() => Pump(syncStream, ppg));
+            Assert.Same(pump, await Task.WhenAny(pump, Task.Delay(TimeoutMS)));
+        }
+
+        [Fact]
+        public void VL4000_PpgZeroBytesBeforeNoninFrameGiveNoSample()
+        {
+            var fifo = Fifo();
+            var syncStream = new CSyncStreamVL(fifo);
+            var ppg = new CModPPG(new mdVL4000(), syncStream);
+            // Two channels carrying the same bytes.
+            byte[] Ppg(byte seq, byte[] data)
+            {
+                var p = new List<byte> { seq, 2 };
+                p.AddRange(new byte[30]);
+                p.AddRange(new byte[] { (byte)data.Length, (byte)data.Length });
+                foreach (var b in data) { p.Add(b); p.Add(b); }
+                return VLFrame(CSyncStreamVL.eCommand.CmdDataPpg, p.ToArray());
+            }
+            // Five zero bytes hold no sync byte; the Nonin frames after them are the only samples.
+            fifo.Write(Ppg(1, new byte[5].Concat(NoninFrame(0x8000 + 400)).ToArray()));
+            fifo.Write(Ppg(2, NoninFrame(0x8000 + 400)));
+
+            Pump(syncStream, ppg);
+
+            Assert.Equal(2, ppg.GetWave(0).TotalSamples());
+            Assert.All(ppg.GetWave(0), v => Assert.True(v > 0));
+        }
+
+        [Fact]
         public void VL4000_DopplerFramesOverTcpGiveSpectrumEnvelope()
         {
             var listener = peers.Listen();
@@ -207,6 +247,22 @@ namespace LORSADEX.Tests
             module.ProcessFrame(syncStream.frameBuffer);
             Assert.Equal(37f, module.Temperature, 2);
             Assert.Equal(37f, module.GetWave(0).Single(), 2);
+        }
+
+        [Fact]
+        public void LXTA_ReadingWithPointParsesUnderCommaLocale()
+        {
+            var module = new CModTemperature(new mdLXTA(), lorsadex.data.scope.wave.eModality.Celsius);
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // 98.6 F sent with its decimal point and no further decimals.
+                module.ProcessFrame(new byte[] { 1, 0, 0, 0, (byte)'9', (byte)'8', (byte)'.', (byte)'6', (byte)'0', 0, 13, 10 });
+            }
+            finally { CultureInfo.CurrentCulture = culture; }
+
+            Assert.Equal(37f, module.Temperature, 2);
         }
 
         [Fact]
