@@ -260,6 +260,7 @@ namespace lorsadex.scope.controls
             if (waveRunning != null)
             {
                 waveRunning.EventDelDataEnqueued(EventHandlerDataEnqueued);
+                waveRunning.EventDelSizePosChange(EventHandlerSizePosChange);
             }
             waveRunning = wave;
             if (waveRunning != null)
