@@ -273,6 +273,7 @@ namespace lorsadex.scope.controls
             set
             {
                 SetProperty(ref _SavedWaves, value);
+                UpdateSmartKeyText();
             }
         }
 
