@@ -423,6 +423,10 @@ namespace drabetia.share.lmDFU
 					}
 					else
 					{
+						if ((sStatus.bStatus != (byte)tDFUStatus.STATUS_OK) || (sStatus.bState == (byte)tDFUState.STATE_ERROR))
+						{
+							return tLMDFUErr.DFU_ERR_DNLOAD_FAIL;
+						}
 						bContinue = false;
 					}
 				}
