@@ -159,7 +159,7 @@ public class CWinUsb {
                 var check = dataRxRead.ioRequest - dataRxRead.offset;
                 if (check > 0) {
                     if (check > count) { check = count; }
-                    Buffer.BlockCopy(dataRxRead.buffer, dataRxRead.offset, buffer, offset, check);
+                    Buffer.BlockCopy(dataRxRead.buffer, dataRxRead.offset, buffer, offset + readCount, check);
                     dataRxRead.offset += check;
                     count -= check;
                     readCount += check;
