@@ -114,6 +114,18 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void CreateStudyOldSchool_AddsGuidTypeAndNameOnce()
+        {
+            var sr = new StructuredReporting();
+            sr.CreateStudyOldSchool_2020_05("arterial", "Lower arterial report");
+            using var buf = new CMyBuf();
+            sr.GetContainerBytes(buf, true);
+            string text = System.Text.Encoding.ASCII.GetString(buf.ToBytes());
+            Assert.Equal(2, text.Split("{98D8C047-5872-4F0B-9796-C7EE037B898B}").Length);
+            Assert.Equal(2, text.Split("Lower arterial report").Length);
+        }
+
+        [Fact]
         public void Store_EncapsulatedPdf_ReceivedByStorescp()
         {
             var tx = Transaction(null);

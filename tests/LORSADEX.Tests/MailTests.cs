@@ -55,6 +55,18 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void SendAsyncWithoutRecipientReportsError()
+        {
+            var csmtp = new CSMTP();
+            csmtp.InitClient("127.0.0.1", Peers.FreePort(), new NetworkCredential("user", "pass", ""), false);
+            csmtp.InitMessage(new MailAddress("from@127.0.0.1"), "Report 42", "Body");
+            Assert.Throws<SmtpException>(() => csmtp.SendAsync());
+            Assert.Equal(CSMTP.eMailStatus.SentError, csmtp.MailStatus);
+            Assert.Contains("InvalidOperationException", csmtp.MailStatusMsg);
+            csmtp.DisposeTodo();
+        }
+
+        [Fact]
         public void SendToClosedPortReportsError()
         {
             var csmtp = new CSMTP();

@@ -39,6 +39,20 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void TimedRead_WithOffset_FillsBufferFromOffset()
+        {
+            var listener = peers.Listen();
+            var devStream = CDevStream.OpenDevStream(Peers.TcpConfig(listener), out string err);
+            Assert.Null(err);
+            using var peer = Peers.Accept(listener);
+            peer.GetStream().Write(Encoding.ASCII.GetBytes("pong"));
+            var back = Encoding.ASCII.GetBytes("ab----");
+            Assert.Equal(4, devStream.Read(back, 2, 4, TimeoutMS));
+            Assert.Equal("abpong", Encoding.ASCII.GetString(back));
+            devStream.Close();
+        }
+
+        [Fact]
         public void Serial_OverPty_WritesFrameAndReadsReply()
         {
             using var pty = new PtyPair();
