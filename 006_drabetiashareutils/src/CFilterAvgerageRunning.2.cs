@@ -142,10 +142,10 @@ namespace drabetia.share.utils
             // return output of filter
             internal long OutCurrent()
             {
-                // Rounds half up before dividing, then scales by xInBitKeep: sum 10, order 4,
-                // xInBitKeep 1 gives (10+2)/4 = 3. The multiply happens before the divide, so a
-                // large sum times xInBitKeep can overflow long.
-                return ((filterAvg + avgOrder / 2) * xInBitKeep) / avgOrder;
+                // Rounds half away from zero before dividing, then scales by xInBitKeep: sum 10,
+                // order 4, xInBitKeep 1 gives (10+2)/4 = 3, sum -10 gives -3. The multiply happens
+                // before the divide, so a large sum times xInBitKeep can overflow long.
+                return ((filterAvg >= 0 ? filterAvg + avgOrder / 2 : filterAvg - avgOrder / 2) * xInBitKeep) / avgOrder;
             }
         }
         #endregion
