@@ -1,0 +1,35 @@
+using drabetia.share.utils;
+using Xunit;
+
+namespace LORSADEX.Tests
+{
+    public class UtilsTests
+    {
+        [Fact]
+        public void FirOut_PairsEachCoefficientWithItsDelayedSample()
+        {
+            var fir = new CFilterFir<double>(new double[] { 1, 10, 100 });
+            fir.In(1);
+            fir.In(2);
+            fir.In(3);
+            Assert.Equal(1 * 3 + 10 * 2 + 100 * 1, fir.Out(fir.firCoef, fir.x));
+        }
+
+        [Fact]
+        public void RunningAverages_NegativeAndFloatSamplesWithoutBias()
+        {
+            var average = new CFilterAvgerageRunning(1, 2);
+            var averageLong = new CFilterAvgerageRunning<long>(1, 2);
+            var averageDouble = new CFilterAvgerageRunning<double>(1, 4);
+            for (int i = 0; i < 4; i++)
+            {
+                average.In(0, -2);
+                averageLong.In(0, -2);
+                averageDouble.In(0, 1.0);
+            }
+            Assert.Equal(-2, average.Out(0, 0));
+            Assert.Equal(-2, averageLong.Out(0, 0));
+            Assert.Equal(1.0, averageDouble.Out(0, 0));
+        }
+    }
+}
