@@ -32,7 +32,7 @@ namespace lorsadex.dialogs
                 }
                 // For example, drive "E:\" and path "Tests" give "E:\Tests".
                 if (drive != null)
-                    return Path.Combine(drive.RootDirectory.ToString(), path);
+                    return Path.Combine(drive.RootDirectory.ToString(), path ?? string.Empty);
             }
             catch { }
             // Shown whenever no drive is bound or combining fails.
