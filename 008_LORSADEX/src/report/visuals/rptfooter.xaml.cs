@@ -81,7 +81,7 @@ namespace lorsadex.report.visuals
 		{
 			get
 			{
-				if (doc != null && doc.Study != null)
+				if (doc != null && doc.Study != null && doc.Study.StudyRec != null)
 					return doc.Study.FormattedStudyDate;
 				return "";
 			}
