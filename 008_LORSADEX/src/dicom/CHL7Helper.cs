@@ -236,7 +236,7 @@ namespace lorsadex.dicom
                      if (null != wvString)
                      {
                         lorsadex.data.scope.wave.CWave wv = wvString.wave;
-                        string rowBase = $"{wv.SampleRate},{wv.SweepSpeed},{wv.Position},{wv.Scale},{sd.Region.Description},";
+                        string rowBase = FormattableString.Invariant($"{wv.SampleRate},{wv.SweepSpeed},{wv.Position},{wv.Scale},{sd.Region.Description},");
                         if (null != wvString?.wavePoints)
                         {
                            sb.Append(rowBase);
