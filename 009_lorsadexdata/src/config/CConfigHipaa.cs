@@ -107,19 +107,19 @@ namespace lorsadex.data.config
         public int DaysBeforeDelete
         {
             get { return thisSerializable.DaysBeforeDelete; }
-            set { SetProperty(ref thisSerializable.DaysBeforeDelete, value); }
+            set { if (SetProperty(ref thisSerializable.DaysBeforeDelete, value)) IsDirty = true; }
         }
 
         public bool TrustVIKI
         {
             get { return thisSerializable.TrustVIKI; }
-            set { SetProperty(ref thisSerializable.TrustVIKI, value); }
+            set { if (SetProperty(ref thisSerializable.TrustVIKI, value)) IsDirty = true; }
         }
 
         public bool TrustEmail
         {
             get { return thisSerializable.TrustEmail; }
-            set { SetProperty(ref thisSerializable.TrustEmail, value); }
+            set { if (SetProperty(ref thisSerializable.TrustEmail, value)) IsDirty = true; }
         }
 
         #endregion
