@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -222,6 +223,28 @@ namespace LORSADEX.Tests
                 Path.Combine(root, Path.GetFileNameWithoutExtension(CFiler.StudyPathRelative(study)), "master.xml")), @">\s+<", "><");
             Assert.Contains("<SiteID>T-47600</SiteID><SampleType>Pressure</SampleType><Description>Ankle Tibial Posterior</Description>", xml);
             Assert.Contains("<Side>Left</Side><Reading><ReadingID></ReadingID><ReadingValue>95</ReadingValue>", xml);
+        }
+
+        [Fact]
+        public void ExportedDatesFixedUnderAnyCulture()
+        {
+            CStudy study = NewStudy("Culture", new DateTime(2024, 5, 6, 7, 8, 9));
+            CultureInfo was = CultureInfo.CurrentCulture, culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            culture.DateTimeFormat.DateSeparator = "-";
+            culture.DateTimeFormat.TimeSeparator = ".";
+            CultureInfo.CurrentCulture = culture;
+            try { lorsadex.data.export.CExportStudy.ExportXML(study, root); }
+            finally { CultureInfo.CurrentCulture = was; }
+            string xml = File.ReadAllText(Path.Combine(root, Path.GetFileNameWithoutExtension(CFiler.StudyPathRelative(study)), "master.xml"));
+            Assert.Contains("<DateOfBirth>1950/03/04</DateOfBirth>", xml);
+            Assert.Contains("<StudyDateTime>2024/05/06 07:08:09</StudyDateTime>", xml);
+        }
+
+        [Fact]
+        public void WavesCopyKeepsBrachialIndex()
+        {
+            CWaves waves = new CWaves(new CWave()) { BrachialIndex = "0.80" };
+            Assert.Equal("0.80", waves.CloneDeep().BrachialIndex);
         }
 
         [Fact]
