@@ -182,9 +182,8 @@ namespace lorsadex.scope.controls
 
 			// update transform
 			TransformGroup  transformGroup = new TransformGroup();
-			// The translation is applied before the scale, so the centre lands at (radius, radius)
-			// in control pixels, e.g. with scale 2, 50 becomes 100.
-			transformGroup.Children.Add(new TranslateTransform(radius/scale, radius/scale));
+			// The translation is applied before the scale, so the centre lands at the scaled radius.
+			transformGroup.Children.Add(new TranslateTransform(radius, radius));
 			transformGroup.Children.Add(new ScaleTransform(scale, scale));
 			DrawingArea.RenderTransform = transformGroup;
 			return base.ArrangeOverride(arrangeBounds);
