@@ -79,9 +79,9 @@ namespace lorsadex.scope
                     sum += filter[i];
                 }
 
-                // The rounding term is half of avgOrder, not half of the count actually averaged.
-                // Example: sum 10, avgOrder 4, cnt 4 gives (10+2)/4 = 3.
-                int xOut = (int)((sum + avgOrder / 2) / cnt);
+                // The rounding term is half of avgOrder, away from zero, not half of the count
+                // actually averaged. Example: sum 10, avgOrder 4, cnt 4 gives (10+2)/4 = 3, sum -10 gives -3.
+                int xOut = (int)((sum >= 0 ? sum + avgOrder / 2 : sum - avgOrder / 2) / cnt);
 
                 // Every Out empties the batch, so the next result needs a fresh set of samples.
                 ClearInput();
