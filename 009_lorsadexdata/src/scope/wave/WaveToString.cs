@@ -33,9 +33,9 @@ namespace lorsadex.data.scope.wave
 				double y = LPF.Out(0, v);
 				HPF.In(0, y);
 				double dHPF = HPF.Out(0, y);
-				return (tWave.HPF_Fc > 0 ? y - dHPF : y).ToString("F2");
+				return (tWave.HPF_Fc > 0 ? y - dHPF : y).ToString("F2", System.Globalization.CultureInfo.InvariantCulture);
 			}));
-			return new WaveToString { wave = tWave, wavePoints = cooked, wavePointsRaw = string.Join(",", raw) };
+			return new WaveToString { wave = tWave, wavePoints = cooked, wavePointsRaw = string.Join(",", raw.Select(v => v.ToString(System.Globalization.CultureInfo.InvariantCulture))) };
 		}
 	}
 }
