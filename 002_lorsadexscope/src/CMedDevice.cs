@@ -235,8 +235,8 @@ namespace lorsadex.scope
             {
                 return;
             }
-            string erhead;
-            devStream = CDevStream.OpenDevStream(config, out erhead);
+            string errString;
+            devStream = CDevStream.OpenDevStream(config, out errString);
             if (devStream != null)
             {
                 // Only a successful open notifies listeners. A failure leaves devStream null and

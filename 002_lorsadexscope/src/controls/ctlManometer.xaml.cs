@@ -379,25 +379,25 @@ namespace lorsadex.scope.controls
                     drawingContext.DrawEllipse(brushP, needlePen, offset, 6, 6);
                     drawingContext.Close();
 
-                    Pen sblip = new Pen(Brushes.Gray, 5);
-                    Pen r40blip = new Pen(Brushes.Red, 6);
-                    Pen l40blip = new Pen(Brushes.Yellow, 4);
+                    Pen needleOutlinePen = new Pen(Brushes.Gray, 5);
+                    Pen rightNeedlePen = new Pen(Brushes.Red, 6);
+                    Pen leftNeedlePen = new Pen(Brushes.Yellow, 4);
 
                     drawingContext = drawingGroups[imageIdxL].Append();
                     drawingContext.DrawEllipse(Brushes.Transparent, pen, position, radius, radius);
                     // Left needle is drawn twice, a wider gray line under the yellow one, to
                     // outline it.
-                    drawingContext.DrawLine(sblip, offset, endpos);
-                    drawingContext.DrawLine(l40blip, offset, endpos);
-                    drawingContext.DrawEllipse(Brushes.Yellow, l40blip, position, 3, 3);
-                    drawingContext.DrawEllipse(Brushes.Yellow, l40blip, offset, 4, 4);
+                    drawingContext.DrawLine(needleOutlinePen, offset, endpos);
+                    drawingContext.DrawLine(leftNeedlePen, offset, endpos);
+                    drawingContext.DrawEllipse(Brushes.Yellow, leftNeedlePen, position, 3, 3);
+                    drawingContext.DrawEllipse(Brushes.Yellow, leftNeedlePen, offset, 4, 4);
                     drawingContext.Close();
 
                     drawingContext = drawingGroups[imageIdxR].Append();
                     drawingContext.DrawEllipse(Brushes.Transparent, pen, position, radius, radius);
-                    drawingContext.DrawLine(r40blip, offset, endpos);
-                    drawingContext.DrawEllipse(Brushes.Red, r40blip, position, 3, 3);
-                    drawingContext.DrawEllipse(Brushes.Red, r40blip, offset, 4, 4);
+                    drawingContext.DrawLine(rightNeedlePen, offset, endpos);
+                    drawingContext.DrawEllipse(Brushes.Red, rightNeedlePen, position, 3, 3);
+                    drawingContext.DrawEllipse(Brushes.Red, rightNeedlePen, offset, 4, 4);
                     drawingContext.Close();
 
                 }

@@ -100,15 +100,15 @@ namespace lorsadex.dialogs {
 	}
 	public class dlgConfigSite_CConverterSiteText : IMultiValueConverter {
 		public object? Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-			bool? isload = null;
+			bool? isHidden = null;
 			try {
 				// Only a boxed true counts. Null, empty, short or non-bool input falls through to
 				// the "Hide Site" text.
-				isload = values != null && values.Length >= 1 && values[0] != null && values[0] is bool && (bool)values[0];
+				isHidden = values != null && values.Length >= 1 && values[0] != null && values[0] is bool && (bool)values[0];
 			}
 			catch {
 			}
-			if (isload ?? false) {
+			if (isHidden ?? false) {
 				return "Show Site";
 			}
 			else {
@@ -121,15 +121,15 @@ namespace lorsadex.dialogs {
 	}
 	public class dlgConfigSite_CConverterSiteForeground : IMultiValueConverter {
 		public object? Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
-			bool? isload = null;
+			bool? isHidden = null;
 			try {
-				isload = values != null && values.Length >= 1 && values[0] != null && values[0] is bool && (bool)values[0];
+				isHidden = values != null && values.Length >= 1 && values[0] != null && values[0] is bool && (bool)values[0];
 			}
 			catch {
 			}
 			// The green brush pairs with "Hide Site", and red pairs with "Show Site" when the
 			// first value is true.
-			if ((isload ?? false) == false) {
+			if ((isHidden ?? false) == false) {
 				return Brushes.Green;
 			}
 			else {

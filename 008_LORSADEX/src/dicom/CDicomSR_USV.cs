@@ -213,10 +213,10 @@ namespace lorsadex.dicom
             // The default body map value has no dictionary entry. It, and any value the dictionary
             // cannot code, falls back to a private 99VIP code: the enum name is the value and the
             // region location is the meaning.
-            var cformal = mapLocation == default(CCodedEntryDictionary.eBodyMap) ? null : CCodedEntryDictionary.GetCodedEntry(mapLocation);
-            if (cformal == null)
-                cformal = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A168, mapLocation.FirstName(), "99VIP", SiteData.Region.Location.FirstName());
-            SR.StructuredReporting.AddSiteTags(pc, cformal, SideCode(SiteData), SelectionCode(SiteData), CNode.eRelationshipType.has_properties);
+            var locationEntry = mapLocation == default(CCodedEntryDictionary.eBodyMap) ? null : CCodedEntryDictionary.GetCodedEntry(mapLocation);
+            if (locationEntry == null)
+                locationEntry = new CCodedEntry(drabetia.share.dicom.TagId.eGroupElement.X0040_A168, mapLocation.FirstName(), "99VIP", SiteData.Region.Location.FirstName());
+            SR.StructuredReporting.AddSiteTags(pc, locationEntry, SideCode(SiteData), SelectionCode(SiteData), CNode.eRelationshipType.has_properties);
         }
 
         private static CNodeCode SideCode(CSiteData SiteData)
@@ -322,19 +322,19 @@ namespace lorsadex.dicom
                 // Add item for relevent item
                 if (fAddPressure || fAddGrade || fAddTemperature || fAddText)
                 {
-                    var nreading = new CNodeContainer(CCodedEntryDictionaryUSV.GetCodedEntryName(siteContainerCode));
-                    AddSiteTags(nreading, siteData);
-                    nc.AddChild(nreading);
+                    var readingNode = new CNodeContainer(CCodedEntryDictionaryUSV.GetCodedEntryName(siteContainerCode));
+                    AddSiteTags(readingNode, siteData);
+                    nc.AddChild(readingNode);
 
                     var c3 = CCodedEntryDictionaryUSV.GetNodeCode_Compressible(fCompressible);
                     c3.RelationshipType = CNode.eRelationshipType.has_properties;
-                    nreading.AddChild(c3);
+                    readingNode.AddChild(c3);
 
                     // Index 0 gets only the rest stage code. Stress indexes also get a stage code,
                     // a number and an elapsed time.
                     bool fStress = (i > 0);
                     var stressCode = GetStressCode(i, test);
-                    nreading.AddChild(CCodedEntryDictionaryUSV.GetNodeCode_Stress(stressCode + "00"));
+                    readingNode.AddChild(CCodedEntryDictionaryUSV.GetNodeCode_Stress(stressCode + "00"));
                     if (fStress)
                     {
                         // Example: exercise at index 3 gives stress code "1001", value "100103",
@@ -342,35 +342,35 @@ namespace lorsadex.dicom
                         var codeValue = stressCode + i.ToString("D2");
                         var codeMeaning = CCodedEntryDictionaryUSV.GetCodeMeaning(stressCode + "00") + "-" + i.ToString("D2");
                         c3 = new CNodeCode(CCodedEntryDictionaryUSV.GetCodedEntryName("22"), CCodedEntryDictionaryUSV.GetCodedEntryValue(codeValue, codeMeaning), CNode.eRelationshipType.has_properties);
-                        nreading.AddChild(c3);
+                        readingNode.AddChild(c3);
 
                         // by definition - these will be integers
                         var n3 = new CNodeNum(CCodedEntryDictionaryUSV.GetCodedEntryName("21"), CCodedEntryDictionary.GetCodedEntry(CCodedEntryDictionary.eUnitsOfMeasure.no_units), i.ToString());
-                        nreading.AddChild(n3);
+                        readingNode.AddChild(n3);
 
                         // The elapsed time is a fixed 30 seconds per stage, so index 3 gives 90
                         // seconds.
                         var t3 = new CNodeTime(CCodedEntryDictionaryUSV.GetCodedEntryName("23"), CNodeTime.Convert(new TimeSpan(0, 0, i * 30)));
-                        nreading.AddChild(t3);
+                        readingNode.AddChild(t3);
                     }
 
                     if (fAddPressure)
                     {
-                        StructuredReporting.AddPressureTags(nreading, comment, pressureFloat, brachialIndexFloat);
+                        StructuredReporting.AddPressureTags(readingNode, comment, pressureFloat, brachialIndexFloat);
                     }
                     else if (fAddGrade)
                     {
                         if (!string.IsNullOrWhiteSpace(temperatureGrade))
-                            nreading.AddChild(new CNodeText(CCodedEntryDictionaryVIP.GetCodedEntry("grade"), temperatureGrade));
-                        AddWave(nreading, wave);
+                            readingNode.AddChild(new CNodeText(CCodedEntryDictionaryVIP.GetCodedEntry("grade"), temperatureGrade));
+                        AddWave(readingNode, wave);
                     }
                     else if (fAddTemperature)
                     {
-                        nreading.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("temperature"), CCodedEntryDictionary.GetCodedEntry(unitsTemperature), szTemperature));
+                        readingNode.AddChild(new CNodeNum(CCodedEntryDictionaryVIP.GetCodedEntry("temperature"), CCodedEntryDictionary.GetCodedEntry(unitsTemperature), szTemperature));
                     }
                     else if (fAddText)
                     {
-                        nreading.AddChild(new CNodeText(CCodedEntryDictionaryVIP.GetCodedEntry("text"), szText));
+                        readingNode.AddChild(new CNodeText(CCodedEntryDictionaryVIP.GetCodedEntry("text"), szText));
                     }
                 }
             }

@@ -76,7 +76,7 @@ namespace lorsadex.dicom
                     text = history.Notes.NoteData;
                 }
 
-                CNodeContainer touchstone = sr.BuildHistory(text);
+                CNodeContainer historyNode = sr.BuildHistory(text);
 
                 // questions
                 bool primaryIndication = history.HasDataPrimaryIndication();
@@ -88,7 +88,7 @@ namespace lorsadex.dicom
                 if (primaryIndication || questions)
                 {
                     CNodeContainer questions2 = new CNodeContainer(CCodedEntryDictionaryVIP.GetCodedEntry("questions"));
-                    touchstone.AddChild(questions2);
+                    historyNode.AddChild(questions2);
                     if (primaryIndication)
                     {
                         // The primary indication always comes first, under a fixed label, ahead of

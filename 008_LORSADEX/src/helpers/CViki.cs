@@ -15,7 +15,7 @@ namespace lorsadex.helpers
     /// </summary>
     class CViki
     {
-        const string hero = "ZIP_PASSWORD_PLACEHOLDER";
+        const string zipPassword = "ZIP_PASSWORD_PLACEHOLDER";
 
         /// <summary>
         /// The GUID keeps names distinct even for calls within the same second. Format:
@@ -36,7 +36,7 @@ namespace lorsadex.helpers
         /// </summary>
         internal static ZipFile CreateZipFile()
         {
-            return new ZipFile() { Encryption = EncryptionAlgorithm.WinZipAes256, Password = hero };
+            return new ZipFile() { Encryption = EncryptionAlgorithm.WinZipAes256, Password = zipPassword };
         }
 
         internal static void SendToVIKI(Window parent, string msgBoxTitle, string subject, Attachment data)

@@ -16,7 +16,7 @@ namespace lorsadex.data.common
 
         public const string	FileExtensionZip = "zip";
 
-		internal static readonly string MyHero1 = "ZIP_PASSWORD_PLACEHOLDER";
+		internal static readonly string ZipPassword = "ZIP_PASSWORD_PLACEHOLDER";
 
 		#endregion
 
@@ -43,7 +43,7 @@ namespace lorsadex.data.common
 				using (var tZipFile	= new ZipFile())
 				{
 					tZipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
-					tZipFile.Password	= MyHero1;
+					tZipFile.Password	= ZipPassword;
 					tZipFile.AddEntry(obj.GetType().ToString(), tJson);
 					tZipFile.Save(tServerPathFileName);
 				}
@@ -69,7 +69,7 @@ namespace lorsadex.data.common
 				{
 					using (var tZipFile	= ZipFile.Read(tServerPathFileName))
 					{
-						tZipFile.Password			= MyHero1;
+						tZipFile.Password			= ZipPassword;
 						foreach (ZipEntry tZipEntry in tZipFile)
 						{
 							using (var tZipStream	= tZipEntry.OpenReader())

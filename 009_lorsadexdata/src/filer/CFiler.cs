@@ -71,7 +71,7 @@ namespace lorsadex.data.filer
 			using (ZipFile zipFile = new ZipFile())
 			{
 				zipFile.Encryption = EncryptionAlgorithm.WinZipAes256;
-				zipFile.Password = Zippy.MyHero1;
+				zipFile.Password = Zippy.ZipPassword;
 				zipFile.AddEntry(EntryStudy, json);
 				if (xpsFile != null)
 				{
@@ -98,7 +98,7 @@ namespace lorsadex.data.filer
 			}
 			using (ZipFile zipFile = ZipFile.Read(pathFileName))
 			{
-				zipFile.Password = Zippy.MyHero1;
+				zipFile.Password = Zippy.ZipPassword;
 				ZipEntry entry = zipFile[EntryStudy];
 				if (entry == null)
 				{

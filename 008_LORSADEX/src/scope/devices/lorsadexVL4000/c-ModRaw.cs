@@ -72,8 +72,8 @@ namespace lorsadex.scope.devices.lorsadexVL4000
         public override float AdcCpuGetVoltage(uint adc)
             {
             int valueADC = AdcCpuGet(adc);
-            const double LORSADEX41 = 3.0d;
-            double AdcReference = LORSADEX41;
+            const double AdcReferenceDefault = 3.0d;
+            double AdcReference = AdcReferenceDefault;
             mdVL4000 dev = parentMedDevice as mdVL4000;
             if (dev.ModelDevice == mdVL4000.eModelDevice.RevD7)
                 {
