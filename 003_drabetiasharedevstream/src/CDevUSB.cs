@@ -39,8 +39,7 @@ public class CDevUSB : CDevStream {
     }
 
     public override string GetAddress(Dictionary<string, string> config) {
-        string address = CDevStream.GetParam(config, FormatKeyName(paramPort), paramPort_Default);
-        return address;
+        return CDevStream.GetParam(config, FormatKeyName(paramPort), paramPort_Default);
     }
 
     /// <summary>
@@ -215,8 +214,7 @@ public class CDevUSB : CDevStream {
     public static int VerifyFirmware(ushort vid, ushort pid, byte[] firmware) {
         try {
             ClmDFU usbDfu = new();
-            int index = usbDfu.VerifyFirmware(vid, pid, firmware);
-            return index;
+            return usbDfu.VerifyFirmware(vid, pid, firmware);
         } catch (Exception e) {
             CLogger.Log.Error(e);
         };

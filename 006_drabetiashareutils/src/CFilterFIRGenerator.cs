@@ -243,7 +243,7 @@ namespace drabetia.share.utils
             else if (Att > 50)
                 alpha = 0.1102 * (Att - 8.7);
             else
-                alpha = 0.5842 * (double)Math.Pow((Att - 21), 0.4)
+                alpha = 0.5842 * Math.Pow((Att - 21), 0.4)
                         + 0.07886 * (Att - 21);
 
             /* pre-calculate denominator */

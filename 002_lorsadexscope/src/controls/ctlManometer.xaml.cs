@@ -19,7 +19,7 @@ namespace lorsadex.scope.controls
         /// <summary>
         /// Top of the dial in pressure units: 349 degrees maps to 300 + 49 * 5 = 545.
         /// </summary>
-        private readonly int maxDial = GetPressureFromDegrees(349);
+        private readonly int maxDial = GetPressureFromDegrees(maxDegrees);
         private const double radius = 100;
         private const int skipTick = 10;
         private const int maxPressure = 300;

@@ -49,9 +49,7 @@ namespace lorsadex.data.config
             // Any extension on the name is replaced, so "Night" and "Night.txt" both map to
             // "Night.bin" in the colours folder.
             string finalName = System.IO.Path.ChangeExtension(name, ".bin");
-            string fullPathName = System.IO.Path.Combine(DirLORSADEX.DirSettingsColors, finalName);
-
-            return fullPathName;
+            return System.IO.Path.Combine(DirLORSADEX.DirSettingsColors, finalName);
         }
 
         /// <summary>

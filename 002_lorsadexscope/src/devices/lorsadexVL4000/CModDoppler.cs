@@ -108,7 +108,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 			for (int idx = 0; idx < filterDopplerBeforeFFT.Length; ++idx)
 			{
 				filterDopplerBeforeFFT[idx] = new CFilterDopplerBeforeFFT();
-				filterDopplerBeforeFFT[idx].InitFilter(6000, 50, (int)freqIQ);
+				filterDopplerBeforeFFT[idx].InitFilter(6000, 50, freqIQ);
 			}
 		}//InitFilter
 
@@ -159,7 +159,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 			FreqIQ = freqIQ;
 			// FFT size is 256 shifted by the order; order is clamped to 0..5, so SizeFFT ranges
 			// 256..8192. With order 1 it is 512.
-			SizeFFT = (int)256 << FFTorder;
+			SizeFFT = 256 << FFTorder;
 			// Samples per display column minus the new samples per transform; at 48000 Hz and 150
 			// Hz output that is 320 - 80 = 240 older samples reused as window padding.
 			windowPadding = FreqIQ / freqWaveAfterFFT - periodSamples;
@@ -185,15 +185,15 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 			// Must run after the filter buffers are reallocated, because the reset walks FFTe and
 			// every FFTeFilter row.
 			SprectralFilterReset();
-			SizeSpectralBins = SizeFFT / (IsSpectralCompressed ? (int)4 : (int)2);
+			SizeSpectralBins = SizeFFT / (IsSpectralCompressed ? 4 : 2);
 			bufSpectral = new byte[SizeSpectralBins];
 
 			// Zero-frequency column sits mid-buffer; compressed mode moves it to three quarters.
 			marker0k = (IsSpectralCompressed ? (SizeSpectralBins * 3) / 4 : SizeSpectralBins / 2);
 			// Bin offset of 2 kHz from zero; with SizeFFT 512 this is 2000 * 512 / 48000 = 21
 			// after integer division.
-			marker2k = (int)2000 * SizeFFT / freqIQ;
-			marker4k = (int)4000 * SizeFFT / freqIQ;
+			marker2k = 2000 * SizeFFT / freqIQ;
+			marker4k = 4000 * SizeFFT / freqIQ;
 			// Integer division happens before halving: 48000 / 512 = 93, then 46, so the result is
 			// truncated to a whole number of hertz.
 			binFrequency = (freqIQ / SizeFFT) / 2;
@@ -288,7 +288,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 					SizeFFT_Div2, 
 					SizeFFT_Div2, 
 					dataFFT, 
-					(int)0, 
+					0, 
 					FFTe, 
 					1, 
 					FFTeFilter, 
@@ -711,7 +711,7 @@ namespace lorsadex.scope.devices.lorsadexVL4000
 					FrequencyCounter.IncSampleCount();
 					// A new transform every 80 filtered samples; at 48000 Hz that is 600 spectral
 					// columns per second.
-					if (FrequencyCounter.SampleCountManual >= (int)periodSamples)
+					if (FrequencyCounter.SampleCountManual >= periodSamples)
 					{
 						FrequencyCounter.SampleCountManual = 0;
 						TransformForward();

@@ -479,8 +479,7 @@ namespace lorsadex.report.visuals {
 
 		CWave GetWave(CTest test, CSite site, int index) {
 			var waves = test.GetSiteWaves(doc.Study, site, index, eAcquireMode.COMPOUND);
-			var wave = waves == null ? null : waves.GetWave(eModality.Compound);
-			return wave;
+			return waves == null ? null : waves.GetWave(eModality.Compound);
 		}
 
 		/// <summary>
