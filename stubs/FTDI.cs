@@ -1,7 +1,8 @@
 // Stand-in for the FTDI D2XX driver wrapper (class FTDI), which is not available here. Only the
-// members that 003 CDevFTDI, CDevSerial and 008 CVerifyStartup call, in the namespace they reach it
-// by. No FTDI chip or driver is present, so, as the wrapper does without a device, opening by
-// description reports FT_DEVICE_NOT_FOUND and every call on the device reports it not opened.
+// members that drabetia.share.devstream CDevFTDI, CDevSerial and LORSADEX CVerifyStartup call, in
+// the namespace they reach it by. No FTDI chip or driver is present, so, as the wrapper does
+// without a device, opening by description reports FT_DEVICE_NOT_FOUND and every call on the device
+// reports it not opened.
 using System;
 
 namespace drabetia.share.devstream

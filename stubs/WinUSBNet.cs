@@ -1,7 +1,8 @@
 // Stand-in for the WinUSBNet library (namespace MadWizard.WinUSBNet), which is not available here.
-// Only the members that 007 CWinUsb, CWinUSBNet_Buffer and ClmDFU call. There is no WinUSB driver on
-// this machine, so, as the library does when no device is attached, no device is ever found: the
-// device list is empty, GetSingleDevice returns null and opening a device path throws.
+// Only the members that drabetia.share.winusb CWinUsb, CWinUSBNet_Buffer and ClmDFU call. There is
+// no WinUSB driver on this machine, so, as the library does when no device is attached, no device
+// is ever found: the device list is empty, GetSingleDevice returns null and opening a device path
+// throws.
 using System;
 using System.Collections.Generic;
 using System.IO;
