@@ -382,7 +382,7 @@ namespace lorsadex.dialogs
                 if (Test != null)
                 {
                     if (value)
-                        Test.ModalityPressure |= eModule.DOPPLER_BOTH;
+                        Test.ModalityPressure |= eModule.DOPPLER_HI;
                     else
                         Test.ModalityPressure &= ~eModule.DOPPLER_HI;
 
@@ -712,6 +712,7 @@ namespace lorsadex.dialogs
             // ViewType
             OnPropertyChanged("HideRestingAvailable");
             OnPropertyChanged("HideResting");
+            OnPropertyChanged("HidePostAvailable");
             OnPropertyChanged("HidePost");
         }
     }
