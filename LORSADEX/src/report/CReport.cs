@@ -95,7 +95,7 @@ namespace lorsadex.report {
             return study.DocumentPaginatorSource;
         }
 
-        public CMyXpsDocument? memXpsDocument {
+        public CMemXpsDocument? memXpsDocument {
             get;
             private set;
         }
@@ -104,6 +104,7 @@ namespace lorsadex.report {
             try {
                 CReport.GenerateFixedDocument(threadStudy);
                 memXpsDocumentDispose();
+                memXpsDocument = CMemXpsDocument.ConvertToXpsDocument((FixedDocument)threadStudy.DocumentPaginatorSource);
                 threadStudy.xpsDocumentArchiveTo = memXpsDocument.fileName;
                 dataReady = 0;
                 EventRaiseDataEnqueued();
