@@ -32,7 +32,6 @@ namespace lorsadex.dialogs
         /// </summary>
         public void Init(Window Owner, CQuestion Question)
         {
-            this.DataContext = this;
             this.Owner = Owner;
             this.Question = Question;
 
@@ -42,6 +41,8 @@ namespace lorsadex.dialogs
             QuestionL = Question.IsFiltered(eStudyType.BP_FORM);
             QuestionU = Question.IsFiltered(eStudyType.BLADDER_FORM);
             QuestionV = Question.IsFiltered(eStudyType.VOID_FORM);
+            // Set last: the properties raise no change notice, so the bindings read them now.
+            this.DataContext = this;
         }
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
