@@ -603,9 +603,8 @@ namespace lorsadex.scope {
 
 
         public static byte[] GetResource(string name) {
-            // tryParents is false here, so only the current culture's own set is searched, unlike
-            // GetResourceNames.
-            object rez = Properties.Resources.ResourceManager.GetResourceSet(CultureInfo.CurrentCulture, false, true).GetObject(name);
+            // As in GetResourceNames, a culture without its own set falls back to the neutral one.
+            object rez = Properties.Resources.ResourceManager.GetResourceSet(CultureInfo.CurrentCulture, true, true).GetObject(name);
             if (rez is byte[]) {
                 return (rez as byte[]);
             }
@@ -813,9 +812,8 @@ namespace lorsadex.scope {
                 case eModule.PVR:
                     return Modality == eModality.Twave;
 
-                // Temp matches the inflation modalities Deflate, Inflate and MPI, not a
-                // temperature modality.
-                case eModule.Temp:
+                // The inflator matches the inflation modalities (Deflate, Inflate and MPI).
+                case eModule.Inf:
                     switch (Modality) {
                         default:
                             break;

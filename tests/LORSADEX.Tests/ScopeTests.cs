@@ -233,6 +233,15 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void FirmwareResource_FoundUnderCultureWithoutItsOwnSet()
+        {
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try { Assert.NotNull(CMedDevices.GetResource("VL4000_3400_2019_04_03")); }
+            finally { CultureInfo.CurrentCulture = culture; }
+        }
+
+        [Fact]
         public void LXTA_StreamResyncsAndModuleConvertsToCelsius()
         {
             var fifo = Fifo();
@@ -349,6 +358,9 @@ namespace LORSADEX.Tests
         {
             CTest test = CTest.CreateDefaultTest(eTestType.lRaynauds);
             Assert.Equal(eModule.Temperature, test.GetModality(eAcquireMode.Temperature, test.Sites[0]));
+            // The inflation waves belong to the inflator, not to the thermometer.
+            Assert.True(CModule.IsModuleMatch(eModule.Inflator, eModality.Deflate));
+            Assert.False(CModule.IsModuleMatch(eModule.Temperature, eModality.Deflate));
         }
 
         [Fact]
