@@ -225,7 +225,7 @@ namespace drabetia.share.devstream {
             }
         }
 
-        private int _BufferSize;
+        private int _BufferSize = BufferSizeMin;
 
         public bool IsOpen() {
             return ((device != null) && !IsDeviceFailing);
@@ -509,7 +509,7 @@ namespace drabetia.share.devstream {
             if (buffersNotUsedRx.TryDequeue(out buff) == false) return false;
 
             // Reads BufferSize bytes into a buffer allocated at BufferSizeMax, so the property
-            // must never exceed 512. BufferSize starts at 0 until set.
+            // must never exceed 512. BufferSize starts at BufferSizeMin until set.
             buff.taskAsync = readPipe.InputStream.ReadAsync(buff.buffer, (uint)BufferSize, InputStreamOptions.None);
             buffersAsyncRx.Add(buff.taskAsync, buff);
             // The handler is attached after Add, so the completion can never be dequeued before

@@ -16,7 +16,7 @@ public class CWinUsb {
     private ConcurrentQueue<CWinUSBNet_Buffer> bufferFreeRx = null;
     private ConcurrentQueue<CWinUSBNet_Buffer> bufferDataRx = null;
 
-    private int _BufferSize = 0;
+    private int _BufferSize = BufferSizeMin;
     public static readonly int BufferSizeMax = 4096;
     public static readonly int BufferSizeMin = 64;
     private CWinUSBNet_Buffer dataRxRead = null;
