@@ -121,6 +121,9 @@ public class CWinUsb {
                 }
             }
         foreach (var bufferOne in bufferRx) { bufferOne.InitFirstReadInterface(device, BufferSizeMax); }
+        // Rebinding cleared the data of buffers still queued from an earlier session, so they
+        // return to the free pool instead of being read as zeros.
+        while (bufferDataRx.TryDequeue(out var bufferStale)) { bufferFreeRx.Enqueue(bufferStale); }
         // Any partly consumed or pending buffer from an earlier session is dropped here rather
         // than returned to the free pool.
         dataRxDriver = null;
