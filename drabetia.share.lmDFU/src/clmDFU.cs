@@ -326,7 +326,7 @@ namespace drabetia.share.lmDFU
 			int j = wui.FindDescriptor(i, USB_DESC_TYPE_DFU);
 			sDevInfo.usDetachTimeOut = wui.ReadUInt16(j, 3);
 			sDevInfo.usTransferSize = wui.ReadUInt16(j, 5);
-			sDevInfo.ucDFUAttributes = wui.ReadUInt8(j, 3);
+			sDevInfo.ucDFUAttributes = wui.ReadUInt8(j, 2);
 			sDevInfo.usVID = wui.deviceDescriptor.idVendor;
 			sDevInfo.usPID = wui.deviceDescriptor.idProduct;
 			sDevInfo.usDevice = wui.deviceDescriptor.bcdDevice;
