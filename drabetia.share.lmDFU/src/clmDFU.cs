@@ -271,7 +271,7 @@ namespace drabetia.share.lmDFU
             tLMDFUErr eRetcode = tLMDFUErr.DFU_OK;
 
             // Any previously opened device is closed before a new one is searched for.
-            DeviceClose();
+            await DeviceClose();
 
             // find the right device
             device = await CWinUsbUWP.CreateFirstDeviceAsync(aqsFilter);
@@ -357,7 +357,7 @@ namespace drabetia.share.lmDFU
 			return eRetcode;
 		}
 
-		private async void DeviceClose(bool reset = false)
+		private async System.Threading.Tasks.Task DeviceClose(bool reset = false)
         {
             if (device != null)
             {
@@ -1082,7 +1082,7 @@ namespace drabetia.share.lmDFU
 				if (state.bSupportsLMProtocol == false)
 				{
 					// Device does not support Stellaris protocol
-					this.DeviceClose();
+					await this.DeviceClose();
 					return 1;
 				}
 				Return = 2;
@@ -1124,7 +1124,7 @@ namespace drabetia.share.lmDFU
 			}
 
 			// The device is always closed with a reset request, including after an exception.
-			this.DeviceClose(true);
+			await this.DeviceClose(true);
 
 			return Return;
 		} 
