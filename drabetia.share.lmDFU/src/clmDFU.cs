@@ -474,16 +474,17 @@ namespace drabetia.share.lmDFU
 
         private async System.Threading.Tasks.Task<tLMDFUErr> DFUUploadTransfer(IBuffer buffer)
         {
+			tLMDFUErr eRetCode;
 			try
 			{
-				await DFUDeviceControlIn(USBD_DFU_REQUEST_UPLOAD, (uint)state.usBlockNum++, (uint)state.usInterface, buffer);
+				eRetCode = await DFUDeviceControlIn(USBD_DFU_REQUEST_UPLOAD, (uint)state.usBlockNum++, (uint)state.usInterface, buffer);
 			}
 			catch
 			{
 				return tLMDFUErr.DFU_ERR_UNKNOWN;
 			}
 
-			return tLMDFUErr.DFU_OK;
+			return eRetCode;
         }
 
         private async System.Threading.Tasks.Task<tLMDFUErr> DFUUploadBlock(byte[] pcData, int iLength, bool bVerifying)
