@@ -556,7 +556,10 @@ namespace drabetia.share.lmDFU
                 byte[] buffer = new byte[Marshal.SizeOf(pStatus)];
 
                 // request data
-				DFUDeviceControlIn(USBD_DFU_REQUEST_GETSTATUS, 0, state.usInterface, buffer, buffer.Length).Wait();
+				if (DFUDeviceControlIn(USBD_DFU_REQUEST_GETSTATUS, 0, state.usInterface, buffer, buffer.Length).Result != tLMDFUErr.DFU_OK)
+				{
+					return tLMDFUErr.DFU_ERR_UNKNOWN;
+				}
 
 				//copy retrieved data into obj (the pStatus)
 				pStatus = buffer.DeserializeMsg<tDFUGetStatusResponse>();
