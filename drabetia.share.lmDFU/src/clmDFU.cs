@@ -853,7 +853,7 @@ namespace drabetia.share.lmDFU
 		protected struct tDFUDownloadBinHeader
 		{
 			internal byte ucCommand;
-			internal uint bBinary;
+			internal byte bBinary;
 			internal UInt16 usReserved;
 			internal uint ulReserved;
 		}
@@ -1050,7 +1050,7 @@ namespace drabetia.share.lmDFU
 			}
 
 			sBin.ucCommand = STELLARIS_CMD_BIN;
-			sBin.bBinary = (uint)(bRaw == true ? 1 : 0);
+			sBin.bBinary = (byte)(bRaw == true ? 1 : 0);
 			eRetcode = await DFUDownloadTransfer(true, sBin.SerializeMessage(), Marshal.SizeOf(sBin));
 
 			if (eRetcode != tLMDFUErr.DFU_OK)

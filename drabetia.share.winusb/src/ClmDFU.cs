@@ -201,13 +201,13 @@ namespace drabetia.share.winusb {
 		}
 
 		/// <summary>
-		/// Packed to 11 bytes; the other download headers are 8.
+		/// Packed to 8 bytes, like the other download headers.
 		/// </summary>
 		[StructLayout(LayoutKind.Sequential, Pack = 1)]
 		protected struct tDFUDownloadBinHeader
 		{
 			internal byte ucCommand;
-			internal uint bBinary;
+			internal byte bBinary;
 			internal ushort usReserved;
 			internal uint ulReserved;
 		}
@@ -829,7 +829,7 @@ namespace drabetia.share.winusb {
 									// Command 6 is STELLARIS_CMD_BIN; bBinary 1 selects raw reads,
 									// as LMDFUUpload does when bRaw is set.
 									dFUDownloadBinHeader.ucCommand = 6;
-									dFUDownloadBinHeader.bBinary = 1u;
+									dFUDownloadBinHeader.bBinary = 1;
 									error2 = this.DFUDownloadTransfer(true, 
 										CMarshalHelper.SerializeMessage<ClmDFU.tDFUDownloadBinHeader>(dFUDownloadBinHeader), 
 										Marshal.SizeOf(dFUDownloadBinHeader));
@@ -848,7 +848,7 @@ namespace drabetia.share.winusb {
 										// Binary mode is switched back off whether or not the
 										// verify passed. That transfer's result is discarded, so
 										// error2 keeps the verify outcome.
-										dFUDownloadBinHeader.bBinary = 0u;
+										dFUDownloadBinHeader.bBinary = 0;
 										this.DFUDownloadTransfer(true, 
 											CMarshalHelper.SerializeMessage<ClmDFU.tDFUDownloadBinHeader>(dFUDownloadBinHeader), 
 											Marshal.SizeOf(dFUDownloadBinHeader));
@@ -898,13 +898,13 @@ namespace drabetia.share.winusb {
 				if (dFUErr == ClmDFU.tLMDFUErr.DFU_OK) {
 					var dFUDownloadBinHeader = new ClmDFU.tDFUDownloadBinHeader();
 					dFUDownloadBinHeader.ucCommand = 6;
-					dFUDownloadBinHeader.bBinary = (bRaw ? 1u : 0u);
+					dFUDownloadBinHeader.bBinary = (byte)(bRaw ? 1 : 0);
 					dFUErr = this.DFUDownloadTransfer(true, 
 						CMarshalHelper.SerializeMessage<ClmDFU.tDFUDownloadBinHeader>(dFUDownloadBinHeader), 
 						Marshal.SizeOf(dFUDownloadBinHeader));
 					if (dFUErr == ClmDFU.tLMDFUErr.DFU_OK) {
 						dFUErr = this.DFUUploadBlock(pcBuffer, ulImageLen - (bRaw ? 0 : 16), false);
-						dFUDownloadBinHeader.bBinary = 0u;
+						dFUDownloadBinHeader.bBinary = 0;
 						this.DFUDownloadTransfer(
 							true,
 							CMarshalHelper.SerializeMessage<ClmDFU.tDFUDownloadBinHeader>(dFUDownloadBinHeader),
