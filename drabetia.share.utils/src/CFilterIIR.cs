@@ -79,8 +79,8 @@ namespace drabetia.share.utils
 
             for (int i = Y.Length - 1; i > 0; i--)
             {
-                Y[i] = (Y[i - 1]);
                 YnSum += (Y[i] * (BCoef[i]));
+                Y[i] = (Y[i - 1]);
             }
             YnSum += (Y[0] * (BCoef[0]));
             Y[0] = (YnSum);

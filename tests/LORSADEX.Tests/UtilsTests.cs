@@ -16,6 +16,16 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void IirIn_PairsEachFeedbackCoefficientWithItsDelayedOutput()
+        {
+            var iir = new CFilterIir();
+            iir.SetCoef(new double[] { 1 }, new double[] { 0.5, 0.25 });
+            Assert.Equal(1.0, iir.In(1));
+            Assert.Equal(0.5 * 1, iir.In(0));
+            Assert.Equal(0.5 * 0.5 + 0.25 * 1, iir.In(0));
+        }
+
+        [Fact]
         public void RunningAverages_NegativeAndFloatSamplesWithoutBias()
         {
             var average = new CFilterAvgerageRunning(1, 2);
