@@ -937,7 +937,7 @@ namespace drabetia.share.utils
         /// </summary>
         /// <param name="FileName">the specified file.</param>
         /// <returns>
-        /// 0 if successful, or -1 if an exception occured.
+        /// 0 if successful, -1 if the file does not exist or an exception occured.
         /// </returns>
         public int EncryptFile(string FileName)
         {
@@ -945,6 +945,11 @@ namespace drabetia.share.utils
 
             try
             {
+                if (!File.Exists(FileName))
+                {
+                    return -1;
+                }
+
                 using (CMyBuf bss = new CMyBuf(FileName))
                 {
                     iRet = bss.Encrypt(this);
@@ -968,7 +973,7 @@ namespace drabetia.share.utils
         /// <param name="cryptoType">the Crypto algorithm.</param>
         /// <param name="FileName">the specified file.</param>
         /// <returns>
-        /// 0 if successful, or -1 if an exception occured.
+        /// 0 if successful, -1 if the file does not exist or an exception occured.
         /// </returns>
         public int DecryptFile(eCryptoType cryptoType, string FileName)
         {
@@ -976,6 +981,11 @@ namespace drabetia.share.utils
 
             try
             {
+                if (!File.Exists(FileName))
+                {
+                    return -1;
+                }
+
                 using (CMyBuf bss = new CMyBuf(FileName))
                 {
                     iRet = bss.Decrypt(this, cryptoType);
@@ -998,7 +1008,7 @@ namespace drabetia.share.utils
         /// </summary>
         /// <param name="FileName">the specified file.</param>
         /// <returns>
-        /// 0 if successful, or -1 if an exception occured.
+        /// 0 if successful, -1 if the file does not exist or an exception occured.
         /// </returns>
         public int DecryptFile(string FileName)
         {

@@ -26,6 +26,15 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void CryptoEncryptFile_MissingFileFailsAndCreatesNothing()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+            using var crypto = new CMyCrypto(CMyCrypto.eCryptoType.Rijndael, "pw");
+            Assert.Equal(-1, crypto.EncryptFile(path));
+            Assert.False(System.IO.File.Exists(path));
+        }
+
+        [Fact]
         public void RunningAverages_NegativeAndFloatSamplesWithoutBias()
         {
             var average = new CFilterAvgerageRunning(1, 2);
