@@ -271,7 +271,7 @@ namespace drabetia.share.lmDFU
             tLMDFUErr eRetcode = tLMDFUErr.DFU_OK;
 
             // Any previously opened device is closed before a new one is searched for.
-            DeviceClose();
+            await DeviceClose();
 
             // find the right device
             device = await CWinUsbUWP.CreateFirstDeviceAsync(aqsFilter);
@@ -326,7 +326,7 @@ namespace drabetia.share.lmDFU
 			int j = wui.FindDescriptor(i, USB_DESC_TYPE_DFU);
 			sDevInfo.usDetachTimeOut = wui.ReadUInt16(j, 3);
 			sDevInfo.usTransferSize = wui.ReadUInt16(j, 5);
-			sDevInfo.ucDFUAttributes = wui.ReadUInt8(j, 3);
+			sDevInfo.ucDFUAttributes = wui.ReadUInt8(j, 2);
 			sDevInfo.usVID = wui.deviceDescriptor.idVendor;
 			sDevInfo.usPID = wui.deviceDescriptor.idProduct;
 			sDevInfo.usDevice = wui.deviceDescriptor.bcdDevice;
@@ -357,7 +357,7 @@ namespace drabetia.share.lmDFU
 			return eRetcode;
 		}
 
-		private async void DeviceClose(bool reset = false)
+		private async System.Threading.Tasks.Task DeviceClose(bool reset = false)
         {
             if (device != null)
             {
@@ -474,16 +474,17 @@ namespace drabetia.share.lmDFU
 
         private async System.Threading.Tasks.Task<tLMDFUErr> DFUUploadTransfer(IBuffer buffer)
         {
+			tLMDFUErr eRetCode;
 			try
 			{
-				await DFUDeviceControlIn(USBD_DFU_REQUEST_UPLOAD, (uint)state.usBlockNum++, (uint)state.usInterface, buffer);
+				eRetCode = await DFUDeviceControlIn(USBD_DFU_REQUEST_UPLOAD, (uint)state.usBlockNum++, (uint)state.usInterface, buffer);
 			}
 			catch
 			{
 				return tLMDFUErr.DFU_ERR_UNKNOWN;
 			}
 
-			return tLMDFUErr.DFU_OK;
+			return eRetCode;
         }
 
         private async System.Threading.Tasks.Task<tLMDFUErr> DFUUploadBlock(byte[] pcData, int iLength, bool bVerifying)
@@ -555,7 +556,10 @@ namespace drabetia.share.lmDFU
                 byte[] buffer = new byte[Marshal.SizeOf(pStatus)];
 
                 // request data
-				DFUDeviceControlIn(USBD_DFU_REQUEST_GETSTATUS, 0, state.usInterface, buffer, buffer.Length).Wait();
+				if (DFUDeviceControlIn(USBD_DFU_REQUEST_GETSTATUS, 0, state.usInterface, buffer, buffer.Length).Result != tLMDFUErr.DFU_OK)
+				{
+					return tLMDFUErr.DFU_ERR_UNKNOWN;
+				}
 
 				//copy retrieved data into obj (the pStatus)
 				pStatus = buffer.DeserializeMsg<tDFUGetStatusResponse>();
@@ -849,7 +853,7 @@ namespace drabetia.share.lmDFU
 		protected struct tDFUDownloadBinHeader
 		{
 			internal byte ucCommand;
-			internal uint bBinary;
+			internal byte bBinary;
 			internal UInt16 usReserved;
 			internal uint ulReserved;
 		}
@@ -1046,7 +1050,7 @@ namespace drabetia.share.lmDFU
 			}
 
 			sBin.ucCommand = STELLARIS_CMD_BIN;
-			sBin.bBinary = (uint)(bRaw == true ? 1 : 0);
+			sBin.bBinary = (byte)(bRaw == true ? 1 : 0);
 			eRetcode = await DFUDownloadTransfer(true, sBin.SerializeMessage(), Marshal.SizeOf(sBin));
 
 			if (eRetcode != tLMDFUErr.DFU_OK)
@@ -1082,7 +1086,7 @@ namespace drabetia.share.lmDFU
 				if (state.bSupportsLMProtocol == false)
 				{
 					// Device does not support Stellaris protocol
-					this.DeviceClose();
+					await this.DeviceClose();
 					return 1;
 				}
 				Return = 2;
@@ -1124,7 +1128,7 @@ namespace drabetia.share.lmDFU
 			}
 
 			// The device is always closed with a reset request, including after an exception.
-			this.DeviceClose(true);
+			await this.DeviceClose(true);
 
 			return Return;
 		} 

@@ -16,6 +16,25 @@ namespace LORSADEX.Tests
         }
 
         [Fact]
+        public void IirIn_PairsEachFeedbackCoefficientWithItsDelayedOutput()
+        {
+            var iir = new CFilterIir();
+            iir.SetCoef(new double[] { 1 }, new double[] { 0.5, 0.25 });
+            Assert.Equal(1.0, iir.In(1));
+            Assert.Equal(0.5 * 1, iir.In(0));
+            Assert.Equal(0.5 * 0.5 + 0.25 * 1, iir.In(0));
+        }
+
+        [Fact]
+        public void CryptoEncryptFile_MissingFileFailsAndCreatesNothing()
+        {
+            string path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), System.IO.Path.GetRandomFileName());
+            using var crypto = new CMyCrypto(CMyCrypto.eCryptoType.Rijndael, "pw");
+            Assert.Equal(-1, crypto.EncryptFile(path));
+            Assert.False(System.IO.File.Exists(path));
+        }
+
+        [Fact]
         public void RunningAverages_NegativeAndFloatSamplesWithoutBias()
         {
             var average = new CFilterAvgerageRunning(1, 2);
