@@ -657,11 +657,14 @@ namespace drabetia.share.dicom
             respDataObj.DumpLogInfo();
 
             var status = respDataObj.GetTagDataInt(TagId.eGroupElement.Status, 0);
-            // A non-zero status is only logged and is not raised to the caller.
+            // A non-zero status is logged. A warning (0xBxxx) still means the object was stored;
+            // any other status is a failure and is raised to the caller.
             if (status != 0)
             {
                 var message = $"Dicom C-Store failed with status: ({status}) {respDataObj.GetTagDataString(TagId.eGroupElement.ErrorComment, "")}";
                 CLogger.Log.Error(message);
+                if ((status & 0xF000) != 0xB000)
+                    throw new DicomException(message);
             }
         }
 

@@ -163,6 +163,20 @@ namespace LORSADEX.Tests
             Assert.Equal(new byte[] { 0x08, 0x00, 0x08, 0x00 }, tag);
         }
 
+        [Fact]
+        public void Store_RefusedByStorescp_ThrowsDicomException()
+        {
+            var tx = Transaction(null);
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.WriteString("%PDF-1.4\n%%EOF\n");
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            // With its output folder gone storescp answers the C-STORE with 0xA700 (out of resources).
+            Directory.Delete(outDir);
+            var ex = Assert.Throws<DicomException>(() => CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage));
+            Assert.Contains("(42752)", ex.Message);
+        }
+
         private void WriteWorklist(string aeDir, string name, string patient, string id)
         {
             string dumpFile = Path.Combine(aeDir, name + ".dump");
