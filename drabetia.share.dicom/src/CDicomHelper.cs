@@ -392,10 +392,10 @@ namespace drabetia.share.dicom
 
             while (hasMoreData)
             {
-                // Cancelling sends a release and returns with the data set only partly sent.
+                // Cancelling returns with the data set only partly sent. The caller then releases
+                // the association once.
                 if (Transaction.CancellationPending())
                 {
-                    CDicomHelper.sendRelease(Transaction.transport, Transaction.server);
                     return;
                 }
 

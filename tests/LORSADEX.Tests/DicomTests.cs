@@ -177,6 +177,26 @@ namespace LORSADEX.Tests
             Assert.Contains("(42752)", ex.Message);
         }
 
+        private class CancelledTransaction : CTransaction
+        {
+            public int checks;
+            public CancelledTransaction(DicomObject dcm) : base(dcm.ImplementationClassUID, dcm.ImplementationVersionName, "Maker", null, null) { dcmObj = dcm; }
+            // The first check passes and one fragment goes out; the send is cancelled from the second on.
+            public override bool CancellationPending() { return ++checks >= 2; }
+        }
+
+        [Fact]
+        public void Store_CancelledMidDataSet_ReleasesOnceWithoutError()
+        {
+            var tx = new CancelledTransaction(Transaction(null).dcmObj);
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.Write(new byte[200000]);
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage);
+            Assert.Empty(Directory.GetFiles(outDir));
+        }
+
         private void WriteWorklist(string aeDir, string name, string patient, string id)
         {
             string dumpFile = Path.Combine(aeDir, name + ".dump");
