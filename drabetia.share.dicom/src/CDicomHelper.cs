@@ -785,9 +785,14 @@ namespace drabetia.share.dicom
                     throw new DicomException($"Missing file: {process.StartInfo.FileName}.");
                 process.StartInfo.Arguments = opts;
                 process.Start();
-                // Waits at most 10 seconds. ExitCode is read right after, and a non-zero code is
-                // only logged, so a failed output surfaces when the header is read.
-                process.WaitForExit(10000);
+                // Waits at most 10 seconds. A converter still running then is stopped and the
+                // export fails. A non-zero exit code is only logged, so a failed output surfaces
+                // when the header is read.
+                if (!process.WaitForExit(10000))
+                {
+                    process.Kill();
+                    throw new DicomException($"external helper timed out, exe:{exeName}, args: {opts}");
+                }
                 int exitCode = process.ExitCode;
                 if (exitCode != 0)
                     CLogger.Log.Error($"external helper error: {exitCode}, exe:{exeName}, args: {opts}");
