@@ -392,10 +392,10 @@ namespace drabetia.share.dicom
 
             while (hasMoreData)
             {
-                // Cancelling sends a release and returns with the data set only partly sent.
+                // Cancelling returns with the data set only partly sent. The caller then releases
+                // the association once.
                 if (Transaction.CancellationPending())
                 {
-                    CDicomHelper.sendRelease(Transaction.transport, Transaction.server);
                     return;
                 }
 
@@ -657,11 +657,14 @@ namespace drabetia.share.dicom
             respDataObj.DumpLogInfo();
 
             var status = respDataObj.GetTagDataInt(TagId.eGroupElement.Status, 0);
-            // A non-zero status is only logged and is not raised to the caller.
+            // A non-zero status is logged. A warning (0xBxxx) still means the object was stored;
+            // any other status is a failure and is raised to the caller.
             if (status != 0)
             {
                 var message = $"Dicom C-Store failed with status: ({status}) {respDataObj.GetTagDataString(TagId.eGroupElement.ErrorComment, "")}";
                 CLogger.Log.Error(message);
+                if ((status & 0xF000) != 0xB000)
+                    throw new DicomException(message);
             }
         }
 
@@ -782,9 +785,14 @@ namespace drabetia.share.dicom
                     throw new DicomException($"Missing file: {process.StartInfo.FileName}.");
                 process.StartInfo.Arguments = opts;
                 process.Start();
-                // Waits at most 10 seconds. ExitCode is read right after, and a non-zero code is
-                // only logged, so a failed output surfaces when the header is read.
-                process.WaitForExit(10000);
+                // Waits at most 10 seconds. A converter still running then is stopped and the
+                // export fails. A non-zero exit code is only logged, so a failed output surfaces
+                // when the header is read.
+                if (!process.WaitForExit(10000))
+                {
+                    process.Kill();
+                    throw new DicomException($"external helper timed out, exe:{exeName}, args: {opts}");
+                }
                 int exitCode = process.ExitCode;
                 if (exitCode != 0)
                     CLogger.Log.Error($"external helper error: {exitCode}, exe:{exeName}, args: {opts}");

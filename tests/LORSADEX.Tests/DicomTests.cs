@@ -163,6 +163,40 @@ namespace LORSADEX.Tests
             Assert.Equal(new byte[] { 0x08, 0x00, 0x08, 0x00 }, tag);
         }
 
+        [Fact]
+        public void Store_RefusedByStorescp_ThrowsDicomException()
+        {
+            var tx = Transaction(null);
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.WriteString("%PDF-1.4\n%%EOF\n");
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            // With its output folder gone storescp answers the C-STORE with 0xA700 (out of resources).
+            Directory.Delete(outDir);
+            var ex = Assert.Throws<DicomException>(() => CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage));
+            Assert.Contains("(42752)", ex.Message);
+        }
+
+        private class CancelledTransaction : CTransaction
+        {
+            public int checks;
+            public CancelledTransaction(DicomObject dcm) : base(dcm.ImplementationClassUID, dcm.ImplementationVersionName, "Maker", null, null) { dcmObj = dcm; }
+            // The first check passes and one fragment goes out; the send is cancelled from the second on.
+            public override bool CancellationPending() { return ++checks >= 2; }
+        }
+
+        [Fact]
+        public void Store_CancelledMidDataSet_ReleasesOnceWithoutError()
+        {
+            var tx = new CancelledTransaction(Transaction(null).dcmObj);
+            tx.dcmObj.EncapsulatedDocument = new CMyBuf();
+            tx.dcmObj.EncapsulatedDocument.Write(new byte[200000]);
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage);
+            Assert.Empty(Directory.GetFiles(outDir));
+        }
+
         private void WriteWorklist(string aeDir, string name, string patient, string id)
         {
             string dumpFile = Path.Combine(aeDir, name + ".dump");
