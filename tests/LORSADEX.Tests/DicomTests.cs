@@ -62,14 +62,21 @@ namespace LORSADEX.Tests
             Assert.Contains("(0020,000e) UI [1.2.826.0.1.3680043.9.7777.2]", dump);
         }
 
+        /// <summary>Starts storescp writing into a fresh folder, which it returns, and points tx at it.</summary>
+        private string StartStorescp(CTransaction tx, params CTransferSyntax.eTransferSyntax[] syntaxes)
+        {
+            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
+            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), syntaxes);
+            return outDir;
+        }
+
         /// <summary>
         /// Sends through storescp and dumps what it stored. storescp names the file after the
         /// SOP class that the association and C-STORE request announced.
         /// </summary>
         private string StoreOne(DicomUid.eSupportedSOPClass sendType, string announced, CTransaction tx, params CTransferSyntax.eTransferSyntax[] syntaxes)
         {
-            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
-            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), syntaxes);
+            string outDir = StartStorescp(tx, syntaxes);
             CDicomHelper.sendDicom(tx, sendType);
             string file = Assert.Single(Directory.GetFiles(outDir));
             Assert.StartsWith(announced + ".", Path.GetFileName(file));
@@ -169,8 +176,7 @@ namespace LORSADEX.Tests
             var tx = Transaction(null);
             tx.dcmObj.EncapsulatedDocument = new CMyBuf();
             tx.dcmObj.EncapsulatedDocument.WriteString("%PDF-1.4\n%%EOF\n");
-            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
-            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            string outDir = StartStorescp(tx, CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
             // With its output folder gone storescp answers the C-STORE with 0xA700 (out of resources).
             Directory.Delete(outDir);
             var ex = Assert.Throws<DicomException>(() => CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage));
@@ -191,8 +197,7 @@ namespace LORSADEX.Tests
             var tx = new CancelledTransaction(Transaction(null).dcmObj);
             tx.dcmObj.EncapsulatedDocument = new CMyBuf();
             tx.dcmObj.EncapsulatedDocument.Write(new byte[200000]);
-            string outDir = Directory.CreateDirectory(Path.Combine(dir, "in")).FullName;
-            tx.server = Server("STORESCP", peers.Start("storescp", $"-od {outDir} {{port}}"), CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
+            string outDir = StartStorescp(tx, CTransferSyntax.eTransferSyntax.explicitVRLittleEndian);
             CDicomHelper.sendDicom(tx, DicomUid.eSupportedSOPClass.EncapsulatedPDFStorage);
             Assert.Empty(Directory.GetFiles(outDir));
         }
